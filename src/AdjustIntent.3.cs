@@ -1,5 +1,4 @@
 using OpenCvSharp;
-using OpenCvSharp.Blob;
 using OpenCvSharp.Extensions;
 using System;
 using System.Collections.Generic;

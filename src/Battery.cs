@@ -528,7 +528,7 @@ namespace PaintDotNet.Adjust
                     src = DebrisRemoval_New(src);
                     //指定した輪郭リストから、輪郭の抽出。(種輪郭描画）
                     Point[][] maxc = new Point[][] { maxContour };
-                    Cv2.DrawContours(src: src, contours: maxc, contourIdx: 0,
+                    Cv2.DrawContours(image: src, contours: maxc, contourIdx: 0,
                                                 color: new Scalar(255, 0, 255, 255),
                                                 thickness: 2, lineType: LineTypes.Link8);
                     //輪郭の中心点からの半径で円を描く
@@ -633,7 +633,7 @@ namespace PaintDotNet.Adjust
                 var aa = new Mat(src.Rows, src.Cols, MatType.CV_8UC1);
                 var temp3 = temp2.Clone();
                 Cv2.CvtColor(temp2, temp3, ColorConversionCodes.BGR2GRAY);
-                CircleSegment[] circles = Cv2.HoughCircles(temp3, HoughMethods.Gradient, 1, 80, 70, param2, minRadius, maxRadius);
+                CircleSegment[] circles = Cv2.HoughCircles(temp3, HoughModes.Gradient, 1, 80, 70, param2, minRadius, maxRadius);
                 src.CopyTo(temp1);
                 var sceX = 0;
                 var sceX1 = 0;
@@ -2141,7 +2141,7 @@ namespace PaintDotNet.Adjust
             var ratio = result / area3;
             ratio = ratio / cornerPoints.Length;
             // This opens a window and blocks until a key is pressed.
-            using (new Window("ss", WindowMode.AutoSize, ground))
+            using (new Window("ss", ground, WindowFlags.AutoSize))
             {
                 Cv2.WaitKey(0);
             }
@@ -2215,9 +2215,9 @@ namespace PaintDotNet.Adjust
             }
             var ratioOut = result / area3;
             ratioOut = ratioOut / resultHull.Count();
-            using (new Window("open", WindowMode.AutoSize, ground222))
+            using (new Window("open", ground222, WindowFlags.AutoSize))
             {
-                using (new Window("ss", WindowMode.AutoSize, ground))
+                using (new Window("ss", ground, WindowFlags.AutoSize))
                 {
                     Cv2.WaitKey(0);
                 }
@@ -2674,7 +2674,7 @@ namespace PaintDotNet.Adjust
             Cv2.MedianBlur(temp, gray1, 3);
             Mat gray = gray1.Clone();
             Cv2.CvtColor(gray1, gray, ColorConversionCodes.BGR2GRAY);
-            CircleSegment[] circles = Cv2.HoughCircles(gray, HoughMethods.Gradient, 1, 130, 60, 25, 35, 80);
+            CircleSegment[] circles = Cv2.HoughCircles(gray, HoughModes.Gradient, 1, 130, 60, 25, 35, 80);
             temp.CopyTo(aa);
             for (int i = 0; i < circles.Length; i++)
             {
@@ -3119,7 +3119,7 @@ namespace PaintDotNet.Adjust
             Mat gray = new Mat();
             Cv2.CvtColor(color, gray, ColorConversionCodes.BGRA2GRAY);
             Cv2.Canny(gray, edges, 200, 20);
-            CircleSegment[] circles = Cv2.HoughCircles(gray, HoughMethods.Gradient, 1, 80, 70, 24, 33, 52);
+            CircleSegment[] circles = Cv2.HoughCircles(gray, HoughModes.Gradient, 1, 80, 70, 24, 33, 52);
             for (int i = 0; i < circles.Length; i++)
             {
                 Cv2.Circle(color, (int)circles[i].Center.X, (int)circles[i].Center.Y, 3, new Scalar(0, 255, 255), -1, LineTypes.AntiAlias);
@@ -3127,7 +3127,7 @@ namespace PaintDotNet.Adjust
             }
             Mat dist = new Mat();
             Cv2.BitwiseNot(edges, edges);
-            Cv2.DistanceTransform(edges, dist, DistanceTypes.L2, DistanceMaskSize.Mask3);
+            Cv2.DistanceTransform(edges, dist, DistanceTypes.L2, DistanceTransformMasks.Mask3);
             float minR = 2;
             for (int i = 0; i < circles.Length; ++i)
             {
@@ -3155,7 +3155,7 @@ namespace PaintDotNet.Adjust
                     }
                 }
             }
-            using (new Window("color", WindowMode.AutoSize, color))
+            using (new Window("color", color, WindowFlags.AutoSize))
             {
                 Cv2.WaitKey(0);
             }

@@ -76,7 +76,7 @@ namespace PaintDotNet.Adjust
                     // Unknown keys are ignored; a repeated key keeps its last value.
                     foreach (var field in lists)
                     {
-                        switch (field.key)
+                        switch (field.Key)
                         {
                             case "KernelSize1":
                                 // Values are parsed from their string form, so a non-numeric entry

@@ -766,7 +766,7 @@ namespace PaintDotNet.Adjust
             // Nonzero pixels of mask are repainted from their surroundings. mask must be 8-bit
             // single-channel and the same size as mat.
             Mat dstmat = mat.Clone();
-            Cv2.Inpaint(mat, mask, dstmat, radius, InpaintMethod.Telea);
+            Cv2.Inpaint(mat, mask, dstmat, radius, InpaintTypes.Telea);
             if (oldc == 4)
                 Cv2.CvtColor(dstmat, dstmat, ColorConversionCodes.BGR2BGRA);
             return dstmat;
@@ -786,7 +786,7 @@ namespace PaintDotNet.Adjust
             if (oldc == 4)
                 Cv2.CvtColor(mat, mat, ColorConversionCodes.BGRA2BGR);
             Mat dstmat = mat.Clone();
-            Cv2.Inpaint(mat, mask, dstmat, 5, InpaintMethod.Telea);
+            Cv2.Inpaint(mat, mask, dstmat, 5, InpaintTypes.Telea);
             if (oldc == 4)
                 Cv2.CvtColor(dstmat, dstmat, ColorConversionCodes.BGR2BGRA);
             return dstmat;
@@ -819,7 +819,7 @@ namespace PaintDotNet.Adjust
             int height = model.Height;
 
             Mat distance = new Mat();
-            Cv2.DistanceTransform(model, distance, DistanceTypes.L2, DistanceMaskSize.Precise);
+            Cv2.DistanceTransform(model, distance, DistanceTypes.L2, DistanceTransformMasks.Precise);
 
             BitMap2d distanceMap = new BitMap2d(distance);
 
@@ -1408,7 +1408,7 @@ namespace PaintDotNet.Adjust
             Mat ImTrans = new Mat(ImIn.Size(), MatType.CV_32FC1);
             // The distance is scaled to 0..1. Converting to 8-bit rounds it to 0 or 1, so only
             // pixels above half the maximum distance stay set before Otsu.
-            Cv2.DistanceTransform(ImIn, ImTrans, DistanceTypes.L2, DistanceMaskSize.Precise);
+            Cv2.DistanceTransform(ImIn, ImTrans, DistanceTypes.L2, DistanceTransformMasks.Precise);
             Cv2.Normalize(ImTrans, ImTrans, 0.0, 1.0, NormTypes.MinMax);
 
             Mat dst_norm = new Mat(ImTrans.Size(), MatType.CV_8UC1);
@@ -2261,7 +2261,7 @@ namespace PaintDotNet.Adjust
             Mat markers = new Mat();
             // Inverting makes the seeds the zero pixels. Every other pixel gets the label of the
             // nearest seed component by L1 distance.
-            Cv2.DistanceTransformWithLabels(~mask11, dist, markers, DistanceTypes.L1, DistanceMaskSize.Precise, DistanceTransformLabelTypes.CComp);
+            Cv2.DistanceTransformWithLabels(~mask11, dist, markers, DistanceTypes.L1, DistanceTransformMasks.Precise, DistanceTransformLabelTypes.CComp);
             // FindContours accepts CV_32SC1 labels only with CComp or FloodFill retrieval.
             Cv2.FindContours(markers, out Point[][] contours2, out HierarchyIndex[] hierarchyIndexes2, RetrievalModes.CComp, ContourApproximationModes.ApproxNone);
             Mat result = new Mat(markers.Size(), MatType.CV_8UC1, Scalar.All(255));

@@ -72,11 +72,11 @@ namespace PaintDotNet.Adjust
             // is forced to 255 so marked pixels are always opaque.
             vec4B = new Vec4b { Item0 = color.B, Item1 = color.G, Item2 = color.R, Item3 = 255 };
 
-            List<Args> wholeArg = lists[0].choiseList[0].lists;
-            List<Args> single = lists[0].choiseList[1].lists;
+            List<Args> wholeArg = lists[0].choiseList[0].Lists;
+            List<Args> single = lists[0].choiseList[1].Lists;
 
-            bool whole = (bool)lists[0].choiseList[0].value;
-            bool single2 = (bool)lists[0].choiseList[1].value;
+            bool whole = (bool)lists[0].choiseList[0].Value;
+            bool single2 = (bool)lists[0].choiseList[1].Value;
             targetSelection = (Base.Enum.FieldOfViewParameters)lists[0].choiseList[2].Value;
             binaryType = (Base.Enum.StyleParameters)lists[0].choiseList[0].Lists[1].Value;
             targetProcess = (Base.Enum.ProcessingParameters)lists[0].choiseList[0].Lists[2].Value;
@@ -85,11 +85,11 @@ namespace PaintDotNet.Adjust
             {
                 // The whole-image settings are read only when whole mode is on. When it is off,
                 // the statics keep the values from the previous call.
-                defineObjects = (bool)lists[0].choiseList[0].lists.Find(a => a.Key.Equals("defineObject")).choiseList[1].Value ? Base.Enum.DefineObjectsParameters.auto : Base.Enum.DefineObjectsParameters.manual;
+                defineObjects = (bool)lists[0].choiseList[0].Lists.Find(a => a.Key.Equals("defineObject")).choiseList[1].Value ? Base.Enum.DefineObjectsParameters.auto : Base.Enum.DefineObjectsParameters.manual;
 
                 allowable = (int)lists[0].choiseList[0].Lists[0].choiseList[0].Lists[0].Value;
                 scopeSize = (int)lists[0].choiseList[0].Lists[0].choiseList[0].Lists[1].Value;
-                shape = (Base.Enum.ContourParameters)lists[0].choiseList[0].Lists[0].choiseList[1].lists[0].Value;
+                shape = (Base.Enum.ContourParameters)lists[0].choiseList[0].Lists[0].choiseList[1].Lists[0].Value;
 
                 deleteBoundaryObject = (bool)wholeArg[3].Value;
                 holeFilling = (bool)wholeArg[4].Value;
@@ -134,7 +134,7 @@ namespace PaintDotNet.Adjust
         /// <summary>
         /// 计算全局一致区域
         /// </summary>
-        public static Mat WholeExtract(Mat source)
+        public static unsafe Mat WholeExtract(Mat source)
         {
             List<int> deleteIndexs = new List<int>();
             // The mask starts fully transparent, so any pixel that is never matched stays
@@ -395,22 +395,22 @@ namespace PaintDotNet.Adjust
             Color color = Color.FromArgb(phase.color);
             vec4B = new Vec4b { Item0 = color.B, Item1 = color.G, Item2 = color.R, Item3 = 255 };
 
-            List<Args> wholeArg = lists[0].choiseList[0].lists;
-            List<Args> single2 = lists[0].choiseList[1].lists;
+            List<Args> wholeArg = lists[0].choiseList[0].Lists;
+            List<Args> single2 = lists[0].choiseList[1].Lists;
 
-            bool whole = (bool)lists[0].choiseList[0].value;
-            bool single1 = (bool)lists[0].choiseList[1].value;
+            bool whole = (bool)lists[0].choiseList[0].Value;
+            bool single1 = (bool)lists[0].choiseList[1].Value;
             targetSelection = (Base.Enum.FieldOfViewParameters)lists[0].choiseList[2].Value;
             binaryType = (Base.Enum.StyleParameters)lists[0].choiseList[0].Lists[1].Value;
             targetProcess = (Base.Enum.ProcessingParameters)lists[0].choiseList[0].Lists[2].Value;
 
             if (whole)
             {
-                defineObjects = (bool)lists[0].choiseList[0].lists.Find(a => a.Key.Equals("defineObject")).choiseList[1].Value ? Base.Enum.DefineObjectsParameters.auto : Base.Enum.DefineObjectsParameters.manual;
+                defineObjects = (bool)lists[0].choiseList[0].Lists.Find(a => a.Key.Equals("defineObject")).choiseList[1].Value ? Base.Enum.DefineObjectsParameters.auto : Base.Enum.DefineObjectsParameters.manual;
 
                 allowable = (int)lists[0].choiseList[0].Lists[0].choiseList[0].Lists[0].Value;
                 scopeSize = (int)lists[0].choiseList[0].Lists[0].choiseList[0].Lists[1].Value;
-                shape = (Base.Enum.ContourParameters)lists[0].choiseList[0].Lists[0].choiseList[1].lists[0].Value;
+                shape = (Base.Enum.ContourParameters)lists[0].choiseList[0].Lists[0].choiseList[1].Lists[0].Value;
 
                 deleteBoundaryObject = (bool)wholeArg[3].Value;
                 holeFilling = (bool)wholeArg[4].Value;
@@ -450,7 +450,7 @@ namespace PaintDotNet.Adjust
         /// <summary>
         /// 计算全局一致区域
         /// </summary>
-        public static Mat WholeExtractView(Mat hls, Mat rgb, Mat origin)
+        public static unsafe Mat WholeExtractView(Mat hls, Mat rgb, Mat origin)
         {
             List<int> deleteIndexs = new List<int>();
             phaseTemp = new Mat(hls.Rows, hls.Cols, MatType.CV_8UC4, new Scalar(0, 0, 0, 0));
@@ -482,7 +482,7 @@ namespace PaintDotNet.Adjust
         /// <summary>
         /// 计算局部一致区域
         /// </summary>
-        public static Mat SingleExtractView(Mat source, Mat phase, System.Drawing.Point point)
+        public static unsafe Mat SingleExtractView(Mat source, Mat phase, System.Drawing.Point point)
         {
             try
             {

@@ -14,7 +14,7 @@ namespace PaintDotNet.Adjust
         private static System.Drawing.RectangleF rectangle;
         private static List<System.Drawing.PointF> pointsTemp;
         #region 单步提取
-        public static Mat SingleExtract(Mat source, Mat phase,System.Drawing.PointF point, Vec4b vec4b)
+        public static unsafe Mat SingleExtract(Mat source, Mat phase,System.Drawing.PointF point, Vec4b vec4b)
         {
             try
             {
@@ -82,7 +82,7 @@ namespace PaintDotNet.Adjust
         /// transparent, and pixels of the inverse take on the colour. For example, colour R255 G0
         /// B0 has the inverse R0 G255 B255.
         /// </summary>
-        public static Mat BinaryActionAntiConfirm(Mat phase, int color)
+        public static unsafe Mat BinaryActionAntiConfirm(Mat phase, int color)
         {
             phaseTemp = new Mat();
             // Writes go to this copy while phase is being read. Without it, a pixel already
@@ -249,9 +249,8 @@ namespace PaintDotNet.Adjust
                 // using it.
                 vec4B = new Vec4b(255,0,0, 255);
                 Mat[] maskRGB = phase.Split();
-                // The new Mat is not cleared explicitly. Only pixels inside the ellipse with alpha
-                // above 0 are written by the callback.
-                phaseTemp = new Mat(phase.Size(),phase.Type());
+                // Only pixels inside the ellipse with alpha above 0 are written by the callback.
+                phaseTemp = new Mat(phase.Size(), phase.Type(), Scalar.All(0));
                 phase.ForEachAsVec4b(ForeachFunctionByteForOvalChoise);
                 imageLaplacian = new Mat();
                 labelsLaplacian = new Mat();
@@ -331,7 +330,7 @@ namespace PaintDotNet.Adjust
                 pointsTemp = points;
                 vec4B = new Vec4b(255, 0, 0, 255);
                 Mat[] maskRGB = phase.Split();
-                phaseTemp = new Mat(phase.Size(), phase.Type());
+                phaseTemp = new Mat(phase.Size(), phase.Type(), Scalar.All(0));
                 phase.ForEachAsVec4b(ForeachFunctionByteForPolygonChoise);
                 imageLaplacian = new Mat();
                 labelsLaplacian = new Mat();
@@ -395,7 +394,7 @@ namespace PaintDotNet.Adjust
         /// value that differs from the colour, then every pixel whose blue channel equals that
         /// value is made transparent.
         /// </summary>
-        public static Mat SingleDelete(Mat phase, System.Drawing.Point point, int color)
+        public static unsafe Mat SingleDelete(Mat phase, System.Drawing.Point point, int color)
         {
             try
             {

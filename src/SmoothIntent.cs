@@ -18,7 +18,7 @@ namespace PaintDotNet.Adjust
             double Sigma = 25.5;
             foreach (Args args in lists)
             {
-                switch (args.key)
+                switch (args.Key)
                 {
                     case "KernelSize":
                         KernelSize = int.Parse(args.Value.ToString());
@@ -51,7 +51,7 @@ namespace PaintDotNet.Adjust
             double SigmaY = 0;
 			foreach (Args args in lists)
 			{
-				switch (args.key)
+				switch (args.Key)
 				{
 					case "SigmaX":
 						SigmaX = double.Parse(args.Value.ToString());
@@ -73,7 +73,7 @@ namespace PaintDotNet.Adjust
 			int Count = 1;
             foreach (Args args in lists)
 			{
-				switch (args.key)
+				switch (args.Key)
 				{
 					case "KernelSizeX":
 						KernelSizeX = int.Parse(args.Value.ToString());
@@ -106,7 +106,7 @@ namespace PaintDotNet.Adjust
 
             foreach (Args args in lists)
 			{
-				switch (args.key)
+				switch (args.Key)
 				{
 					case "KernelSize":
 						KernelSize = int.Parse(args.Value.ToString());
@@ -122,7 +122,7 @@ namespace PaintDotNet.Adjust
 
 			foreach (Args args in lists)
 			{
-				switch (args.key)
+				switch (args.Key)
 				{
 					case "KernelSize":
 						KernelSize = int.Parse(args.Value.ToString());
@@ -142,7 +142,7 @@ namespace PaintDotNet.Adjust
 
 			foreach (Args args in lists)
 			{
-				switch (args.key)
+				switch (args.Key)
 				{
 					case "Diameter":
 						Diameter = int.Parse(args.Value.ToString());
@@ -167,7 +167,7 @@ namespace PaintDotNet.Adjust
 			int KernelSize = 3; 
 			foreach (Args args in lists)
 			{
-				switch (args.key)
+				switch (args.Key)
 				{
 					case "KernelSize":
 						KernelSize = int.Parse(args.Value.ToString());
