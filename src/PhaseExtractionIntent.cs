@@ -255,7 +255,7 @@ namespace PaintDotNet.Adjust
                 {
                     // The previous phase result is copied into the static mask so that the new
                     // region accumulates on top of it.
-                    phase.CopyTo(phaseTemp1);
+                    phaseTemp1 = phase.Clone();
                 }
 
                 // OpenCV requires the flood-fill mask to be 2 pixels larger than the image in each
@@ -270,8 +270,8 @@ namespace PaintDotNet.Adjust
                 Rect rect = new Rect();
                 // FixedRange compares each pixel with the seed pixel rather than with its
                 // neighbour, allowing ±deviation on every channel. MaskOnly leaves the image
-                // unchanged and writes the default fill value 1 into the mask, which is why the
-                // callback looks for 1.
+                // unchanged and, in OpenCvSharp 4.13, writes 255 into the mask, which is why the
+                // callback looks for 255.
                 Cv2.FloodFill(copyMat, phaseTemp, new Point(point.X, point.Y), new Scalar(255), out rect, new Scalar(deviation, deviation, deviation), new Scalar(deviation, deviation, deviation), FloodFillFlags.Link8 | FloodFillFlags.FixedRange | FloodFillFlags.MaskOnly);
                 if (binaryType == Base.Enum.StyleParameters.drawLine)
                 {
@@ -307,7 +307,7 @@ namespace PaintDotNet.Adjust
             byte b = *value;
             // Skips the 1-pixel border that exists only in the mask, then shifts by -1 to map the
             // mask pixel back to image coordinates. Here y is the column and x is the row.
-            if (b == 1 && y > 0 && x > 0 && y < phaseTemp.Width - 1 && x < phaseTemp.Height - 1)
+            if (b == 255 && y > 0 && x > 0 && y < phaseTemp.Width - 1 && x < phaseTemp.Height - 1)
             {
                 phaseTemp1.Set(x - 1, y - 1, vec4B);
             }
@@ -492,7 +492,7 @@ namespace PaintDotNet.Adjust
                 }
                 else
                 {
-                    phase.CopyTo(phaseTemp1);
+                    phaseTemp1 = phase.Clone();
                 }
                 phaseTemp = new Mat(source.Rows + 2, source.Cols + 2, MatType.CV_8UC1, Scalar.All(0));
                 Mat copyMat = new Mat();
@@ -515,7 +515,7 @@ namespace PaintDotNet.Adjust
             int x = *position;
             int y = *(position + 1);
             byte b = *value;
-            if (b == 1 && y > 0 && x > 0 && y < phaseTemp.Width - 1 && x < phaseTemp.Height - 1)
+            if (b == 255 && y > 0 && x > 0 && y < phaseTemp.Width - 1 && x < phaseTemp.Height - 1)
             {
                 // Only pixels inside the view, meaning those with alpha above 0, are marked.
                 if(viewMat.At<Vec4b>(x - 1, y - 1).Item3 > 0) phaseTemp1.Set(x - 1, y - 1, vec4B);
