@@ -36,7 +36,7 @@ namespace PaintDotNet.Adjust
                 phase.CopyTo(phaseTemp1);
                 Rect marginRect;
                 // With MaskOnly the image is left untouched and only the mask is marked. Filled
-                // mask cells get the value 1 (no fill value is set in the flags), which is what
+                // mask cells get the value 255 in OpenCvSharp 4.13, which is what
                 // the iteration callback tests for. Link8 lets the region spread diagonally.
                 int i = Cv2.FloodFill(sourceTemp,phaseTemp,new OpenCvSharp.Point(point.X,point.Y), new Scalar(255), out marginRect, flags: FloodFillFlags.Link8 | FloodFillFlags.MaskOnly);
                 // The callback writes into phaseTemp1, a copy of phase. The result is copied back
@@ -66,9 +66,9 @@ namespace PaintDotNet.Adjust
             int j = *(position + 1);
             byte bt = *value;
 
-            // Only mask cells marked 1 inside the inner area are copied. The bounds check skips
+            // Only mask cells marked 255 inside the inner area are copied. The bounds check skips
             // the padding frame, so i - 1 and j - 1 always fall inside the image.
-            if (bt == 1 && j > 0 && i > 0 && j < phaseTemp.Width - 1 && i < phaseTemp.Height - 1)
+            if (bt == 255 && j > 0 && i > 0 && j < phaseTemp.Width - 1 && i < phaseTemp.Height - 1)
             {
                 // Shift back by one row and one column from mask to image coordinates. For
                 // example, mask (11, 21) becomes image (10, 20).

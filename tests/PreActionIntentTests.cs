@@ -40,5 +40,90 @@ namespace PaintDotNet.Adjust.Tests
             Assert.Equal(new Vec4b(255, 0, 0, 255), phase.At<Vec4b>(8, 8));
             Assert.Equal(new Vec4b(0, 0, 0, 0), phase.At<Vec4b>(15, 15));
         }
+        private static readonly Vec4b Blue = new Vec4b(255, 0, 0, 255);
+        private static readonly Vec4b Green = new Vec4b(0, 255, 0, 255);
+        private static readonly Vec4b Inverse = new Vec4b(0, 255, 255, 255);
+        private static readonly Vec4b None = new Vec4b(0, 0, 0, 0);
+
+        [Fact]
+        public void SingleExtractMarksTheClickedRegion()
+        {
+            Mat source = new Mat(20, 20, MatType.CV_8UC4, new Scalar(0, 0, 0, 255));
+            Cv2.Rectangle(source, new Rect(2, 2, 5, 5), new Scalar(100, 100, 100, 255), -1);
+            Cv2.Rectangle(source, new Rect(12, 12, 5, 5), new Scalar(100, 100, 100, 255), -1);
+
+            Mat first = PreActionIntent.SingleExtract(source, null, new PointF(4, 4), Green);
+            Assert.Equal(Green, first.At<Vec4b>(4, 4));
+            Assert.Equal(None, first.At<Vec4b>(14, 14));
+            Assert.Equal(None, first.At<Vec4b>(9, 9));
+
+            Mat both = PreActionIntent.SingleExtract(source, first, new PointF(14, 14), Green);
+            Assert.Equal(Green, both.At<Vec4b>(4, 4));
+            Assert.Equal(Green, both.At<Vec4b>(14, 14));
+            Assert.Equal(None, both.At<Vec4b>(9, 9));
+        }
+
+        [Fact]
+        public void PickThenConfirmSwapsTheColours()
+        {
+            Mat phase = TwoSquares();
+            phase.Set(0, 0, Blue);
+            Mat picked = PreActionIntent.SingleChoise(phase, Colour, new System.Drawing.Point(10, 10));
+            Assert.Equal(Inverse, picked.At<Vec4b>(10, 10));
+            Assert.Equal(Green, picked.At<Vec4b>(30, 30));
+
+            // A rectangle dragged right to left, around the second square.
+            picked = PreActionIntent.SingleChoiseRectangle(picked, Colour, new RectangleF(36, 22, -14, 16));
+            Assert.Equal(Inverse, picked.At<Vec4b>(30, 30));
+
+            Mat confirmed = PreActionIntent.BinaryActionAntiConfirm(picked, Colour);
+            Assert.Equal(Blue, confirmed.At<Vec4b>(10, 10));
+            Assert.Equal(Blue, confirmed.At<Vec4b>(30, 30));
+            Assert.Equal(None, confirmed.At<Vec4b>(0, 0));
+            Assert.Equal(None, confirmed.At<Vec4b>(20, 20));
+        }
+
+        [Fact]
+        public void EraseJobsClearWhatTheyCover()
+        {
+            // The delete marker is a grey level, here the squares' blue channel 0.
+            Mat single = PreActionIntent.SingleDelete(TwoSquares(), new System.Drawing.Point(10, 10), 0);
+            Assert.Equal(None, single.At<Vec4b>(10, 10));
+            Assert.Equal(Green, single.At<Vec4b>(30, 30));
+
+            Mat phase = TwoSquares();
+            PreActionIntent.RectangleDelete(phase, new RectangleF(24, 24, 6, 6));
+            PreActionIntent.OvalDelete(phase, new RectangleF(30, 30, 6, 6));
+            PreActionIntent.PolygonDelete(phase, new List<PointF> { new PointF(4, 4), new PointF(16, 4), new PointF(4, 16) });
+            Assert.Equal(None, phase.At<Vec4b>(27, 27));
+            Assert.Equal(None, phase.At<Vec4b>(33, 33));
+            Assert.Equal(Green, phase.At<Vec4b>(30, 30));
+            Assert.Equal(None, phase.At<Vec4b>(6, 6));
+            Assert.Equal(Green, phase.At<Vec4b>(13, 13));
+        }
+
+        [Fact]
+        public void DrawJobsCutAndPaint()
+        {
+            Mat cut = TwoSquares();
+            PreActionIntent.LineSplit(cut, new PointF(5, 10), new PointF(14, 10), 1);
+            PreActionIntent.EllipseSplit(cut, new RectangleF(35, 35, -10, -10), 1);
+            Assert.Equal(None, cut.At<Vec4b>(10, 10));
+            Assert.Equal(Green, cut.At<Vec4b>(8, 10));
+            Assert.Equal(None, cut.At<Vec4b>(25, 30));
+            Assert.Equal(Green, cut.At<Vec4b>(30, 30));
+
+            Mat drawn = new Mat(40, 40, MatType.CV_8UC4, Scalar.All(0));
+            PreActionIntent.LineConnection(drawn, Colour, new PointF(0, 2), new PointF(39, 2), 1);
+            PreActionIntent.EllipseConnection(drawn, Colour, new RectangleF(5, 5, 10, 10), 1);
+            PreActionIntent.EllipseAdd(drawn, Colour, new RectangleF(20, 5, 10, 10));
+            PreActionIntent.RectangleAdd(drawn, Colour, new RectangleF(5, 25, 4, 4));
+            Assert.Equal(Blue, drawn.At<Vec4b>(2, 20));
+            Assert.Equal(Blue, drawn.At<Vec4b>(5, 10));
+            Assert.Equal(None, drawn.At<Vec4b>(10, 10));
+            Assert.Equal(Blue, drawn.At<Vec4b>(10, 25));
+            Assert.Equal(Blue, drawn.At<Vec4b>(27, 6));
+            Assert.Equal(None, drawn.At<Vec4b>(30, 10));
+        }
     }
 }
