@@ -1596,7 +1596,7 @@ namespace PaintDotNet.Adjust
                 }
                 // When edge debris is dropped, dstMat is rebuilt from only the remaining contours
                 // filled in the phase colour.
-                dstMat = new Mat(mat.Size(), mat.Type());
+                dstMat = new Mat(mat.Size(), mat.Type(), Scalar.All(0));
                 Cv2.FillPoly(dstMat, drawContours, new Scalar(iColor.B, iColor.G, iColor.R, 255));
                 #endregion
             }
