@@ -197,17 +197,20 @@ namespace PaintDotNet.Adjust.Tests
         [Fact]
         public void WatershedOfAPhaseSplitsTwoOverlappingDiscs()
         {
-            Mat phase = new Mat(30, 40, MatType.CV_8UC4, Scalar.All(0));
-            Cv2.Circle(phase, new Point(13, 15), 8, new Scalar(30, 20, 10, 255), -1);
-            Cv2.Circle(phase, new Point(26, 15), 8, new Scalar(30, 20, 10, 255), -1);
+            // The discs touch the top, bottom and right edges of the image.
+            Mat phase = new Mat(17, 35, MatType.CV_8UC4, Scalar.All(0));
+            Cv2.Circle(phase, new Point(13, 8), 8, new Scalar(30, 20, 10, 255), -1);
+            Cv2.Circle(phase, new Point(26, 8), 8, new Scalar(30, 20, 10, 255), -1);
             Functionodel.PhaseModel model = new Functionodel.PhaseModel { mat = phase, color = Colour };
 
             Mat result = MorphologyIntent.WatershedSegment(phase.Clone(), model, L());
 
             Assert.Equal(MatType.CV_8UC4, result.Type());
             Assert.Equal(2, Regions(result.ExtractChannel(3)));
-            Assert.Equal(Painted, result.At<Vec4b>(15, 13));
-            Assert.Equal(Painted, result.At<Vec4b>(15, 26));
+            // Only a thin cut is taken from the 378 phase pixels.
+            Assert.InRange(Cv2.CountNonZero(result.ExtractChannel(3)), 350, 377);
+            Assert.Equal(Painted, result.At<Vec4b>(8, 13));
+            Assert.Equal(Painted, result.At<Vec4b>(8, 26));
             Assert.Equal(new Vec4b(0, 0, 0, 0), result.At<Vec4b>(2, 2));
         }
 
@@ -246,6 +249,117 @@ namespace PaintDotNet.Adjust.Tests
                 Assert.Equal(100, Cv2.CountNonZero(result.ExtractChannel(3)));
                 Assert.Equal(100, Cv2.CountNonZero(result.ExtractChannel(0)));
             }
+        }
+
+        [Fact]
+        public void DebrisDropsEdgeParticlesUnlessKeptAndIncludeClearsThoseInScope()
+        {
+            Mat phase = new Mat(20, 30, MatType.CV_8UC4, Scalar.All(0));
+            Cv2.Rectangle(phase, new Rect(0, 8, 3, 3), new Scalar(30, 20, 10, 255), -1);
+            Cv2.Rectangle(phase, new Rect(10, 5, 10, 10), new Scalar(30, 20, 10, 255), -1);
+            List<double> all = new List<double> { 1, 1000 };
+
+            Mat dropped = MorphologyIntent.Debris(phase.Clone(), L("Scope", all), Colour, 1);
+            Mat kept = MorphologyIntent.Debris(phase.Clone(), L("Scope", all, "BoundaryPreservation", true), Colour, 1);
+            Mat included = MorphologyIntent.Debris(phase.Clone(), L("Scope", new List<double> { 50, 100 }, "FunctionParameters", FunctionParameters.IncludeConditions, "BoundaryPreservation", true), Colour, 1);
+
+            Assert.Equal(100, Cv2.CountNonZero(dropped.ExtractChannel(3)));
+            Assert.Equal(Painted, dropped.At<Vec4b>(10, 15));
+            Assert.Equal(109, Cv2.CountNonZero(kept.ExtractChannel(3)));
+            Assert.Equal(Painted, kept.At<Vec4b>(9, 0));
+            Assert.Equal(9, Cv2.CountNonZero(included.ExtractChannel(3)));
+            Assert.Equal(new Vec4b(0, 0, 0, 0), included.At<Vec4b>(10, 15));
+        }
+
+        [Fact]
+        public void DebrisMeasuresAspectAndPerimeter()
+        {
+            Mat phase = new Mat(20, 30, MatType.CV_8UC4, Scalar.All(0));
+            Scalar paint = new Scalar(30, 20, 10, 255);
+            phase.Set(3, 3, Painted);
+            phase.Set(3, 6, Painted);
+            phase.Set(3, 7, Painted);
+            Cv2.Rectangle(phase, new Rect(2, 8, 3, 6), paint, -1);
+            Cv2.Rectangle(phase, new Rect(10, 5, 2, 8), paint, -1);
+            Cv2.Rectangle(phase, new Rect(16, 5, 10, 10), paint, -1);
+
+            // Aspect ratios: 1 for the one- and two-pixel dots, 5 / 2 and 7 / 1 for the bars.
+            Mat aspect = MorphologyIntent.Debris(phase.Clone(), L("FilterParameters", FilterParameters.Aspect, "Scope", new List<double> { 0.5, 3 }), Colour, 1);
+            // Perimeters: 14 for the 3 x 6 bar, 16 for the 2 x 8 bar and 36 for the square.
+            Mat perimeter = MorphologyIntent.Debris(phase.Clone(), L("FilterParameters", FilterParameters.Perimeter, "Scope", new List<double> { 15, 40 }), Colour, 1);
+
+            Assert.Equal(Painted, aspect.At<Vec4b>(3, 3));
+            Assert.Equal(Painted, aspect.At<Vec4b>(3, 7));
+            Assert.Equal(Painted, aspect.At<Vec4b>(10, 3));
+            Assert.Equal(0, aspect.At<Vec4b>(8, 10).Item3);
+            Assert.Equal(Painted, aspect.At<Vec4b>(10, 20));
+            Assert.Equal(0, perimeter.At<Vec4b>(10, 3).Item3);
+            Assert.Equal(Painted, perimeter.At<Vec4b>(8, 10));
+            Assert.Equal(Painted, perimeter.At<Vec4b>(10, 20));
+        }
+
+        [Fact]
+        public void HoleRemovalFillsHolesInScopeWithThePhaseAndOthersWithTheHoleColour()
+        {
+            Mat phase = new Mat(16, 24, MatType.CV_8UC4, Scalar.All(0));
+            Cv2.Rectangle(phase, new Rect(1, 1, 22, 14), new Scalar(30, 20, 10, 255), -1);
+            Cv2.Rectangle(phase, new Rect(3, 3, 2, 2), Scalar.All(0), -1);
+            Cv2.Rectangle(phase, new Rect(8, 3, 10, 8), Scalar.All(0), -1);
+            int hole = System.Drawing.Color.FromArgb(255, 200, 100, 50).ToArgb();
+
+            // The hole contours run on the phase pixels round them: areas 7 and 97, perimeters
+            // 4 + 4 * sqrt(2) and 32 + 4 * sqrt(2).
+            Mat area = MorphologyIntent.HoleRemoval(phase.Clone(), L("Scope", new List<double> { 0, 10 }, "HoleColor", hole), Colour, 1, out double areaMin, out double areaMax);
+            Mat perimeter = MorphologyIntent.HoleRemoval(phase.Clone(), L("FilterParameters", FilterParameters.Perimeter, "Scope", new List<double> { 0, 10 }, "HoleColor", hole), Colour, 1, out double lengthMin, out double lengthMax);
+
+            foreach (Mat result in new[] { area, perimeter })
+            {
+                Assert.Equal(Painted, result.At<Vec4b>(3, 3));
+                Assert.Equal(new Vec4b(50, 100, 200, 255), result.At<Vec4b>(6, 12));
+                Assert.Equal(Painted, result.At<Vec4b>(13, 12));
+            }
+            Assert.Equal(7, areaMin);
+            Assert.Equal(97, areaMax);
+            Assert.Equal(9.65, lengthMin, 2);
+            Assert.Equal(37.66, lengthMax, 2);
+        }
+
+        [Fact]
+        public void HolesFillFillsOnlyTheHolesOfTheGivenColour()
+        {
+            Mat mat = new Mat(12, 24, MatType.CV_8UC4, Scalar.All(0));
+            Cv2.Rectangle(mat, new Rect(1, 1, 9, 9), new Scalar(30, 20, 10, 255), -1);
+            Cv2.Rectangle(mat, new Rect(13, 1, 9, 9), new Scalar(90, 80, 70, 255), -1);
+            Cv2.Rectangle(mat, new Rect(4, 4, 3, 3), Scalar.All(0), -1);
+            Cv2.Rectangle(mat, new Rect(16, 4, 3, 3), Scalar.All(0), -1);
+
+            Mat result = MorphologyIntent.HolesFill(mat, Colour);
+
+            Assert.Equal(Painted, result.At<Vec4b>(5, 5));
+            Assert.Equal(new Vec4b(0, 0, 0, 0), result.At<Vec4b>(5, 17));
+            Assert.Equal(81 + 72, Cv2.CountNonZero(result.ExtractChannel(3)));
+        }
+
+        [Fact]
+        public void MorphologySegmentCutsTwoMergedGrainsApartInThePhaseColour()
+        {
+            // The phase is the boundary network (opaque); the grains are the transparent discs.
+            Mat phase = new Mat(30, 40, MatType.CV_8UC4, new Scalar(30, 20, 10, 255));
+            Cv2.Circle(phase, new Point(13, 15), 8, Scalar.All(0), -1);
+            Cv2.Circle(phase, new Point(26, 15), 8, Scalar.All(0), -1);
+            Functionodel.PhaseModel model = new Functionodel.PhaseModel { mat = phase.Clone(), color = Colour };
+            Functionodel.PhaseModel early = new Functionodel.PhaseModel { mat = phase.Clone(), color = Colour };
+
+            Mat result = MorphologyIntent.MorphologySegment(null, model, L());
+            // Count 1 stops after two erosions, while the neck still joins the grains.
+            Mat uncut = MorphologyIntent.MorphologySegment(null, early, L("Count", 1));
+
+            Vec4b white = new Vec4b(255, 255, 255, 255);
+            Assert.Equal(white, result.At<Vec4b>(15, 13));
+            Assert.Equal(white, result.At<Vec4b>(15, 26));
+            Assert.Equal(Painted, result.At<Vec4b>(2, 2));
+            Assert.Equal(2, Regions(result.InRange(white, white)));
+            Assert.Equal(1, Regions(uncut.InRange(white, white)));
         }
     }
 }
