@@ -1,4 +1,6 @@
+using System;
 using System.Drawing;
+using System.Globalization;
 using OpenCvSharp;
 using OpenCvSharp.Extensions;
 using Xunit;
@@ -47,6 +49,264 @@ namespace PaintDotNet.Adjust.Tests
             Mat blank = new Mat(80, 100, MatType.CV_8UC3, Scalar.All(90));
             AdjustIntent.MatchByAccordDotNet(blank, blank.Clone(), out errorFlag);
             Assert.True(errorFlag);
+        }
+
+        // A 4-px blocky BGRA texture (no black pixels) that gives the matcher plenty of corners.
+        private static Mat Texture(int width, int height)
+        {
+            Random random = new Random(1);
+            byte[] cells = new byte[(width / 4) * (height / 4)];
+            for (int i = 0; i < cells.Length; i++)
+                cells[i] = (byte)random.Next(20, 236);
+            Mat small = new Mat(height / 4, width / 4, MatType.CV_8UC1);
+            small.SetArray(cells);
+            Mat g = small.Resize(new OpenCvSharp.Size(width, height));
+            Mat bgra = new Mat();
+            Cv2.Merge(new[] { (~g).ToMat(), g, g, new Mat(height, width, MatType.CV_8UC1, Scalar.All(255)) }, bgra);
+            return bgra;
+        }
+
+        private static Mat Part(Mat mat, int x, int y, int width, int height)
+        {
+            return new Mat(mat, new Rect(x, y, width, height)).Clone();
+        }
+
+        private static bool Same(Mat a, Mat b)
+        {
+            return a.Size() == b.Size() && Cv2.Norm(a, b, NormTypes.INF) == 0;
+        }
+
+        [Fact]
+        public void Bgr2GrayGivesOneChannelFromThreeOrFour()
+        {
+            Mat bgr = new Mat(1, 1, MatType.CV_8UC3, new Scalar(10, 20, 30));
+            Mat bgra = new Mat(1, 1, MatType.CV_8UC4, new Scalar(10, 20, 30, 255));
+            foreach (Mat src in new[] { bgr, bgra })
+            {
+                Mat gray = AdjustIntent.Bgr2GrayFunction(src);
+                Assert.Equal(MatType.CV_8UC1, gray.Type());
+                Assert.Equal(22, gray.At<byte>(0, 0));
+            }
+        }
+
+        // 25 pixels in a row: blue and green 10, 15, ..., 130, red one higher, alpha 255.
+        private static Mat Levels(bool gray)
+        {
+            Mat src = new Mat(1, 25, MatType.CV_8UC4);
+            for (int i = 0; i < 25; i++)
+                src.Set(0, i, new Vec4b((byte)(10 + 5 * i), (byte)(10 + 5 * i), (byte)(gray ? 10 + 5 * i : 11 + 5 * i), 255));
+            return src;
+        }
+
+        [Fact]
+        public void MaxMinStretchesEachChannelAndGrayGivesOneChannel()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            // Span 10..131 gives "2.12" and "-0.28", i.e. levels clipped to 11..131.
+            Mat dst = AdjustIntent.MaxMinButtonMethod(Levels(false));
+            Assert.Equal(new Vec4b(0, 0, 0, 255), dst.At<Vec4b>(0, 0));
+            Assert.Equal(new Vec4b(126, 126, 128, 255), dst.At<Vec4b>(0, 12));
+            Assert.Equal(new Vec4b(255, 255, 255, 255), dst.At<Vec4b>(0, 24));
+            Assert.True(Same(dst, AdjustIntent.CalHistMethod(Levels(false), 2, false)));
+
+            Mat gray = AdjustIntent.MaxMinButtonMethod(Levels(true));
+            Assert.Equal(MatType.CV_8UC1, gray.Type());
+            Assert.Equal(new byte[] { 0, 130, 255 }, new[] { gray.At<byte>(0, 0), gray.At<byte>(0, 12), gray.At<byte>(0, 24) });
+        }
+
+        [Fact]
+        public void BestClipsTenPercentAtEachEnd()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            // 10 % of 25 pixels: levels 20..121 ("2.53", "-0.28") are stretched to 0..255.
+            Mat dst = AdjustIntent.BestButtonMethod(Levels(false));
+            Assert.Equal(0, dst.At<Vec4b>(0, 2).Item0);
+            Assert.Equal(13, dst.At<Vec4b>(0, 3).Item0);
+            Assert.Equal(new Vec4b(126, 126, 129, 255), dst.At<Vec4b>(0, 12));
+            Assert.Equal(252, dst.At<Vec4b>(0, 22).Item0);
+            Assert.Equal(255, dst.At<Vec4b>(0, 23).Item0);
+            Assert.True(Same(dst, AdjustIntent.CalHistMethod(Levels(false), 1, false)));
+        }
+
+        [Fact]
+        public void Gamma45BrightensMidTones()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            Mat src = new Mat(1, 3, MatType.CV_8UC4);
+            src.Set(0, 0, new Vec4b(0, 0, 0, 255));
+            src.Set(0, 1, new Vec4b(128, 128, 64, 255));
+            src.Set(0, 2, new Vec4b(255, 255, 255, 255));
+            Mat dst = AdjustIntent.Gamma45ButtonMethod(src);
+            Assert.Equal(new Vec4b(0, 0, 0, 255), dst.At<Vec4b>(0, 0));
+            Assert.Equal(new Vec4b(187, 187, 137, 255), dst.At<Vec4b>(0, 1));
+            Assert.Equal(new Vec4b(255, 255, 255, 255), dst.At<Vec4b>(0, 2));
+            Assert.True(Same(dst, AdjustIntent.CalHistMethod(src, 0, true)));
+        }
+
+        [Fact]
+        public void MatchPicBySiftJoinsTwoOverlappingImagesIntoOneCanvas()
+        {
+            Mat texture = Texture(900, 400);
+            Mat left = Part(texture, 0, 0, 500, 400);
+            Mat right = Part(texture, 400, 0, 500, 400);
+
+            Mat canvas = AdjustIntent.MatchPicBySift(left, right);
+            AssertJoined(canvas, left, right);
+
+            KeyPoint[] keySrc = null, keyTo = null;
+            Mat descSrc = null, descTo = null;
+            canvas = AdjustIntent.MatchPicBySift(left, right, out bool errorFlag, ref keySrc, ref descSrc, ref keyTo, ref descTo, 8);
+            Assert.False(errorFlag);
+            AssertJoined(canvas, left, right);
+            // The cached key points of the right image are used again, so even a blank image is
+            // placed where the right one was.
+            Mat blank = new Mat(400, 500, MatType.CV_8UC4, Scalar.All(90));
+            canvas = AdjustIntent.MatchPicBySift(left, blank, out errorFlag, ref keySrc, ref descSrc, ref keyTo, ref descTo, 8);
+            AssertJoined(canvas, left, blank);
+
+            keyTo = null;
+            canvas = AdjustIntent.MatchPicBySift(left, blank, out errorFlag, ref keySrc, ref descSrc, ref keyTo, ref descTo, 8);
+            Assert.True(errorFlag);
+            Assert.True(canvas.Empty());
+        }
+
+        private static void AssertJoined(Mat canvas, Mat left, Mat right)
+        {
+            Assert.Equal(400, canvas.Height);
+            Assert.InRange(canvas.Width, 899, 901);
+            Assert.True(Same(Part(canvas, 0, 0, 399, 400), Part(left, 0, 0, 399, 400)));
+            Assert.True(Same(Part(canvas, canvas.Width - 500, 0, 500, 400), right));
+        }
+
+        [Fact]
+        public void MosaicGrowsFrameByFrameAndSurvivesABlankFrame()
+        {
+            Mat texture = Texture(560, 400);
+            Mat blank = new Mat(200, 300, MatType.CV_8UC4, Scalar.All(90));
+            AdjustIntent.InitMatchPicOneByOne();
+            Mat first = Part(texture, 100, 100, 300, 200);
+            Mat canvas = AdjustIntent.MatchPicOneByOne(first, null);
+            Assert.True(Same(canvas, first));
+
+            // The second frame sees the scene 120 px further right and 30 px further down. It is
+            // drawn first, so the old canvas stays whole and the frame shows beyond it.
+            Mat frame = Part(texture, 220, 130, 300, 200);
+            canvas = AdjustIntent.MatchPicOneByOne(frame, canvas);
+            int width = canvas.Width;
+            Assert.InRange(width, 419, 421);
+            Assert.Equal(230, canvas.Height);
+            Assert.True(Same(Part(canvas, 0, 0, 300, 200), first));
+            int beyond = width - 300;
+            Assert.True(Same(Part(canvas, 300, 30, beyond, 200), Part(frame, 300 - beyond, 0, beyond, 200)));
+
+            canvas = AdjustIntent.MatchPicRealtime(Part(texture, 160, 160, 300, 200), canvas, out bool errorFlag, out Rect rect);
+            Assert.False(errorFlag);
+            Assert.InRange(rect.X, 58, 61);
+            Assert.Equal(60, rect.Y);
+            Assert.Equal(new OpenCvSharp.Size(width, 260), canvas.Size());
+
+            Mat failed = AdjustIntent.MatchPicRealtime(blank, canvas, out errorFlag, out rect);
+            Assert.True(errorFlag);
+            Assert.True(Same(failed, blank));
+
+            // The blank frame was dropped, so this shift (-120, -10) is measured from the third
+            // frame. It reaches 60 px left of the canvas, which grows on the left.
+            canvas = AdjustIntent.MatchPicRealtime(Part(texture, 40, 150, 300, 200), canvas, out errorFlag, out rect);
+            Assert.False(errorFlag);
+            Assert.Equal(0, rect.X);
+            Assert.InRange(rect.Y, 49, 51);
+            Assert.InRange(canvas.Width - width, 59, 61);
+            Assert.Equal(260, canvas.Height);
+            Assert.True(Same(Part(canvas, canvas.Width - width, 0, 300, 200), first));
+        }
+
+        [Fact]
+        public void MatchPicMeasuresTheShiftBetweenTwoBitmaps()
+        {
+            Mat texture = Texture(500, 400);
+            Bitmap first = Part(texture, 0, 0, 300, 200).ToBitmap();
+            Bitmap second = Part(texture, 120, 30, 300, 200).ToBitmap();
+
+            System.Drawing.Point shift = AdjustIntent.MatchPic(first, second);
+            Assert.InRange(shift.X, -120, -119);
+            Assert.InRange(shift.Y, -30, -29);
+
+            Assert.Equal(shift, AdjustIntent.MatchPicOneByOne(first, second, out bool errorFlag));
+            Assert.False(errorFlag);
+            Bitmap blank = new Mat(200, 300, MatType.CV_8UC4, Scalar.All(90)).ToBitmap();
+            Assert.Equal(new System.Drawing.Point(0, 0), AdjustIntent.MatchPicOneByOne(first, blank, out errorFlag));
+            Assert.True(errorFlag);
+        }
+
+        [Fact]
+        public void MatchOneBySiftCorrectsTheNominalShiftAndFallsBackOnSmoothImages()
+        {
+            Mat texture = Texture(920, 740);
+            Mat src = Part(texture, 0, 0, 500, 400);
+            // Nominal shift for 20 % overlap on the right: 400; the real one is (403, 2).
+            Mat to = Part(texture, 403, 2, 500, 400);
+            // The mean shift is truncated, so 1.98 counts as 1.
+            AssertNear(403, 2, AdjustIntent.MatchOneBySift(src, to, out bool errorFlag, 1, 0.2, 1));
+            Assert.False(errorFlag);
+            AssertNear(403, 2, AdjustIntent.MatchOneBySift(src, to, out errorFlag, 1, 0, 0, false));
+            // Direction 3: the second image lies to the left; direction 2: below.
+            AssertNear(-403, -2, AdjustIntent.MatchOneBySift(to, src, out errorFlag, 1, 0.2, 3));
+            Assert.False(errorFlag);
+            AssertNear(2, 323, AdjustIntent.MatchOneBySift(src, Part(texture, 2, 323, 500, 400), out errorFlag, 1, 0.2, 2));
+            Assert.False(errorFlag);
+
+            // Without corners the matcher finds nothing, and phase correlation measures the shift.
+            Mat smooth = texture.GaussianBlur(new OpenCvSharp.Size(0, 0), 8);
+            System.Drawing.Point shift = AdjustIntent.MatchOneBySift(Part(smooth, 0, 0, 500, 400), Part(smooth, 403, 2, 500, 400), out errorFlag, 1, 0.2, 1);
+            Assert.False(errorFlag);
+            Assert.Equal(new System.Drawing.Point(403, 2), shift);
+
+            // When both fail, the nominal shift comes back and no error is reported.
+            Mat blank = new Mat(400, 500, MatType.CV_8UC4, Scalar.All(90));
+            Assert.Equal(new System.Drawing.Point(400, 0), AdjustIntent.MatchOneBySift(blank, blank, out errorFlag, 1, 0.2, 1));
+            Assert.False(errorFlag);
+        }
+
+        private static void AssertNear(int x, int y, System.Drawing.Point shift)
+        {
+            Assert.InRange(shift.X, Math.Min(x, x - Math.Sign(x)), Math.Max(x, x - Math.Sign(x)));
+            Assert.InRange(shift.Y, Math.Min(y, y - Math.Sign(y)), Math.Max(y, y - Math.Sign(y)));
+        }
+
+        [Fact]
+        public void CutTakesARectangleAndTheBottomPart()
+        {
+            Bitmap bitmap = new Bitmap(40, 40, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            for (int x = 0; x < 40; x++)
+                for (int y = 0; y < 40; y++)
+                    bitmap.SetPixel(x, y, Color.FromArgb(255, x * 5, y * 5, 7));
+
+            Bitmap part = AdjustIntent.Cut(bitmap, 5, 10, 20, 15);
+            Assert.Equal(new System.Drawing.Size(20, 15), part.Size);
+            Assert.Equal(Color.FromArgb(255, 25, 50, 7).ToArgb(), part.GetPixel(0, 0).ToArgb());
+            Assert.Equal(Color.FromArgb(255, 120, 120, 7).ToArgb(), part.GetPixel(19, 14).ToArgb());
+
+            Bitmap bottom = AdjustIntent.Cut(bitmap, 0.25, AdjustIntent.Side.Buttom);
+            Assert.Equal(new System.Drawing.Size(40, 10), bottom.Size);
+            Assert.Equal(Color.FromArgb(255, 0, 150, 7).ToArgb(), bottom.GetPixel(0, 0).ToArgb());
+        }
+
+        [Fact]
+        public void MaximaOfAFloatMapComeAscendingAndMakeBmpInvertsTheScale()
+        {
+            Mat map = new Mat(3, 4, MatType.CV_32FC1, Scalar.All(0));
+            map.Set(0, 0, 1f);
+            map.Set(1, 2, 5f);
+            BitMap2d bitmap = new BitMap2d(map);
+
+            var maxima = new MaximunFinder(bitmap).FindMaxima();
+            Assert.Equal(new[] { 0, 6 }, maxima.ConvertAll(m => m.O));
+            Assert.Equal(new[] { 1f, 5f }, maxima.ConvertAll(m => m.V));
+
+            Bitmap bmp = bitmap.MakeBmp();
+            Assert.Equal(204, bmp.GetPixel(0, 0).R);
+            Assert.Equal(0, bmp.GetPixel(2, 1).R);
+            Assert.Equal(255, bmp.GetPixel(3, 2).R);
         }
     }
 }

@@ -32,13 +32,17 @@ namespace PaintDotNet.Adjust.Tests
             Assert.Equal(0.02, green);
         }
 
-        [Fact]
-        public void DaylightModelAt6504KHasD65Chromaticity()
+        [Theory]
+        [InlineData(6504.0, 0.31271, 0.32912)]
+        [InlineData(10000.0, 0.27880, 0.29197)]
+        // Above 25000 K the locus x drops a further 0.025 per 25000 K.
+        [InlineData(50000.0, 0.21773, 0.20767)]
+        public void DaylightModelHasTheDaylightLocusChromaticity(double kelvin, double x, double y)
         {
             double X, Z;
-            AdjustIntent.temp2mulxyz(6504.0, string.Empty, out X, out Z);
-            Assert.InRange(X / (X + 1.0 + Z), 0.3126, 0.3128);
-            Assert.InRange(1.0 / (X + 1.0 + Z), 0.3289, 0.3291);
+            AdjustIntent.temp2mulxyz(kelvin, string.Empty, out X, out Z);
+            Assert.InRange(X / (X + 1.0 + Z), x - 0.0002, x + 0.0002);
+            Assert.InRange(1.0 / (X + 1.0 + Z), y - 0.0002, y + 0.0002);
         }
 
         [Fact]
@@ -58,6 +62,7 @@ namespace PaintDotNet.Adjust.Tests
             int rc = AdjustIntent.XYZtoCorColorTemp(0.95047, 1.0, 1.08883, out temp);
             Assert.Equal(0, rc);
             Assert.InRange(temp, 6480.0, 6530.0);
+            Assert.Equal(-1, AdjustIntent.XYZtoCorColorTemp(0.0, 0.0, 0.0, out temp));
         }
 
         [Fact]
