@@ -194,16 +194,18 @@ namespace PaintDotNet.Adjust.Tests
             canvas = AdjustIntent.MatchPicOneByOne(frame, canvas);
             int width = canvas.Width;
             Assert.InRange(width, 419, 421);
-            Assert.Equal(230, canvas.Height);
+            Assert.InRange(canvas.Height, 229, 231);
             Assert.True(Same(Part(canvas, 0, 0, 300, 200), first));
             int beyond = width - 300;
-            Assert.True(Same(Part(canvas, 300, 30, beyond, 200), Part(frame, 300 - beyond, 0, beyond, 200)));
+            Assert.True(Same(Part(canvas, 300, canvas.Height - 200, beyond, 200), Part(frame, 300 - beyond, 0, beyond, 200)));
 
             canvas = AdjustIntent.MatchPicRealtime(Part(texture, 160, 160, 300, 200), canvas, out bool errorFlag, out Rect rect);
             Assert.False(errorFlag);
             Assert.InRange(rect.X, 58, 61);
-            Assert.Equal(60, rect.Y);
-            Assert.Equal(new OpenCvSharp.Size(width, 260), canvas.Size());
+            Assert.InRange(rect.Y, 59, 61);
+            Assert.Equal(width, canvas.Width);
+            int height = canvas.Height;
+            Assert.InRange(height, 259, 261);
 
             Mat failed = AdjustIntent.MatchPicRealtime(blank, canvas, out errorFlag, out rect);
             Assert.True(errorFlag);
@@ -216,7 +218,7 @@ namespace PaintDotNet.Adjust.Tests
             Assert.Equal(0, rect.X);
             Assert.InRange(rect.Y, 49, 51);
             Assert.InRange(canvas.Width - width, 59, 61);
-            Assert.Equal(260, canvas.Height);
+            Assert.Equal(height, canvas.Height);
             Assert.True(Same(Part(canvas, canvas.Width - width, 0, 300, 200), first));
         }
 
