@@ -249,6 +249,7 @@ namespace PaintDotNet.Adjust
             colorTwoEnd = 0;
             colorThreeStart = 0;
             colorThreeEnd = 0;
+            circleCount = 0;
             var deleteBoundaryObject = false;
             var holeFilling = false;
             var debrisRemoval = false;
@@ -355,6 +356,9 @@ namespace PaintDotNet.Adjust
             colorThreeStart = 0;
             colorThreeEnd = 0;
             boundary = 0;
+            circleCount = 0;
+            CircleR = 0;
+            center = new Point();
             var deleteBoundaryObject = false;
             var holeFilling = false;
             var debrisRemoval = false;
@@ -630,7 +634,7 @@ namespace PaintDotNet.Adjust
                 var temp1 = new Mat();
                 var temp2 = new Mat();
                 Cv2.MedianBlur(src, temp2, BlurSiaze);
-                var aa = new Mat(src.Rows, src.Cols, MatType.CV_8UC1);
+                var aa = new Mat(src.Rows, src.Cols, MatType.CV_8UC1, new Scalar(0));
                 var temp3 = temp2.Clone();
                 Cv2.CvtColor(temp2, temp3, ColorConversionCodes.BGR2GRAY);
                 CircleSegment[] circles = Cv2.HoughCircles(temp3, HoughModes.Gradient, 1, 80, 70, param2, minRadius, maxRadius);
@@ -815,7 +819,7 @@ namespace PaintDotNet.Adjust
                         var rect = new Rect(i * centerX, j * centerY, centerX, centerY);
                         var temp4_2 = new Mat(temp1, rect);
                         Cv2.CvtColor(temp4_2, temp4_2, ColorConversionCodes.BGR2GRAY);
-                        Cv2.FindContours(temp4_2, out contours, out HierarchyIndex[] h, RetrievalModes.List, ContourApproximationModes.ApproxSimple);
+                        Cv2.FindContours(temp4_2, out contours, out HierarchyIndex[] h, RetrievalModes.List, ContourApproximationModes.ApproxSimple, new Point(i * centerX, j * centerY));
                         for (int n = 0; n < contours.Length; n++)
                         {
                             var onerect = Cv2.MinAreaRect(contours[n]);
@@ -1205,7 +1209,6 @@ namespace PaintDotNet.Adjust
                 if (selPointFs != -1 && retMat != null)
                 {
                     var clonemat = retMat.Clone(); keyValueSel.Add(selPointFs, 1);
-                    var sds = poListHis[selPointFs];
                     src = SelectBallInt(clonemat, selPointFs);
                 }
                 else
@@ -1344,7 +1347,7 @@ namespace PaintDotNet.Adjust
                                 // poAreaList must already hold at least circleCount entries before
                                 // Binarization runs, or this index throws. The callers fill it
                                 // with zeros first.
-                                poAreaList[i]++;
+                                lock (locker) poAreaList[i]++;
                                 break;
                             }
                         }
@@ -2302,7 +2305,7 @@ namespace PaintDotNet.Adjust
             {
                 if (keyValuePairs.ContainsKey(temp_value))
                 {
-                    temp_ap.Set<int>(row, col, 0);
+                    temp_ap.Set<byte>(row, col, 0);
                 }
             }
         }
@@ -2318,6 +2321,7 @@ namespace PaintDotNet.Adjust
             colorTwoEnd = 0;
             colorThreeStart = 0;
             colorThreeEnd = 0;
+            circleCount = 0;
             var deleteBoundaryObject = false;
             var holeFilling = false;
             var debrisRemoval = false;
@@ -2622,7 +2626,7 @@ namespace PaintDotNet.Adjust
                     // because it is the mask that later labelling reads.
                     rgb_ap.Set<Vec3b>(row, col, new Vec3b(0, 0, 0));
                     //アルファもゼロにしないとだめ
-                    temp_ap.Set<int>(row, col, 0);
+                    temp_ap.Set<byte>(row, col, 0);
                     // Removed pixels are taken back out of the ring counts with the same (r, R]
                     // rule used when they were counted.
                     if (circleCount > 1)
@@ -2635,7 +2639,7 @@ namespace PaintDotNet.Adjust
                             int R = Convert.ToInt32(CircleR * (i + 1));
                             if (r < disMax && disMax <= R)
                             {
-                                poAreaList[i]--;
+                                lock (locker) poAreaList[i]--;
                                 break;
                             }
                         }
@@ -2694,7 +2698,7 @@ namespace PaintDotNet.Adjust
                     continue;
                 }
                 Mat photo = new Mat(temp.Height, temp.Width, MatType.CV_8UC1, new Scalar(0));
-                Cv2.Circle(photo, (int)circles[k].Center.X, (int)circles[k].Center.Y, (int)circles[k].Radius, Scalar.White, 1, LineTypes.AntiAlias);
+                Cv2.Circle(photo, (int)circles[k].Center.X, (int)circles[k].Center.Y, (int)circles[k].Radius, Scalar.White, -1, LineTypes.AntiAlias);
                 Cv2.FindContours(photo, out Point[][] contours, out HierarchyIndex[] hierarchyIndexes, RetrievalModes.List, ContourApproximationModes.ApproxSimple);
                 Cv2.DrawContours(photo, contours, -1, Scalar.White, -1, LineTypes.Link8, hierarchyIndexes, 4, new Point(0, 0));
                 var srcll = new List<Point>();
@@ -2726,7 +2730,7 @@ namespace PaintDotNet.Adjust
                 //円の中心
                 var circleCenter = new Point2f(abb2.Cols / 2, abb2.Rows / 2);
                 var circlebig = new Mat(abb2.Height, abb2.Width, MatType.CV_8UC1, new Scalar(0));
-                Cv2.Circle(circlebig, (int)circleCenter.X, (int)circleCenter.Y, (int)circles[k].Radius - 15, Scalar.White, 1, LineTypes.AntiAlias);
+                Cv2.Circle(circlebig, (int)circleCenter.X, (int)circleCenter.Y, (int)circles[k].Radius - 15, Scalar.White, -1, LineTypes.AntiAlias);
                 Cv2.FindContours(circlebig, out Point[][] contours3, out HierarchyIndex[] hierarchyIndexes3, RetrievalModes.List, ContourApproximationModes.ApproxSimple);
                 var srcll1 = new List<Point>();
                 for (int i = 0; i < contours3.Length; i++)
@@ -2738,9 +2742,9 @@ namespace PaintDotNet.Adjust
                 }
                 //点切り取り
                 var srcrect = new Rect(0, 0, abb.Width, abb.Height);
-                for (var w = srcrect.X; w <= srcrect.Right; w++)
+                for (var w = srcrect.X; w < srcrect.Right; w++)
                 {
-                    for (var h = srcrect.Y; h <= srcrect.Bottom; h++)
+                    for (var h = srcrect.Y; h < srcrect.Bottom; h++)
                     {
                         //小的获胜，就是说内接圆比外部阈值小的时候，判定为边缘
                         var ii = Cv2.PointPolygonTest(srcll1, new Point2f(w, h), false);
@@ -2750,7 +2754,7 @@ namespace PaintDotNet.Adjust
                         }
                         else
                         {
-                            abb2.Set<int>(w, h, 0);
+                            abb2.Set<byte>(h, w, 0);
                         }
                     }
                 }
@@ -2996,7 +3000,7 @@ namespace PaintDotNet.Adjust
                         }
                         else
                         {
-                            abb2.Set<int>(j1, j, 0);
+                            abb2.Set<byte>(j1, j, 0);
                         }
                     }
                 }
