@@ -203,7 +203,7 @@ namespace PaintDotNet.Adjust
                         }
                         // matSrc is copied first and matTo second, so matTo's non-black pixels win
                         // in the overlap.
-                        img2revised_mat = new Mat(new OpenCvSharp.Size(new_width, new_height), matSrc.Type());
+                        img2revised_mat = new Mat(new OpenCvSharp.Size(new_width, new_height), matSrc.Type(), Scalar.All(0));
                         Rect img2rect = new Rect(0, 0, matSrc.Width, matSrc.Height);
                         Mat img2revised_mcl = matSrc.Clone(img2rect);
                         Mat img2revised_gray = img2revised_mcl.CvtColor(ColorConversionCodes.RGBA2GRAY);
@@ -587,7 +587,7 @@ namespace PaintDotNet.Adjust
                             matTo_offset_y = (int)(LastY);
                             new_height = (int)Math.Max(matBig.Height, matNew.Height + LastY);
                         }
-                        img2revised_mat = new Mat(new OpenCvSharp.Size(new_width, new_height), matNew.Type());
+                        img2revised_mat = new Mat(new OpenCvSharp.Size(new_width, new_height), matNew.Type(), Scalar.All(0));
                         Mat img2revised_mcl = matNew.Clone();
                         Mat img2revised_gray = img2revised_mcl.CvtColor(ColorConversionCodes.RGBA2GRAY);
                         Mat img2revised_dst = new Mat(img2revised_mat, new Rect(matTo_offset_x, matTo_offset_y, matNew.Width, matNew.Height));
@@ -855,7 +855,7 @@ namespace PaintDotNet.Adjust
                         // The new frame is drawn first and the old canvas second. Where they
                         // overlap, old canvas pixels win wherever their gray value is non-zero,
                         // and fully black pixels in either picture are never copied.
-                        img2revised_mat = new Mat(new OpenCvSharp.Size(new_width, new_height), matNew.Type());
+                        img2revised_mat = new Mat(new OpenCvSharp.Size(new_width, new_height), matNew.Type(), Scalar.All(0));
                         Mat img2revised_mcl = matNew.Clone();
                         // The gray image is used as a copy mask, so only pixels with a non-zero
                         // gray value are copied. The RGBA2GRAY conversion expects 4-channel input.

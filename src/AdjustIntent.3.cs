@@ -212,7 +212,7 @@ namespace PaintDotNet.Adjust
                         }
                         // The canvas takes the source's Mat type. The RGBA2GRAY conversions below
                         // assume both inputs have four channels.
-                        result = new Mat(new OpenCvSharp.Size(videoWidth, videoHeight), matSrc.Type());
+                        result = new Mat(new OpenCvSharp.Size(videoWidth, videoHeight), matSrc.Type(), Scalar.All(0));
                         var ModelRect = new Rect(0, 0, matSrc.Width, matSrc.Height);
                         var ModelPhoto = matSrc.Clone(ModelRect);
                         // The grayscale copy is used as the copy mask, so pixels that are pure

@@ -1038,7 +1038,6 @@ namespace PaintDotNet.Adjust
                 if (selPointFs != -1 && retMat != null)
                 {
                     var clonemat = retMat.Clone(); keyValueSel.Add(selPointFs, 1);
-                    var sds = poListHis[selPointFs];
                     src = SelectBallInt(clonemat, selPointFs);
                 }
                 else
@@ -2673,6 +2672,8 @@ namespace PaintDotNet.Adjust
         public static unsafe Mat DrwCrackBall(Mat src)
         {
             temp = src.Clone();
+            particlePixles.Clear();
+            var index = 1;
             Mat aa = new Mat();
             Mat gray1 = new Mat();
             Cv2.MedianBlur(temp, gray1, 3);
@@ -2830,6 +2831,7 @@ namespace PaintDotNet.Adjust
                 //特徴表示
                 var tmpArray = new List<int>() { (int)circles[k].Center.X, (int)circles[k].Center.Y,
                                                  (int)circles[k].Radius, (int)longSideTotal, (int)xx, area3 > 0?1:0 };
+                particlePixles.Add(index++, contours[0].ToList());
                 poList.Add(tmpArray);
             }
             return temp.Clone();

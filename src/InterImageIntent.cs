@@ -130,7 +130,7 @@ namespace PaintDotNet.Adjust
                 background.CopyTo(roi1, mask2);
 
                 // Outside the overlap mask is zero, so the maximum there is just the src pixel.
-                Cv2.Max(background_d, mask, dst);
+                Cv2.Max(src, mask, dst);
             }
             catch (Exception e)
             {

@@ -474,7 +474,7 @@ namespace PaintDotNet.Adjust
             Cv2.FindContours(phaseTemp1.CvtColor(ColorConversionCodes.BGR2GRAY), out contours, out hierachy, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
             DeleteContoursWithView(deleteBoundaryObject, debrisRemoval, contours, hierachy, debrisAreaStart, debrisAreaEnd, deleteIndexs, phaseTemp1);
 
-            phaseTemp1 = FillOrDrawContoursWithView(holeFilling, phaseTemp1, contours, contours2, deleteIndexs, binaryType, vec4B, hierachy, hierachy2, targetSelection);
+            phaseTemp1 = FillOrDrawContoursWithView(holeFilling, null, contours, contours2, deleteIndexs, binaryType, vec4B, hierachy, hierachy2, targetSelection);
 
             return phaseTemp1;
         }
@@ -626,8 +626,8 @@ namespace PaintDotNet.Adjust
 
         private static Mat FillOrDrawContoursWithView(bool holeFilling, Mat src, Point[][] contours, Point[][] originContours, List<int> deleteIndexs, Base.Enum.StyleParameters binaryStyle, Vec4b phaseColor, HierarchyIndex[] hierachy, HierarchyIndex[] originHierachy, Base.Enum.FieldOfViewParameters targetSelection)
         {
-            // Unlike FillOrDrawContours, this method draws onto the existing mask rather than onto
-            // a cleared copy.
+            // Called with null, as FillOrDrawContours is, so only the selected contours are drawn
+            // onto a cleared mask.
             if (src == null) src = new Mat(phaseTemp1.Size(), phaseTemp1.Type(), new Scalar(0, 0, 0, 0));
             List<Point[]> drawContours = contours.ToList();
             drawContours = CalcContoursByTargetSelection(holeFilling, deleteIndexs, drawContours, hierachy, originContours, originHierachy, targetSelection);

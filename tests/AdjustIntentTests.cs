@@ -198,6 +198,8 @@ namespace PaintDotNet.Adjust.Tests
             Assert.True(Same(Part(canvas, 0, 0, 300, 200), first));
             int beyond = width - 300;
             Assert.True(Same(Part(canvas, 300, canvas.Height - 200, beyond, 200), Part(frame, 300 - beyond, 0, beyond, 200)));
+            Assert.Equal(new Vec4b(0, 0, 0, 0), canvas.At<Vec4b>(canvas.Height - 1, 0));
+            Assert.Equal(new Vec4b(0, 0, 0, 0), canvas.At<Vec4b>(0, width - 1));
 
             canvas = AdjustIntent.MatchPicRealtime(Part(texture, 160, 160, 300, 200), canvas, out bool errorFlag, out Rect rect);
             Assert.False(errorFlag);

@@ -253,6 +253,15 @@ namespace PaintDotNet.Adjust.Tests
             Assert.Equal(new List<int> { 215, 74, 60, 0, 0, 0 }, rows[1]);
             Assert.Equal(new Vec4b(0, 255, 0, 255), marked.At<Vec4b>(74, 75));
             Assert.Equal(new Vec4b(0, 0, 255, 255), marked.At<Vec4b>(74, 215));
+
+            // Row 1's ball is key 1 of the selection; the call after it analyses afresh.
+            var ball = data[0];
+            var other = data[1];
+            Mat sel = Battery.ImageBinaryExtraction(src, L("imageType", 14, "SelPointFs", 1), out _);
+            Assert.Equal(new Vec4b(255, 160, 122, 255), sel.At<Vec4b>(ball[1], ball[0] - ball[2]));
+            Assert.Equal(marked.At<Vec4b>(other[1], other[0] - other[2]), sel.At<Vec4b>(other[1], other[0] - other[2]));
+            Battery.ImageBinaryExtraction(src, L("imageType", 14), out data);
+            Assert.Equal(2, data.Count);
         }
 
         [Fact]

@@ -65,6 +65,9 @@ namespace PaintDotNet.Adjust.Tests
             Mat min = InterImageIntent.ImageMin(Bgra(2, 3, 100), Second(Bgra(2, 2, 50)));
             Assert.Equal(new Vec4b(50, 50, 50, 255), min.At<Vec4b>(1, 1));
             Assert.Equal(new Vec4b(0, 0, 0, 0), min.At<Vec4b>(1, 2));
+            Mat max = InterImageIntent.ImageMax(Bgra(2, 3, 100), Second(Bgra(2, 2, 150)));
+            Assert.Equal(new Vec4b(150, 150, 150, 255), max.At<Vec4b>(1, 1));
+            Assert.Equal(new Vec4b(100, 100, 100, 255), max.At<Vec4b>(1, 2));
             Mat add = InterImageIntent.ShadingAdd(Bgra(2, 3, 100), Second(Bgra(2, 2, 50)));
             Assert.Equal(new Vec4b(150, 150, 150, 255), add.At<Vec4b>(1, 1));
             Assert.Equal(new Vec4b(100, 100, 100, 255), add.At<Vec4b>(1, 2));

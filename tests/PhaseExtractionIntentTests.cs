@@ -115,8 +115,11 @@ namespace PaintDotNet.Adjust.Tests
             Mat view = InView();
             Mat inside = PhaseExtractionIntent.ImagePhaseExtractionWithView(view, view, null, Phase(), new System.Drawing.Point(), Tree(true, false, E.FieldOfViewParameters.insideFieldOfView));
             Assert.Equal(Green, inside.At<Vec4b>(4, 4));
-            Assert.Equal(Green, inside.At<Vec4b>(15, 12));
+            Assert.Equal(None, inside.At<Vec4b>(15, 12));
             Assert.Equal(None, inside.At<Vec4b>(15, 17));
+            Mat outline = PhaseExtractionIntent.ImagePhaseExtractionWithView(view, view, null, Phase(), new System.Drawing.Point(), Tree(true, false, style: E.StyleParameters.drawLine));
+            Assert.Equal(Green, outline.At<Vec4b>(2, 2));
+            Assert.Equal(None, outline.At<Vec4b>(4, 4));
 
             // deleteOut draws a cut object whole; the three-channel form reads colours from hls.
             Mat whole = PhaseExtractionIntent.ImagePhaseExtractionWithView(view.CvtColor(ColorConversionCodes.BGRA2BGR), view, null, Phase(), new System.Drawing.Point(), Tree(true, false, E.FieldOfViewParameters.deleteOut, rgb: false));
