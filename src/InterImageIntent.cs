@@ -123,12 +123,6 @@ namespace PaintDotNet.Adjust
                 Mat roi = new Mat(mask, rect2);
                 imageTmp.CopyTo(roi, mask_inv);
 
-                Mat background = src.Clone(rect2);
-                Mat mask2 = background.CvtColor(ColorConversionCodes.RGBA2GRAY);
-                Mat background_d = new Mat(Height, Width, src.Type(), Scalar.All(0));
-                Mat roi1 = new Mat(background_d, rect2);
-                background.CopyTo(roi1, mask2);
-
                 // Outside the overlap mask is zero, so the maximum there is just the src pixel.
                 Cv2.Max(src, mask, dst);
             }
