@@ -475,6 +475,11 @@ namespace PaintDotNet.Adjust
                 }
             }
 
+            // Target selection 1 and 3 tell a blob from the zero background by its colour, so a
+            // black mask colour is raised to the nearest colour that is not black.
+            if (targetSelection != 2 && c.R == 0 && c.G == 0 && c.B == 0)
+                c = Color.FromArgb(c.A, 0, 0, 1);
+
             vec4B.Item0 = c.B;
             vec4B.Item1 = c.G;
             vec4B.Item2 = c.R;

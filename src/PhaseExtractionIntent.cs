@@ -266,13 +266,14 @@ namespace PaintDotNet.Adjust
                 source.CopyTo(copyMat);
                 // FloodFill accepts only 1- or 3-channel images, so the alpha channel is dropped
                 // from a copy, leaving source itself untouched.
-                copyMat = copyMat.CvtColor(ColorConversionCodes.RGBA2RGB);
+                using (Mat copy = copyMat) copyMat = copy.CvtColor(ColorConversionCodes.RGBA2RGB);
                 Rect rect = new Rect();
                 // FixedRange compares each pixel with the seed pixel rather than with its
                 // neighbour, allowing ±deviation on every channel. MaskOnly leaves the image
                 // unchanged and, in OpenCvSharp 4.13, writes 255 into the mask, which is why the
                 // callback looks for 255.
                 Cv2.FloodFill(copyMat, phaseTemp, new Point(point.X, point.Y), new Scalar(255), out rect, new Scalar(deviation, deviation, deviation), new Scalar(deviation, deviation, deviation), FloodFillFlags.Link8 | FloodFillFlags.FixedRange | FloodFillFlags.MaskOnly);
+                copyMat.Dispose();
                 if (binaryType == Base.Enum.StyleParameters.drawLine)
                 {
                     // In outline mode the region is first painted into the mask. Then every
@@ -497,8 +498,9 @@ namespace PaintDotNet.Adjust
                 phaseTemp = new Mat(source.Rows + 2, source.Cols + 2, MatType.CV_8UC1, Scalar.All(0));
                 Mat copyMat = new Mat();
                 source.CopyTo(copyMat);
-                copyMat = copyMat.CvtColor(ColorConversionCodes.RGBA2RGB);
+                using (Mat copy = copyMat) copyMat = copy.CvtColor(ColorConversionCodes.RGBA2RGB);
                 Cv2.FloodFill(copyMat, phaseTemp, new Point(point.X, point.Y), new Scalar(255), out Rect rect, new Scalar(deviation, deviation, deviation), new Scalar(deviation, deviation, deviation), FloodFillFlags.Link8 | FloodFillFlags.FixedRange | FloodFillFlags.MaskOnly);
+                copyMat.Dispose();
                 phaseTemp.ForEachAsByte(new MatForeachFunctionByte(ForeachFunctionByteForChoiseWithView));
             }
             catch (Exception)
@@ -631,9 +633,6 @@ namespace PaintDotNet.Adjust
             if (src == null) src = new Mat(phaseTemp1.Size(), phaseTemp1.Type(), new Scalar(0, 0, 0, 0));
             List<Point[]> drawContours = contours.ToList();
             drawContours = CalcContoursByTargetSelection(holeFilling, deleteIndexs, drawContours, hierachy, originContours, originHierachy, targetSelection);
-            // If the field-of-view selection yields nothing, every contour is drawn, including
-            // those marked for deletion.
-            if (drawContours.Count == 0) drawContours = contours.ToList();
             if (binaryStyle == Base.Enum.StyleParameters.fill)
             {
                 Cv2.FillPoly(src, drawContours, new Scalar(phaseColor.Item0, phaseColor.Item1, phaseColor.Item2, 255));

@@ -32,13 +32,14 @@ namespace PaintDotNet.Adjust
                 source.CopyTo(sourceTemp);
                 // FloodFill compares colours on this 3-channel copy, so alpha does not affect
                 // which pixels join the region.
-                sourceTemp = sourceTemp.CvtColor(ColorConversionCodes.BGRA2BGR);
+                using (Mat copy = sourceTemp) sourceTemp = copy.CvtColor(ColorConversionCodes.BGRA2BGR);
                 phase.CopyTo(phaseTemp1);
                 Rect marginRect;
                 // With MaskOnly the image is left untouched and only the mask is marked. Filled
                 // mask cells get the value 255 in OpenCvSharp 4.13, which is what
                 // the iteration callback tests for. Link8 lets the region spread diagonally.
                 int i = Cv2.FloodFill(sourceTemp,phaseTemp,new OpenCvSharp.Point(point.X,point.Y), new Scalar(255), out marginRect, flags: FloodFillFlags.Link8 | FloodFillFlags.MaskOnly);
+                sourceTemp.Dispose();
                 // The callback writes into phaseTemp1, a copy of phase. The result is copied back
                 // only after the whole mask has been scanned.
                 phaseTemp.ForEachAsByte(ForeachFunctionByteForChoise);
@@ -96,6 +97,7 @@ namespace PaintDotNet.Adjust
             newVec4B = new Vec4b(colorO.B, colorO.G, colorO.R, 255);
             phase.ForEachAsVec4b(ForeachFunctionByteForConfirm);
             phaseTemp.CopyTo(phase);
+            phaseTemp.Dispose();
             return phase;
         }
         #endregion
@@ -180,7 +182,7 @@ namespace PaintDotNet.Adjust
                 // This is a view into phase covering the rectangle. The labelling below runs only
                 // on this region, in region coordinates.
                 imageLaplacian = new Mat(phase, new Rect((int)X, (int)Y, (int)Math.Abs(rectangle.Width), (int)Math.Abs(rectangle.Height)));
-                imageLaplacian = imageLaplacian.CvtColor(ColorConversionCodes.BGRA2GRAY);
+                using (Mat roi = imageLaplacian) imageLaplacian = roi.CvtColor(ColorConversionCodes.BGRA2GRAY);
                 labelsLaplacian = new Mat();
                 stats = new Mat();
                 centroids = new Mat();
@@ -219,14 +221,13 @@ namespace PaintDotNet.Adjust
                 Cv2.Merge(maskRGB, phase);
             }catch(Exception e)
             {
+            }
+            finally
+            {
                 if (imageLaplacian != null && !imageLaplacian.IsDisposed) imageLaplacian.Dispose();
                 if (labelsLaplacian != null && !labelsLaplacian.IsDisposed) labelsLaplacian.Dispose();
                 if (stats != null && !stats.IsDisposed) stats.Dispose();
                 if (centroids != null && !centroids.IsDisposed) centroids.Dispose();
-            }
-            finally
-            {
-               
             }
             return phase;
         }
@@ -255,7 +256,7 @@ namespace PaintDotNet.Adjust
                 imageLaplacian = new Mat();
                 labelsLaplacian = new Mat();
                 centroids = new Mat();
-                phaseTemp = phaseTemp.CvtColor(ColorConversionCodes.BGRA2GRAY);
+                using (Mat colour = phaseTemp) phaseTemp = colour.CvtColor(ColorConversionCodes.BGRA2GRAY);
                 phase = phase.CvtColor(ColorConversionCodes.BGRA2BGR);
                 // The labels go into imageLaplacian and the statistics into labelsLaplacian. Only
                 // the centroids are read afterwards.
@@ -283,14 +284,13 @@ namespace PaintDotNet.Adjust
             }
             catch (Exception e)
             {
+            }
+            finally
+            {
                 if (phaseTemp != null && !phaseTemp.IsDisposed) phaseTemp.Dispose();
                 if (imageLaplacian != null && !imageLaplacian.IsDisposed) imageLaplacian.Dispose();
                 if (labelsLaplacian != null && !labelsLaplacian.IsDisposed) labelsLaplacian.Dispose();
                 if (centroids != null && !centroids.IsDisposed) centroids.Dispose();
-            }
-            finally
-            {
-
             }
             return phase;
         }
@@ -335,7 +335,7 @@ namespace PaintDotNet.Adjust
                 imageLaplacian = new Mat();
                 labelsLaplacian = new Mat();
                 centroids = new Mat();
-                phaseTemp = phaseTemp.CvtColor(ColorConversionCodes.BGRA2GRAY);
+                using (Mat colour = phaseTemp) phaseTemp = colour.CvtColor(ColorConversionCodes.BGRA2GRAY);
                 phase = phase.CvtColor(ColorConversionCodes.BGRA2BGR);
                 int numLabels = Cv2.ConnectedComponentsWithStats(phaseTemp, imageLaplacian, labelsLaplacian, centroids);
                 
@@ -361,14 +361,13 @@ namespace PaintDotNet.Adjust
             }
             catch (Exception e)
             {
+            }
+            finally
+            {
                 if (phaseTemp != null && !phaseTemp.IsDisposed) phaseTemp.Dispose();
                 if (imageLaplacian != null && !imageLaplacian.IsDisposed) imageLaplacian.Dispose();
                 if (labelsLaplacian != null && !labelsLaplacian.IsDisposed) labelsLaplacian.Dispose();
                 if (centroids != null && !centroids.IsDisposed) centroids.Dispose();
-            }
-            finally
-            {
-
             }
             return phase;
         }
@@ -456,7 +455,9 @@ namespace PaintDotNet.Adjust
             try
             {
                 vec4B = new Vec4b(0, 0, 0, 0);
-                rectangle = rect;
+                // A rectangle dragged up or left has a negative width or height; as in
+                // SingleChoiseRectangle, the corner moves to the end point and Abs gives the size.
+                rectangle = new RectangleF(Math.Min(rect.X, rect.X + rect.Width), Math.Min(rect.Y, rect.Y + rect.Height), Math.Abs(rect.Width), Math.Abs(rect.Height));
                 phaseTemp = new Mat();
                 phase.CopyTo(phaseTemp);
                 phase.ForEachAsVec4b(ForeachFunctionByteForRectangleDelete);
@@ -635,6 +636,8 @@ namespace PaintDotNet.Adjust
         public static Mat RectangleAdd(Mat phase,int color , RectangleF rectangle)
         {
             System.Drawing.Color colorN = System.Drawing.Color.FromArgb(color);
+            // A rectangle dragged up or left is normalised as in RectangleDelete.
+            rectangle = new RectangleF(Math.Min(rectangle.X, rectangle.X + rectangle.Width), Math.Min(rectangle.Y, rectangle.Y + rectangle.Height), Math.Abs(rectangle.Width), Math.Abs(rectangle.Height));
             // A thickness of -1 fills the rectangle. The coordinates are truncated to int.
             Cv2.Rectangle(phase, new Rect((int)rectangle.X,(int)rectangle.Y,(int )rectangle.Width,(int)rectangle.Height), new Scalar(colorN.B, colorN.G, colorN.R, 255), -1);
             return phase;

@@ -116,6 +116,13 @@ namespace PaintDotNet.Adjust.Tests
             Assert.Equal(green, touching.At<Vec4b>(15, 17));
             Assert.Equal(0, touching.At<Vec4b>(25, 25).Item3);
 
+            // A black mask colour must not run the colour fill into the zero background.
+            List<Args> black = Range(new Args { Key = "targetSelection", Value = 1 });
+            black[2].Value = System.Drawing.Color.Black.ToArgb();
+            Assert.Equal(255, BinaryExtractionIntent.ImageBinaryExtraction(source, null, black).At<Vec4b>(3, 3).Item3);
+            black[3].Value = 3;
+            Assert.Equal(0, BinaryExtractionIntent.ImageBinaryExtraction(source, null, black).At<Vec4b>(25, 25).Item3);
+
             Mat cleaned = BinaryExtractionIntent.ImageBinaryExtraction(source, null, Range(new Args { Key = "targetSelection", Value = 2 },
                 new Args { Key = "holeFilling", Value = true }, new Args { Key = "debrisRemoval", Value = true }, new Args { Key = "scope4", Value = new List<double> { 1, 10 } }));
             Assert.Equal(green, cleaned.At<Vec4b>(5, 5));

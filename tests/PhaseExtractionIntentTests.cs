@@ -133,6 +133,11 @@ namespace PaintDotNet.Adjust.Tests
             Assert.Equal(Green, single.At<Vec4b>(25, 2));
             Assert.Equal(None, single.At<Vec4b>(15, 17));
             Assert.Equal(None, single.At<Vec4b>(4, 4));
+
+            // With square A gone no object lies wholly inside the view, so nothing is drawn.
+            Cv2.Rectangle(view, new Rect(2, 2, 6, 6), new Scalar(0, 0, 0, 255), -1);
+            Mat empty = PhaseExtractionIntent.ImagePhaseExtractionWithView(view, view, null, Phase(), new System.Drawing.Point(), Tree(true, false, E.FieldOfViewParameters.insideFieldOfView));
+            Assert.Equal(None, empty.At<Vec4b>(15, 12));
         }
 
         [Fact]

@@ -95,6 +95,9 @@ namespace PaintDotNet.Adjust.Tests
             PreActionIntent.RectangleDelete(phase, new RectangleF(24, 24, 6, 6));
             PreActionIntent.OvalDelete(phase, new RectangleF(30, 30, 6, 6));
             PreActionIntent.PolygonDelete(phase, new List<PointF> { new PointF(4, 4), new PointF(16, 4), new PointF(4, 16) });
+            // A rectangle dragged upwards.
+            PreActionIntent.RectangleDelete(phase, new RectangleF(25, 35, 3, -4));
+            Assert.Equal(None, phase.At<Vec4b>(33, 26));
             Assert.Equal(None, phase.At<Vec4b>(27, 27));
             Assert.Equal(None, phase.At<Vec4b>(33, 33));
             Assert.Equal(Green, phase.At<Vec4b>(30, 30));
@@ -118,6 +121,8 @@ namespace PaintDotNet.Adjust.Tests
             PreActionIntent.EllipseConnection(drawn, Colour, new RectangleF(5, 5, 10, 10), 1);
             PreActionIntent.EllipseAdd(drawn, Colour, new RectangleF(20, 5, 10, 10));
             PreActionIntent.RectangleAdd(drawn, Colour, new RectangleF(5, 25, 4, 4));
+            PreActionIntent.RectangleAdd(drawn, Colour, new RectangleF(15, 25, -4, 4));
+            Assert.Equal(Blue, drawn.At<Vec4b>(27, 13));
             Assert.Equal(Blue, drawn.At<Vec4b>(2, 20));
             Assert.Equal(Blue, drawn.At<Vec4b>(5, 10));
             Assert.Equal(None, drawn.At<Vec4b>(10, 10));
