@@ -1018,8 +1018,8 @@ namespace PaintDotNet.Adjust
                 if (selPointFs != -1 && retMat != null)
                 {
                     var clonemat = retMat.Clone(); keyValueSel.Add(selPointFs, 1);
-                    var sds = poListHis[selPointFs];
-                    src = SelectBallInt(clonemat, selPointFs);
+                    // This run lists no balls, so there is no outline to mark: the kept mask is returned.
+                    src = clonemat;
                 }
                 else
                 {
@@ -1028,6 +1028,7 @@ namespace PaintDotNet.Adjust
                     Cv2.GaussianBlur(src, src, new Size(17, 17), 0, 0, BorderTypes.Default);
                     Cv2.MedianBlur(src, src, 15);
                     src = BinarizationBall(src);
+                    retMat = src.Clone();
                     var element = (InputArray)Cv2.GetStructuringElement(MorphShapes.Rect, new Size(3, 3), new Point(-1, -1));
                 }
                 keyValueSel.Clear();
@@ -2692,9 +2693,8 @@ namespace PaintDotNet.Adjust
                 var iy1 = (int)circles[k].Center.X + (int)circles[k].Radius;
                 var i2 = (int)circles[k].Center.Y - (int)circles[k].Radius;
                 var i3 = (int)circles[k].Center.Y + (int)circles[k].Radius;
-                // Circles within 10 px of an edge, or reaching into the bottom 140-row band, are
-                // skipped.
-                if (i1 < 10 || iy1 - 10 > temp.Width || i2 < 10 || i3 - 10 > temp.Height - 140)
+                // Circles within 10 px of an edge or of the bottom 140-row band are skipped.
+                if (i1 < 10 || iy1 + 10 > temp.Width || i2 < 10 || i3 + 10 > temp.Height - 140)
                 {
                     continue;
                 }
@@ -2719,8 +2719,8 @@ namespace PaintDotNet.Adjust
                 }
                 for (int jj = 0; jj < srcll.Count; jj++)
                 {
-                    var value = temp.Get<int>(srcll[jj].Y, srcll[jj].X);
-                    photo.Set<int>(srcll[jj].Y, srcll[jj].X, value);
+                    var value = temp.Get<byte>(srcll[jj].Y, srcll[jj].X);
+                    photo.Set<byte>(srcll[jj].Y, srcll[jj].X, value);
                 }
                 //切り取りサイズ
                 var rect = Cv2.BoundingRect(contours[0]);
@@ -2965,8 +2965,8 @@ namespace PaintDotNet.Adjust
                 }
                 for (int jj = 0; jj < srcll.Count; jj++)
                 {
-                    var value = source.Get<int>(srcll[jj].Y, srcll[jj].X);
-                    photo.Set<int>(srcll[jj].Y, srcll[jj].X, value);
+                    var value = source.Get<byte>(srcll[jj].Y, srcll[jj].X);
+                    photo.Set<byte>(srcll[jj].Y, srcll[jj].X, value);
                 }
                 //最大内接円
                 var equivRadius = Math.Sqrt(area23 / Math.PI) * 0.5;

@@ -233,12 +233,16 @@ namespace PaintDotNet.Adjust.Tests
             Assert.Empty(data);
             Assert.Equal(Green, mask.At<Vec4b>(30, 30));
             Assert.Equal(0, mask.At<Vec4b>(2, 2).Item3);
+
+            // The run lists no balls, so a selection gives the mask back unmarked.
+            Mat sel = Battery.ImageBinaryExtraction(Img(60, 60), L("imageType", 4, "SelPointFs", 0), out _);
+            Assert.Equal(0, Cv2.Norm(mask, sel, NormTypes.L1));
         }
 
         [Fact]
         public void CrackedBallsAreFoundInsideHoughCircles()
         {
-            Mat src = Img(290, 280, 30);
+            Mat src = Img(290, 300, 30);
             Cv2.Circle(src, new Point(75, 75), 60, Grey, -1, LineTypes.AntiAlias);
             Cv2.Circle(src, new Point(215, 75), 60, Grey, -1, LineTypes.AntiAlias);
             Cv2.Line(src, new Point(60, 65), new Point(90, 85), new Scalar(20, 20, 20, 255), 3);
