@@ -231,14 +231,18 @@ namespace PaintDotNet.Adjust
                 // Max loop below.
                 for (int i = 0; i < v.Count(); i++)
                 {
-                    v[i] = Cv2.Abs(v[i]);
+                    Mat filtered = v[i];
+                    v[i] = Cv2.Abs(filtered);
+                    filtered.Dispose();
                 }
                 // dst now refers to v[0], and Max writes into it in place, so after the loop v[0]
                 // holds the per-pixel maximum of all eight masks.
+                dst.Dispose();
                 dst = v[0];
                 for (int k = 1; k < v.Count(); k++)
                 {
                     Cv2.Max(dst, v[k], dst);
+                    v[k].Dispose();
                 }
                 dst.CopyTo(src);
                 return src;

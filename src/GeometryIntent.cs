@@ -99,6 +99,8 @@ namespace PaintDotNet.Adjust
 
             Cv2.WarpAffine(src, _dst, affine_matrix, roi2.Size, flags, BorderTypes.Constant);
             _dst.CopyTo(dst);
+            _dst.Dispose();
+            affine_matrix.Dispose();
         }
 
         /// <summary>

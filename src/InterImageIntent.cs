@@ -407,7 +407,8 @@ namespace PaintDotNet.Adjust
                             break;
                         case "Factor":
                             // The entered factor is inverted, so a factor of 4 scales the quotient
-                            // by 0.25. A zero factor falls back to 1 to avoid dividing by zero.
+                            // by 0.25. A zero or unreadable factor falls back to 1 to avoid dividing
+                            // by zero.
                             if (double.TryParse(data.Value.ToString(), out factor))
                             {
                                 if (factor == 0)
@@ -418,6 +419,10 @@ namespace PaintDotNet.Adjust
                                 {
                                     factor = 1.0 / factor;
                                 }
+                            }
+                            else
+                            {
+                                factor = 1;
                             }
                             break;
                     }
@@ -506,6 +511,10 @@ namespace PaintDotNet.Adjust
                                     // darkens the product.
                                     factor = 1.0 / factor;
                                 }
+                            }
+                            else
+                            {
+                                factor = 1;
                             }
                             break;
                     }
@@ -709,6 +718,8 @@ namespace PaintDotNet.Adjust
             // The output takes the bounding-box size, so dst can differ in size from src.
             Cv2.WarpAffine(src, rotated, M, bbox.Size, flags);
             rotated.CopyTo(dst);
+            rotated.Dispose();
+            M.Dispose();
         }
     }
 }

@@ -242,6 +242,7 @@ namespace PaintDotNet.Adjust
             {
                 model.ConvertTo(model, MatType.CV_8UC1);
                 Cv2.Dilate(mat, mat, model, null, count);
+                if (model != null) model.Dispose();
             }
             return mat;
         }
@@ -2099,6 +2100,7 @@ namespace PaintDotNet.Adjust
                     pixels[index2++] = (byte)pixel;
                 }
             }
+            tempMat.Dispose();
 
 
             return count;
@@ -2213,6 +2215,7 @@ namespace PaintDotNet.Adjust
                 Mat stats = new Mat();
                 Mat centroids = new Mat();
                 int num = Cv2.ConnectedComponentsWithStats(tempMask, labels, stats, centroids, PixelConnectivity.Connectivity8);
+                mask11.Dispose();
                 // mask11 is computed before the restore below. count2 therefore measures the bare
                 // erosion, and 0 means this erosion wiped everything.
                 mask11 = tempMask.Erode(kernels);
@@ -2232,6 +2235,7 @@ namespace PaintDotNet.Adjust
                     Rect roi = new Rect(x, y, w, h); //外部矩形框
                     Mat tempmask2 = new Mat(mask11, roi);
                     int count3 = Cv2.CountNonZero(tempmask2);
+                    tempmask2.Dispose();
                     // A component that would vanish entirely is copied back into mask11 so it
                     // survives as a seed. The whole bounding box is copied, including pixels of
                     // other components inside it.
@@ -2242,8 +2246,13 @@ namespace PaintDotNet.Adjust
                         Rect roi3 = new Rect(x, y, w, h); //外部矩形框
                         Mat tempmask4 = new Mat(mask11, roi3);
                         tempmask3.CopyTo(tempmask4);
+                        tempmask3.Dispose();
+                        tempmask4.Dispose();
                     }
                 }
+                labels.Dispose();
+                stats.Dispose();
+                centroids.Dispose();
                 if (p == count && count > 0)
                 {
                     break;

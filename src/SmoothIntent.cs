@@ -38,7 +38,7 @@ namespace PaintDotNet.Adjust
 			}
             // The image is its own guide, so weights come from the pixels being filtered; input is
             // overwritten in place.
-            CvXImgProc.WeightedMedianFilter(mat, mat, mat, KernelSize, Sigma, default(WMFWeightType));
+            CvXImgProc.WeightedMedianFilter(mat, mat, mat, KernelSize, Sigma, WMFWeightType.EXP);
             if (tmp)
             {
                 Cv2.CvtColor(mat, mat, ColorConversionCodes.BGR2BGRA);
@@ -47,7 +47,7 @@ namespace PaintDotNet.Adjust
         }
 		public static Mat GaussianFiltering(Mat mat, List<Args> lists)
 		{
-			double SigmaX = 0;
+			double SigmaX = 2;
             double SigmaY = 0;
 			foreach (Args args in lists)
 			{

@@ -66,9 +66,9 @@ namespace PaintDotNet.Adjust
                 }
             }
 
-            // Zero when every value is equal, so the divide below yields NaN and the cast gives an
-            // unspecified byte.
+            // Zero when every value is equal; it then counts as 1, so every pixel maps to 255.
             float allV = maxV - minV;
+            if (allV == 0) allV = 1;
             System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             for (int i = 0; i < width; i++)
             {

@@ -53,6 +53,13 @@ namespace PaintDotNet.Adjust.Tests
             Mat whole = new Mat(1, 1, MatType.CV_8UC3, Scalar.All(200));
             InterImageIntent.ShadingDivide(whole, Second(new Mat(1, 1, MatType.CV_8UC3, Scalar.All(50)), "0"));
             Assert.Equal(new Vec3b(4, 4, 4), whole.At<Vec3b>(0, 0));
+            // Text that does not parse counts as 1 too.
+            Mat unread = new Mat(1, 1, MatType.CV_8UC3, Scalar.All(200));
+            InterImageIntent.ShadingDivide(unread, Second(new Mat(1, 1, MatType.CV_8UC3, Scalar.All(50)), ""));
+            Assert.Equal(new Vec3b(4, 4, 4), unread.At<Vec3b>(0, 0));
+            Mat product = new Mat(1, 1, MatType.CV_8UC3, Scalar.All(10));
+            InterImageIntent.ShadingMultiply(product, Second(new Mat(1, 1, MatType.CV_8UC3, Scalar.All(5)), ""));
+            Assert.Equal(new Vec3b(50, 50, 50), product.At<Vec3b>(0, 0));
 
             Mat alone = Bgra(2, 2, 100);
             InterImageIntent.ImageMin(alone, new List<Args>());

@@ -59,6 +59,9 @@ namespace PaintDotNet.Adjust.Tests
             Mat narrow = SmoothIntent.GaussianFiltering(Spot(5, MatType.CV_8UC3, 250), Keys("SigmaX", 1.0, "SigmaY", 0.3));
             Assert.Equal(10, narrow.At<Vec3b>(1, 2).Item0);
             Assert.Equal(69, narrow.At<Vec3b>(2, 1).Item0);
+            // SigmaX missing: its default gives OpenCV a kernel to derive.
+            Mat plain = SmoothIntent.GaussianFiltering(Spot(5, MatType.CV_8UC3, 250), Keys());
+            Assert.Equal(26, plain.At<Vec3b>(2, 2).Item0);
 
             Mat kernel = SmoothIntent.GaussianBlur(Spot(5, MatType.CV_8UC3, 250), Keys("KernelSize", 3));
             Assert.Equal(70, kernel.At<Vec3b>(2, 2).Item0);
