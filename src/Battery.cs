@@ -2381,6 +2381,10 @@ namespace PaintDotNet.Adjust
                         break;
                 }
             }
+            // Target selection 1 and 3 tell a blob from the zero background by its colour, so a
+            // black mask colour is raised to the nearest colour that is not black.
+            if (targetSelection != 2 && phaseColor.R == 0 && phaseColor.G == 0 && phaseColor.B == 0)
+                phaseColor = System.Drawing.Color.FromArgb(phaseColor.A, 0, 0, 1);
             vec4B.Item0 = phaseColor.B;
             vec4B.Item1 = phaseColor.G;
             vec4B.Item2 = phaseColor.R;

@@ -329,6 +329,8 @@ namespace PaintDotNet.Adjust.Tests
             Assert.Equal(0, keep.At<Vec4b>(30, 65).Item3);
             Assert.Equal(Green, grow.At<Vec4b>(30, 55));
             Assert.Equal(255, grow.At<Vec4b>(30, 65).Item3);
+            // A black mask colour must not run the colour fill into the zero background.
+            Assert.Equal(255, Battery.ImageBinaryExtraction(src, new Mat(), L("targetSelection", 1, "phaseColor", System.Drawing.Color.Black.ToArgb())).At<Vec4b>(30, 20).Item3);
 
             Mat clean = Battery.ImageBinaryExtraction(src, new Mat(), L("debrisRemoval", true, "scope4", new List<double> { 0, 3 }, "binaryStyle", 2));
             Assert.Equal(0, clean.At<Vec4b>(10, 40).Item3);
