@@ -25,9 +25,11 @@ namespace PaintDotNet.Adjust
                     orb.DetectAndCompute(matTo, null, out keyPoints2, descriptors2, useProvidedKeypoints: false);
                 }
 
-                using (BFMatcher bfm = new BFMatcher(NormTypes.L2, false))
+                using (BFMatcher bfm = new BFMatcher(NormTypes.Hamming, false))
                 {
-                    var knn_matches = bfm.KnnMatch(descriptors1, descriptors2, 2);
+                    // An image without key points has no descriptors, which KnnMatch rejects,
+                    // so it matches nothing.
+                    var knn_matches = descriptors2.Empty() ? new DMatch[0][] : bfm.KnnMatch(descriptors1, descriptors2, 2);
                     List<Point2f> srcKps = new List<Point2f>();
                     List<Point2f> dstKps = new List<Point2f>();
                     List<DMatch> good_matches = new List<DMatch>();
@@ -59,7 +61,7 @@ namespace PaintDotNet.Adjust
                     int target_delta_x = 0;
                     int target_delta_count_x = 0;
                     int be_compared_delta_count_x = 1;
-                    int target_delta_x_peak = deltas_x_arr[0];
+                    int target_delta_x_peak = deltas_x_arr.Length > 0 ? deltas_x_arr[0] : 0;
                     for (int i = 1; i < deltas_x_arr.Length; i++)
                     {
                         if (deltas_x_arr[i] == target_delta_x_peak)
@@ -87,7 +89,7 @@ namespace PaintDotNet.Adjust
                     int target_delta_y = 0;
                     int target_delta_count_y = 0;
                     int be_compared_delta_count_y = 1;
-                    int target_delta_y_peak = deltas_y_arr[0];
+                    int target_delta_y_peak = deltas_y_arr.Length > 0 ? deltas_y_arr[0] : 0;
                     for (int i = 1; i < deltas_y_arr.Length; i++)
                     {
                         if (deltas_y_arr[i] == target_delta_y_peak)
@@ -161,15 +163,18 @@ namespace PaintDotNet.Adjust
                     {
                         int matSrc_offset_x = 0, matSrc_offset_y = 0, matTo_offset_x = 0, matTo_offset_y = 0;
                         // The result h is never used afterwards. The output depends only on
-                        // avg_delta_x and avg_delta_y.
-                        Cv2.FindHomography(srcPoints, dstPoints, HomographyMethods.Ransac, 3, h);
+                        // avg_delta_x and avg_delta_y. A homography needs four points, so with
+                        // fewer inliers it is skipped.
+                        if (srcPoints.Count >= 4)
+                            Cv2.FindHomography(srcPoints, dstPoints, HomographyMethods.Ransac, 3, h);
                         int new_width = matSrc.Width, new_height = matSrc.Height;
-                        // A shift of zero or less widens the canvas to the left of matSrc.
-                        // Otherwise matTo is placed at the shift, and the canvas grows only if
-                        // matTo extends past matSrc's width.
+                        // A shift of zero or less widens the canvas to the left of matSrc, and
+                        // matTo at the origin may widen it further. Otherwise matTo is placed at
+                        // the shift, and the canvas grows only if matTo extends past matSrc's
+                        // width.
                         if (avg_delta_x <= 0)
                         {
-                            new_width = (int)(new_width - avg_delta_x);
+                            new_width = (int)Math.Max(new_width - avg_delta_x, matTo.Width);
                             matSrc_offset_x = (int)-avg_delta_x;
                         }
                         else
@@ -187,7 +192,7 @@ namespace PaintDotNet.Adjust
                         }
                         if (avg_delta_y <= 0)
                         {
-                            new_height = (int)(new_height - avg_delta_y);
+                            new_height = (int)Math.Max(new_height - avg_delta_y, matTo.Height);
                             matSrc_offset_y = (int)-avg_delta_y;
                         }
                         else
@@ -262,7 +267,7 @@ namespace PaintDotNet.Adjust
         /// <summary>
         /// Returns the average inlier shift from img1 to img0, measured as the img1 position minus
         /// the img0 position and truncated to int. It also sets LastMat to img0's Mat, which
-        /// changes state shared with the stitching methods.
+        /// changes state shared with the stitching methods. It throws when no match gives a shift.
         /// </summary>
         public static System.Drawing.Point MatchPic(Bitmap img0, Bitmap img1)
         {
@@ -278,7 +283,7 @@ namespace PaintDotNet.Adjust
                     LastMat = matTo;
                 }
 
-                using (BFMatcher bfm = new BFMatcher(NormTypes.L2, false))
+                using (BFMatcher bfm = new BFMatcher(NormTypes.Hamming, false))
                 {
                     var knn_matches = bfm.KnnMatch(descriptors1, descriptors2, 2);
                     List<Point2f> srcKps = new List<Point2f>();
@@ -397,8 +402,10 @@ namespace PaintDotNet.Adjust
                     }
                     
                     
-                    // With zero inliers this is 0f/0, which is NaN, and casting NaN to int does
-                    // not give a meaningful shift.
+                    // With zero inliers there is no shift, so this throws, as an empty match list
+                    // does above, and MatchPicOneByOne reports it through errorFlag.
+                    if (goodMatches == 0)
+                        throw new InvalidOperationException("No match agrees with the modal shift.");
                     return new System.Drawing.Point((int)(sum_delta_x / goodMatches), (int)(sum_delta_y / goodMatches));
                 }
             }
@@ -407,7 +414,8 @@ namespace PaintDotNet.Adjust
 
         /// <summary>
         /// Same stitching as MatchPicRealtime(Mat, Mat), but without recording LastRect and without
-        /// rollback on errors.
+        /// rollback on errors. A frame that matches nothing starts a new canvas here, where
+        /// MatchPicRealtime throws.
         /// </summary>
         public static Mat MatchPicOneByOne(Mat matNew, Mat matBig)
         {
@@ -427,9 +435,11 @@ namespace PaintDotNet.Adjust
                     LastMat = matNew;
                 }
                 
-                using (BFMatcher bfm = new BFMatcher(NormTypes.L2, false))
+                using (BFMatcher bfm = new BFMatcher(NormTypes.Hamming, false))
                 {
-                    var knn_matches = bfm.KnnMatch(descriptors1, descriptors2, 2);
+                    // An image without key points has no descriptors, which KnnMatch rejects,
+                    // so it matches nothing.
+                    var knn_matches = descriptors2.Empty() ? new DMatch[0][] : bfm.KnnMatch(descriptors1, descriptors2, 2);
                     List<Point2f> srcKps = new List<Point2f>();
                     List<Point2f> dstKps = new List<Point2f>();
                     List<DMatch> good_matches = new List<DMatch>();
@@ -462,7 +472,7 @@ namespace PaintDotNet.Adjust
                     int target_delta_x = 0;
                     int target_delta_count_x = 0;
                     int be_compared_delta_count_x = 1;
-                    int target_delta_x_peak = deltas_x_arr[0];
+                    int target_delta_x_peak = deltas_x_arr.Length > 0 ? deltas_x_arr[0] : 0;
                     for (int i = 1; i < deltas_x_arr.Length; i++)
                     {
                         if (deltas_x_arr[i] == target_delta_x_peak)
@@ -490,7 +500,7 @@ namespace PaintDotNet.Adjust
                     int target_delta_y = 0;
                     int target_delta_count_y = 0;
                     int be_compared_delta_count_y = 1;
-                    int target_delta_y_peak = deltas_y_arr[0];
+                    int target_delta_y_peak = deltas_y_arr.Length > 0 ? deltas_y_arr[0] : 0;
                     for (int i = 1; i < deltas_y_arr.Length; i++)
                     {
                         if (deltas_y_arr[i] == target_delta_y_peak)
@@ -545,10 +555,10 @@ namespace PaintDotNet.Adjust
 
                     }
 
-                    // This is divided by zero when no match survives the 5 px filter. See the note
+                    // When no match survives the 5 px filter, the total restarts at 0. See the note
                     // in MatchPicRealtime.
-                    LastX += sum_delta_x / goodMatches;
-                    LastY += sum_delta_y / goodMatches;
+                    LastX = goodMatches > 0 ? LastX + sum_delta_x / goodMatches : 0;
+                    LastY = goodMatches > 0 ? LastY + sum_delta_y / goodMatches : 0;
 
                     Mat h = new Mat();
                     var srcPoints = srcKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
@@ -624,7 +634,9 @@ namespace PaintDotNet.Adjust
                 // may already have replaced LastMat with matNew before it throws. LastX and LastY
                 // are not saved, so a throw after they are advanced keeps the new totals. If the
                 // failure comes before LastRect is set, rect holds the value from an earlier call.
-                mat = MatchPicRealtime(matSrc, matTo);
+                Mat stitched = MatchPicRealtime(matSrc, matTo);
+                mat.Dispose();
+                mat = stitched;
             }
             catch(Exception e)
             {
@@ -668,7 +680,7 @@ namespace PaintDotNet.Adjust
                     LastMat = matNew;
                 }
 
-                using (BFMatcher bfm = new BFMatcher(NormTypes.L2, false))
+                using (BFMatcher bfm = new BFMatcher(NormTypes.Hamming, false))
                 {
                     var knn_matches = bfm.KnnMatch(descriptors1, descriptors2, 2);
                     List<Point2f> srcKps = new List<Point2f>();
@@ -803,11 +815,11 @@ namespace PaintDotNet.Adjust
                     }
 
                     // LastX and LastY keep a running total of the average shift since the last
-                    // reset. With goodMatches at 0 this is 0f/0, which gives NaN. NaN fails both
-                    // the "<= 0" test and any later comparison, and it stays in the total until
-                    // InitMatchPicOneByOne is called.
-                    LastX += sum_delta_x / goodMatches;
-                    LastY += sum_delta_y / goodMatches;
+                    // reset. With goodMatches at 0 there is no shift, and the new frame is returned
+                    // below as a canvas of its own, so the total restarts at 0, where that frame
+                    // lies.
+                    LastX = goodMatches > 0 ? LastX + sum_delta_x / goodMatches : 0;
+                    LastY = goodMatches > 0 ? LastY + sum_delta_y / goodMatches : 0;
 
                     Mat h = new Mat();
                     var srcPoints = srcKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));

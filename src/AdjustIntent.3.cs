@@ -39,7 +39,7 @@ namespace PaintDotNet.Adjust
                         orb.DetectAndCompute(matTo, null, out keyPointsTo, matToRet);
                     }
                 }
-                using (BFMatcher matcher = new BFMatcher(NormTypes.L2, false))
+                using (BFMatcher matcher = new BFMatcher(NormTypes.Hamming, false))
                 {
                     DMatch[][] matches = matcher.KnnMatch(matSrcRet, matToRet, 2);
 
@@ -170,17 +170,19 @@ namespace PaintDotNet.Adjust
                         int tempToX = 0;
                         int tempToY = 0;
                         // The estimated homography goes to output and is not used afterwards.
-                        // Placement relies only on the mean shift modx and mody.
-                        Cv2.FindHomography(m_points1, m_points2, HomographyMethods.Ransac, 3, output);
+                        // Placement relies only on the mean shift modx and mody. It needs four
+                        // points, so with fewer inliers it is skipped.
+                        if (m_points1.Count() >= 4)
+                            Cv2.FindHomography(m_points1, m_points2, HomographyMethods.Ransac, 3, output);
                         var videoWidth = matSrc.Width;
                         var videoHeight = matSrc.Height;
                         // The offset is src minus to. A non-positive modx means the target sits to
                         // the right, so the canvas widens by -modx and the source is drawn at
                         // tempX. For example, width 1000 and modx -300 give a canvas 1300 wide
-                        // with the source at x 300.
+                        // with the source at x 300, or as wide as the target if that is wider.
                         if (modx <= 0)
                         {
-                            videoWidth = (int)(videoWidth - modx);
+                            videoWidth = (int)Math.Max(videoWidth - modx, matTo.Width);
                             tempX = (int)-modx;
                         }
                         else
@@ -197,7 +199,7 @@ namespace PaintDotNet.Adjust
                         }
                         if (mody <= 0)
                         {
-                            videoHeight = (int)(videoHeight - mody);
+                            videoHeight = (int)Math.Max(videoHeight - mody, matTo.Height);
                             tempY = (int)-mody;
                         }
                         else
@@ -275,7 +277,7 @@ namespace PaintDotNet.Adjust
                 // percent 0.2 match source x 800–1000 against target x 0–200, with result X
                 // starting at 800. Case 2 is the same vertically. Case 3 mirrors case 1 to the
                 // left, with X starting at -800. Any other directionRect leaves matSrc null, and
-                // matching then fails into the catch.
+                // matching then fails into the catch, which returns -1,-1 with errorFlag set.
                 switch (directionRect)
                 {
                     case 1:
@@ -314,7 +316,7 @@ namespace PaintDotNet.Adjust
                     matToRet = new Mat();
                     orb.DetectAndCompute(matTo, null, out keyPointsTo, matToRet);
                 }
-                using (BFMatcher matcher = new BFMatcher(NormTypes.L2, false))
+                using (BFMatcher matcher = new BFMatcher(NormTypes.Hamming, false))
                 {
                     DMatch[][] matches = matcher.KnnMatch(matSrcRet, matToRet, 2);
                     List<Point2f> list = new List<Point2f>();
@@ -452,9 +454,9 @@ namespace PaintDotNet.Adjust
 
             // Fallback to the VisualMath matcher on the same strips, with a looser 25% gate. The
             // correction is applied only within 10% (or 15 pixels), and the strips are then
-            // written to disk. errorFlag is always cleared, so a rejected fallback still returns
-            // the nominal shift with no error reported.
-            if (errorFlag)
+            // written to disk. errorFlag is then always cleared, so a rejected fallback still
+            // returns the nominal shift with no error reported. Without strips there is no fallback.
+            if (errorFlag && matSrc != null)
             {
                 var ret = MatchByAccordDotNet(matSrc, matTo, out errorFlag);
                 if (!errorFlag
@@ -487,10 +489,12 @@ namespace PaintDotNet.Adjust
         public static Bitmap Cut(Bitmap src, int x, int y, int width, int height)
         {
             // The Rect must lie inside the bitmap, or constructing the sub-Mat throws. The sub-Mat
-            // shares memory with mf until ToBitmap copies it out.
-            Mat mf = BitmapConverter.ToMat(src);
-            mf = new Mat(mf, new Rect(x, y, width, height));
-            return BitmapConverter.ToBitmap(mf);
+            // shares memory with whole until ToBitmap copies it out.
+            using (Mat whole = BitmapConverter.ToMat(src))
+            using (Mat mf = new Mat(whole, new Rect(x, y, width, height)))
+            {
+                return BitmapConverter.ToBitmap(mf);
+            }
         }
         /// <summary>
         /// Keeps the fraction rate of the image on the named edge. For example, width 1000, rate
@@ -548,6 +552,8 @@ namespace PaintDotNet.Adjust
             // decides whether it clears. The result preset to -1,-1 is ignored in favour of the
             // returned point.
             var xp = VisualMath.Tools.MatchByAccordDotNet(bitmap, bitmap2, ref errorFlag);
+            bitmap.Dispose();
+            bitmap2.Dispose();
             return xp;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using OpenCvSharp;
 namespace PaintDotNet.Adjust
 {
@@ -82,14 +83,14 @@ namespace PaintDotNet.Adjust
             if (methodType == 1)
             {
                 Point col = getStartIndex(src, hists, 100.0f, isGray);
-                label6Text = (256.0 / (col.Y - col.X)).ToString("f2");
-                label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2");
+                label6Text = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
+                label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
             }
             else if (methodType == 2)
             {
                 Point col = getStartIndex(src, hists, 0f, isGray);
-                label6Text = (256.0 / (col.Y - col.X)).ToString("f2");
-                label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2");
+                label6Text = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
+                label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
             }
             return scrollMethod
             (
@@ -144,8 +145,8 @@ namespace PaintDotNet.Adjust
                 }
             }
             Point col = getStartIndex(src, hists, 0f, isGray);
-            int max = Math.Min(999, (int)(double.Parse("1.00") * 100));
-            int min = (int)(double.Parse("-0.50") * 100);
+            int max = Math.Min(999, (int)(double.Parse("1.00", CultureInfo.InvariantCulture) * 100));
+            int min = (int)(double.Parse("-0.50", CultureInfo.InvariantCulture) * 100);
             return scrollMethod
             (
                 src,
@@ -198,10 +199,10 @@ namespace PaintDotNet.Adjust
                 }
             }
             Point col = getStartIndex(src, hists, 0f, isGray);
-            var label6Text = (256.0 / (col.Y - col.X)).ToString("f2");
-            int max = Math.Min(999, (int)(double.Parse(label6Text) * 100));
-            var label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2");
-            int min = (int)(double.Parse(label5Text) * 100);
+            var label6Text = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
+            int max = Math.Min(999, (int)(double.Parse(label6Text, CultureInfo.InvariantCulture) * 100));
+            var label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
+            int min = (int)(double.Parse(label5Text, CultureInfo.InvariantCulture) * 100);
             return scrollMethod
             (
                 src,
@@ -253,10 +254,10 @@ namespace PaintDotNet.Adjust
                 }
             }
             Point col = getStartIndex(src, hists, 100.0f, isGray);
-            var label6Text = (256.0 / (col.Y - col.X)).ToString("f2");
-            int max = Math.Min(999, (int)(double.Parse(label6Text) * 100));
-            var label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2");
-            int min = (int)(double.Parse(label5Text) * 100);
+            var label6Text = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
+            int max = Math.Min(999, (int)(double.Parse(label6Text, CultureInfo.InvariantCulture) * 100));
+            var label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
+            int min = (int)(double.Parse(label5Text, CultureInfo.InvariantCulture) * 100);
             return scrollMethod
             (
                 src,
@@ -271,10 +272,10 @@ namespace PaintDotNet.Adjust
         {
             var channels = Cv2.Split(src);
             //得到起始位置
-            int maxSideOffset = (int)((0 - (256.0 / (double.Parse(label6_Text) == 0 ? 0.01 : double.Parse(label6_Text))
-                                                     + (double.Parse(label5_Text) * 510.0))) / 2.0);
-            int minSideOffset = (int)((256.0 / (double.Parse(label6_Text) == 0 ? 0.01 : double.Parse(label6_Text))
-                                               - (double.Parse(label5_Text) * 510.0)) / 2.0);
+            int maxSideOffset = (int)((0 - (256.0 / (double.Parse(label6_Text, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(label6_Text, CultureInfo.InvariantCulture))
+                                                     + (double.Parse(label5_Text, CultureInfo.InvariantCulture) * 510.0))) / 2.0);
+            int minSideOffset = (int)((256.0 / (double.Parse(label6_Text, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(label6_Text, CultureInfo.InvariantCulture))
+                                               - (double.Parse(label5_Text, CultureInfo.InvariantCulture) * 510.0)) / 2.0);
             // The defaults "-0.50" and "1.00" give 0 and 255, which keeps the full range. When the
             // low level reaches the high one, the input Mat itself is returned and the gamma step
             // does not run.
@@ -311,7 +312,7 @@ namespace PaintDotNet.Adjust
             dst.ConvertTo(dst, MatType.CV_64F, 1 / 255d);
             // The exponent has a floor of 0.01, so a label of 0 or below cannot make it zero or
             // negative.
-            Cv2.Pow(dst, Math.Max(0.01, double.Parse(label7_Text)), dst);
+            Cv2.Pow(dst, Math.Max(0.01, double.Parse(label7_Text, CultureInfo.InvariantCulture)), dst);
             dst.ConvertTo(dst, MatType.CV_8U, 255);
             return dst;
         }

@@ -141,6 +141,20 @@ namespace PaintDotNet.Adjust.Tests
             Assert.Equal(new Vec4b(187, 187, 137, 255), dst.At<Vec4b>(0, 1));
             Assert.Equal(new Vec4b(255, 255, 255, 255), dst.At<Vec4b>(0, 2));
             Assert.True(Same(dst, AdjustIntent.CalHistMethod(src, 0, true)));
+
+            // A decimal comma in the current culture changes neither the fixed nor the computed
+            // labels.
+            Mat maxMin = AdjustIntent.MaxMinButtonMethod(src);
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.True(Same(dst, AdjustIntent.Gamma45ButtonMethod(src)));
+                Assert.True(Same(maxMin, AdjustIntent.MaxMinButtonMethod(src)));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            }
         }
 
         [Fact]
@@ -152,6 +166,9 @@ namespace PaintDotNet.Adjust.Tests
 
             Mat canvas = AdjustIntent.MatchPicBySift(left, right);
             AssertJoined(canvas, left, right);
+            // Blurred, the right image keeps only two matches, too few for a homography.
+            Mat blurred = right.GaussianBlur(new OpenCvSharp.Size(0, 0), 2);
+            AssertJoined(AdjustIntent.MatchPicBySift(left, blurred), left, blurred);
 
             KeyPoint[] keySrc = null, keyTo = null;
             Mat descSrc = null, descTo = null;
@@ -168,6 +185,39 @@ namespace PaintDotNet.Adjust.Tests
             canvas = AdjustIntent.MatchPicBySift(left, blank, out errorFlag, ref keySrc, ref descSrc, ref keyTo, ref descTo, 8);
             Assert.True(errorFlag);
             Assert.True(canvas.Empty());
+            Assert.True(Same(AdjustIntent.MatchPicBySift(left, blank), left));
+
+            // Descriptors are bit strings: each true partner (400 px left) differs in one high
+            // bit, each false one (300 px left, 50 px up) in the low bit of 16 bytes.
+            byte[] bitsSrc = new byte[3 * 32], bitsTo = new byte[6 * 32];
+            keySrc = new KeyPoint[3];
+            keyTo = new KeyPoint[6];
+            for (int i = 0; i < 3; i++)
+            {
+                keySrc[i] = new KeyPoint(420 + 30 * i, 60 + 100 * i * i, 31);
+                keyTo[2 * i] = new KeyPoint(keySrc[i].Pt.X - 400, keySrc[i].Pt.Y, 31);
+                keyTo[2 * i + 1] = new KeyPoint(keySrc[i].Pt.X - 300, keySrc[i].Pt.Y - 50, 31);
+                for (int j = 0; j < 32; j++)
+                    bitsSrc[32 * i + j] = bitsTo[64 * i + j] = bitsTo[64 * i + 32 + j] = (byte)(0x55 * i);
+                bitsTo[64 * i] ^= 0x80;
+                for (int j = 0; j < 16; j++)
+                    bitsTo[64 * i + 32 + j] ^= 1;
+            }
+            descSrc = new Mat(3, 32, MatType.CV_8UC1);
+            descSrc.SetArray(bitsSrc);
+            descTo = new Mat(6, 32, MatType.CV_8UC1);
+            descTo.SetArray(bitsTo);
+            canvas = AdjustIntent.MatchPicBySift(left, right, out errorFlag, ref keySrc, ref descSrc, ref keyTo, ref descTo, 8);
+            Assert.False(errorFlag);
+            AssertJoined(canvas, left, right);
+
+            // The second image may hold the first one, which lies 100 px right in it.
+            Mat middle = Part(texture, 100, 0, 500, 400);
+            Assert.True(Same(AdjustIntent.MatchPicBySift(middle, texture), texture));
+            keySrc = keyTo = null;
+            canvas = AdjustIntent.MatchPicBySift(middle, texture, out errorFlag, ref keySrc, ref descSrc, ref keyTo, ref descTo, 8);
+            Assert.False(errorFlag);
+            Assert.True(Same(canvas, texture));
         }
 
         private static void AssertJoined(Mat canvas, Mat left, Mat right)
@@ -222,6 +272,43 @@ namespace PaintDotNet.Adjust.Tests
             Assert.InRange(canvas.Width - width, 59, 61);
             Assert.Equal(height, canvas.Height);
             Assert.True(Same(Part(canvas, canvas.Width - width, 0, 300, 200), first));
+
+            // A frame without any match starts a new canvas, and later frames are placed in it.
+            Assert.True(Same(AdjustIntent.MatchPicOneByOne(blank, canvas), blank));
+            canvas = AdjustIntent.MatchPicOneByOne(first, blank);
+            canvas = AdjustIntent.MatchPicOneByOne(frame, canvas);
+            Assert.InRange(canvas.Width, 419, 421);
+            Assert.InRange(canvas.Height, 229, 231);
+
+            // So does a frame whose matches agree on no shift.
+            SplitPair(out Mat a, out Mat b);
+            AdjustIntent.InitMatchPicOneByOne();
+            canvas = AdjustIntent.MatchPicOneByOne(a, null);
+            canvas = AdjustIntent.MatchPicRealtime(b, canvas, out errorFlag, out rect);
+            Assert.True(Same(canvas, b));
+            Mat c = new Mat(b.Size(), b.Type(), Scalar.All(90));
+            Part(b, 30, 20, 470, 280).CopyTo(new Mat(c, new Rect(0, 0, 470, 280)));
+            AdjustIntent.MatchPicRealtime(c, canvas, out errorFlag, out rect);
+            Assert.False(errorFlag);
+            Assert.InRange(rect.X, 29, 31);
+            Assert.InRange(rect.Y, 19, 21);
+        }
+
+        // Three patches on a gray ground move by (0, 40), (0, -40) and (40, 0). The modal x shift
+        // comes from the first two and the modal y shift from the third, so no match has both.
+        private static void SplitPair(out Mat a, out Mat b)
+        {
+            Mat texture = Texture(160, 300);
+            a = new Mat(300, 500, MatType.CV_8UC4, Scalar.All(90));
+            b = a.Clone();
+            int[][] moves = { new[] { 20, 20, 100, 0, 40 }, new[] { 150, 100, 100, 0, -40 }, new[] { 280, 180, 150, 40, 0 } };
+            for (int i = 0; i < 3; i++)
+            {
+                int[] m = moves[i];
+                Mat patch = Part(texture, 0, 100 * i, m[2], 100);
+                patch.CopyTo(new Mat(a, new Rect(m[0], m[1], m[2], 100)));
+                patch.CopyTo(new Mat(b, new Rect(m[0] + m[3], m[1] + m[4], m[2], 100)));
+            }
         }
 
         [Fact]
@@ -240,6 +327,9 @@ namespace PaintDotNet.Adjust.Tests
             Bitmap blank = new Mat(200, 300, MatType.CV_8UC4, Scalar.All(90)).ToBitmap();
             Assert.Equal(new System.Drawing.Point(0, 0), AdjustIntent.MatchPicOneByOne(first, blank, out errorFlag));
             Assert.True(errorFlag);
+            SplitPair(out Mat a, out Mat b);
+            Assert.Equal(new System.Drawing.Point(0, 0), AdjustIntent.MatchPicOneByOne(a.ToBitmap(), b.ToBitmap(), out errorFlag));
+            Assert.True(errorFlag);
         }
 
         [Fact]
@@ -253,6 +343,8 @@ namespace PaintDotNet.Adjust.Tests
             AssertNear(403, 2, AdjustIntent.MatchOneBySift(src, to, out bool errorFlag, 1, 0.2, 1));
             Assert.False(errorFlag);
             AssertNear(403, 2, AdjustIntent.MatchOneBySift(src, to, out errorFlag, 1, 0, 0, false));
+            // Blurred, the second image still gives the shift.
+            AssertNear(403, 2, AdjustIntent.MatchOneBySift(src, to.GaussianBlur(new OpenCvSharp.Size(0, 0), 2), out errorFlag, 1, 0, 0, false));
             // Direction 3: the second image lies to the left; direction 2: below.
             AssertNear(-403, -2, AdjustIntent.MatchOneBySift(to, src, out errorFlag, 1, 0.2, 3));
             Assert.False(errorFlag);
@@ -269,6 +361,9 @@ namespace PaintDotNet.Adjust.Tests
             Mat blank = new Mat(400, 500, MatType.CV_8UC4, Scalar.All(90));
             Assert.Equal(new System.Drawing.Point(400, 0), AdjustIntent.MatchOneBySift(blank, blank, out errorFlag, 1, 0.2, 1));
             Assert.False(errorFlag);
+            // A direction other than 1, 2 or 3 gives no strips to match.
+            Assert.Equal(new System.Drawing.Point(-1, -1), AdjustIntent.MatchOneBySift(src, to, out errorFlag, 1, 0.2, 4));
+            Assert.True(errorFlag);
         }
 
         private static void AssertNear(int x, int y, System.Drawing.Point shift)
