@@ -455,9 +455,7 @@ namespace PaintDotNet.Adjust
             try
             {
                 vec4B = new Vec4b(0, 0, 0, 0);
-                // A rectangle dragged up or left has a negative width or height; as in
-                // SingleChoiseRectangle, the corner moves to the end point and Abs gives the size.
-                rectangle = new RectangleF(Math.Min(rect.X, rect.X + rect.Width), Math.Min(rect.Y, rect.Y + rect.Height), Math.Abs(rect.Width), Math.Abs(rect.Height));
+                rectangle = Normalized(rect);
                 phaseTemp = new Mat();
                 phase.CopyTo(phaseTemp);
                 phase.ForEachAsVec4b(ForeachFunctionByteForRectangleDelete);
@@ -633,11 +631,18 @@ namespace PaintDotNet.Adjust
         }
         #endregion
         #region 矩形
+        /// <summary>
+        /// A rectangle dragged up or left has a negative width or height; as in
+        /// SingleChoiseRectangle, the corner moves to the end point and Abs gives the size.
+        /// </summary>
+        private static RectangleF Normalized(RectangleF r)
+        {
+            return new RectangleF(Math.Min(r.X, r.X + r.Width), Math.Min(r.Y, r.Y + r.Height), Math.Abs(r.Width), Math.Abs(r.Height));
+        }
         public static Mat RectangleAdd(Mat phase,int color , RectangleF rectangle)
         {
             System.Drawing.Color colorN = System.Drawing.Color.FromArgb(color);
-            // A rectangle dragged up or left is normalised as in RectangleDelete.
-            rectangle = new RectangleF(Math.Min(rectangle.X, rectangle.X + rectangle.Width), Math.Min(rectangle.Y, rectangle.Y + rectangle.Height), Math.Abs(rectangle.Width), Math.Abs(rectangle.Height));
+            rectangle = Normalized(rectangle);
             // A thickness of -1 fills the rectangle. The coordinates are truncated to int.
             Cv2.Rectangle(phase, new Rect((int)rectangle.X,(int)rectangle.Y,(int )rectangle.Width,(int)rectangle.Height), new Scalar(colorN.B, colorN.G, colorN.R, 255), -1);
             return phase;
