@@ -800,7 +800,7 @@ namespace PaintDotNet.Adjust
         /// <param name="phase"></param>
         /// <param name="lists"></param>
         /// <returns></returns>
-        public static Mat WatershedSegment(Mat mat, Functionodel.PhaseModel phase, List<Args> lists)
+        public static Mat WatershedSegment(Mat mat, FunctionModel.PhaseModel phase, List<Args> lists)
         {
             int count = 0;
             for (int i = 0; i < lists.Count; i++)
@@ -2157,7 +2157,7 @@ namespace PaintDotNet.Adjust
         /// <param name="model"></param>
         /// <param name="lists"></param>
         /// <returns></returns>
-        public static Mat MorphologySegment(Mat mat, Functionodel.PhaseModel model, List<Args> lists)
+        public static Mat MorphologySegment(Mat mat, FunctionModel.PhaseModel model, List<Args> lists)
         {
             // Count 0 erodes until nothing is left. With a positive Count the loop breaks at p ==
             // Count, so mask11 holds Count + 1 erosions.

@@ -63,7 +63,7 @@ namespace PaintDotNet.Adjust
         /// static delegates with no other way to read them. Settings are therefore shared across
         /// calls, and two calls must not run at the same time.
         /// </summary>
-        public static Mat ImagePhaseExtraction(Mat src, Base.Functionodel.PhaseModel phase, System.Drawing.Point point, List<Args> lists)
+        public static Mat ImagePhaseExtraction(Mat src, Base.FunctionModel.PhaseModel phase, System.Drawing.Point point, List<Args> lists)
         {
             if (phase == null) return src;
             Mat newMat = new Mat();
@@ -389,7 +389,7 @@ namespace PaintDotNet.Adjust
         /// Same as ImagePhaseExtraction, but it restricts marks to a field of view given by
         /// non-zero alpha. phase is dereferenced without a null check, so it must not be null.
         /// </summary>
-        public static Mat ImagePhaseExtractionWithView(Mat hls, Mat rgb, Mat origin, Base.Functionodel.PhaseModel phase, System.Drawing.Point point, List<Args> lists)
+        public static Mat ImagePhaseExtractionWithView(Mat hls, Mat rgb, Mat origin, Base.FunctionModel.PhaseModel phase, System.Drawing.Point point, List<Args> lists)
         {
             viewMat = hls;
             Mat newMat = new Mat();

@@ -201,7 +201,7 @@ namespace PaintDotNet.Adjust.Tests
             Mat phase = new Mat(17, 35, MatType.CV_8UC4, Scalar.All(0));
             Cv2.Circle(phase, new Point(13, 8), 8, new Scalar(30, 20, 10, 255), -1);
             Cv2.Circle(phase, new Point(26, 8), 8, new Scalar(30, 20, 10, 255), -1);
-            Functionodel.PhaseModel model = new Functionodel.PhaseModel { mat = phase, color = Colour };
+            FunctionModel.PhaseModel model = new FunctionModel.PhaseModel { mat = phase, color = Colour };
 
             Mat result = MorphologyIntent.WatershedSegment(phase.Clone(), model, L());
 
@@ -347,8 +347,8 @@ namespace PaintDotNet.Adjust.Tests
             Mat phase = new Mat(30, 40, MatType.CV_8UC4, new Scalar(30, 20, 10, 255));
             Cv2.Circle(phase, new Point(13, 15), 8, Scalar.All(0), -1);
             Cv2.Circle(phase, new Point(26, 15), 8, Scalar.All(0), -1);
-            Functionodel.PhaseModel model = new Functionodel.PhaseModel { mat = phase.Clone(), color = Colour };
-            Functionodel.PhaseModel early = new Functionodel.PhaseModel { mat = phase.Clone(), color = Colour };
+            FunctionModel.PhaseModel model = new FunctionModel.PhaseModel { mat = phase.Clone(), color = Colour };
+            FunctionModel.PhaseModel early = new FunctionModel.PhaseModel { mat = phase.Clone(), color = Colour };
 
             Mat result = MorphologyIntent.MorphologySegment(null, model, L());
             // Count 1 stops after two erosions, while the neck still joins the grains.

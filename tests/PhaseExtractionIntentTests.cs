@@ -28,9 +28,9 @@ namespace PaintDotNet.Adjust.Tests
             return new List<Args> { new Args { choiseList = new List<Args> { wholeArg, A(single, A(deviation)), A(view) } } };
         }
 
-        private static Functionodel.PhaseModel Phase(Mat mat = null)
+        private static FunctionModel.PhaseModel Phase(Mat mat = null)
         {
-            return new Functionodel.PhaseModel { mat = mat, color = System.Drawing.Color.FromArgb(255, 0, 255, 0).ToArgb() };
+            return new FunctionModel.PhaseModel { mat = mat, color = System.Drawing.Color.FromArgb(255, 0, 255, 0).ToArgb() };
         }
 
         // Opaque black 30x30 with red objects: a ring (3..10, hole 6..7), a square touching the top
