@@ -44,7 +44,7 @@ namespace PaintDotNet.Adjust
                 // only after the whole mask has been scanned.
                 phaseTemp.ForEachAsByte(ForeachFunctionByteForChoise);
                 phaseTemp1.CopyTo(phase);
-            }catch(Exception e)
+            }catch(Exception)
             {
 
             }
@@ -219,7 +219,7 @@ namespace PaintDotNet.Adjust
                 maskRGB[1] = splited[1];
                 maskRGB[2] = splited[2];
                 Cv2.Merge(maskRGB, phase);
-            }catch(Exception e)
+            }catch(Exception)
             {
             }
             finally
@@ -282,7 +282,7 @@ namespace PaintDotNet.Adjust
                 maskRGB[2] = splited[2];
                 Cv2.Merge(maskRGB, phase);
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             finally
@@ -359,7 +359,7 @@ namespace PaintDotNet.Adjust
                 maskRGB[2] = splited[2];
                 Cv2.Merge(maskRGB, phase);
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             finally
@@ -433,7 +433,7 @@ namespace PaintDotNet.Adjust
                 phaseTemp1.CopyTo(phase);
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
@@ -461,7 +461,7 @@ namespace PaintDotNet.Adjust
                 phase.ForEachAsVec4b(ForeachFunctionByteForRectangleDelete);
                 phaseTemp.CopyTo(phase);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 
             }
@@ -484,7 +484,7 @@ namespace PaintDotNet.Adjust
                 phase.ForEachAsVec4b(ForeachFunctionByteForPolygonDelete);
                 phaseTemp.CopyTo(phase);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 
             }
@@ -513,7 +513,7 @@ namespace PaintDotNet.Adjust
                 phase.ForEachAsVec4b(ForeachFunctionByteForOvalDelete);
                 phaseTemp.CopyTo(phase);
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
