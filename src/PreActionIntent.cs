@@ -150,8 +150,8 @@ namespace PaintDotNet.Adjust
         public static Mat SingleChoiseRectangle(Mat phase, int color, System.Drawing.RectangleF rectangle)
         {
             System.Drawing.Color clolr = System.Drawing.Color.FromArgb(color);
-            Mat imageLaplacian=null;
-            Mat labelsLaplacian = null;
+            Mat regionGray=null;
+            Mat labels = null;
             Mat stats=null;
             Mat centroids=null;
             try
@@ -181,14 +181,14 @@ namespace PaintDotNet.Adjust
                 Mat[] maskRGB = phase.Split();
                 // This is a view into phase covering the rectangle. The labelling below runs only
                 // on this region, in region coordinates.
-                imageLaplacian = new Mat(phase, new Rect((int)X, (int)Y, (int)Math.Abs(rectangle.Width), (int)Math.Abs(rectangle.Height)));
-                using (Mat roi = imageLaplacian) imageLaplacian = roi.CvtColor(ColorConversionCodes.BGRA2GRAY);
-                labelsLaplacian = new Mat();
+                regionGray = new Mat(phase, new Rect((int)X, (int)Y, (int)Math.Abs(rectangle.Width), (int)Math.Abs(rectangle.Height)));
+                using (Mat roi = regionGray) regionGray = roi.CvtColor(ColorConversionCodes.BGRA2GRAY);
+                labels = new Mat();
                 stats = new Mat();
                 centroids = new Mat();
                 phase = phase.CvtColor(ColorConversionCodes.BGRA2BGR);
 
-                int numLabels = Cv2.ConnectedComponentsWithStats(imageLaplacian, labelsLaplacian, stats, centroids);
+                int numLabels = Cv2.ConnectedComponentsWithStats(regionGray, labels, stats, centroids);
               
                 
                 if (centroids != null)
@@ -224,8 +224,8 @@ namespace PaintDotNet.Adjust
             }
             finally
             {
-                if (imageLaplacian != null && !imageLaplacian.IsDisposed) imageLaplacian.Dispose();
-                if (labelsLaplacian != null && !labelsLaplacian.IsDisposed) labelsLaplacian.Dispose();
+                if (regionGray != null && !regionGray.IsDisposed) regionGray.Dispose();
+                if (labels != null && !labels.IsDisposed) labels.Dispose();
                 if (stats != null && !stats.IsDisposed) stats.Dispose();
                 if (centroids != null && !centroids.IsDisposed) centroids.Dispose();
             }
@@ -240,8 +240,8 @@ namespace PaintDotNet.Adjust
         unsafe public static Mat SingleChoiseOval(Mat phase, int color,RectangleF rect)
         {
             System.Drawing.Color clolr = System.Drawing.Color.FromArgb(color);
-            Mat imageLaplacian = null;
-            Mat labelsLaplacian = null;
+            Mat labels = null;
+            Mat stats = null;
             Mat centroids = null;
             try
             {
@@ -253,14 +253,13 @@ namespace PaintDotNet.Adjust
                 // Only pixels inside the ellipse with alpha above 0 are written by the callback.
                 phaseTemp = new Mat(phase.Size(), phase.Type(), Scalar.All(0));
                 phase.ForEachAsVec4b(ForeachFunctionByteForOvalChoise);
-                imageLaplacian = new Mat();
-                labelsLaplacian = new Mat();
+                labels = new Mat();
+                stats = new Mat();
                 centroids = new Mat();
                 using (Mat colour = phaseTemp) phaseTemp = colour.CvtColor(ColorConversionCodes.BGRA2GRAY);
                 phase = phase.CvtColor(ColorConversionCodes.BGRA2BGR);
-                // The labels go into imageLaplacian and the statistics into labelsLaplacian. Only
-                // the centroids are read afterwards.
-                int numLabels = Cv2.ConnectedComponentsWithStats(phaseTemp, imageLaplacian, labelsLaplacian, centroids);
+                // Only the centroids are read afterwards; labels and stats are not used.
+                int numLabels = Cv2.ConnectedComponentsWithStats(phaseTemp, labels, stats, centroids);
                 
                 if (centroids != null)
                 {
@@ -288,8 +287,8 @@ namespace PaintDotNet.Adjust
             finally
             {
                 if (phaseTemp != null && !phaseTemp.IsDisposed) phaseTemp.Dispose();
-                if (imageLaplacian != null && !imageLaplacian.IsDisposed) imageLaplacian.Dispose();
-                if (labelsLaplacian != null && !labelsLaplacian.IsDisposed) labelsLaplacian.Dispose();
+                if (labels != null && !labels.IsDisposed) labels.Dispose();
+                if (stats != null && !stats.IsDisposed) stats.Dispose();
                 if (centroids != null && !centroids.IsDisposed) centroids.Dispose();
             }
             return phase;
@@ -321,8 +320,8 @@ namespace PaintDotNet.Adjust
         unsafe public static Mat SingleChoisePolygon(Mat phase, int color, List<System.Drawing.PointF> points)
         {
             System.Drawing.Color clolr = System.Drawing.Color.FromArgb(color);
-            Mat imageLaplacian = null;
-            Mat labelsLaplacian = null;
+            Mat labels = null;
+            Mat stats = null;
             Mat centroids = null;
             try
             {
@@ -332,12 +331,12 @@ namespace PaintDotNet.Adjust
                 Mat[] maskRGB = phase.Split();
                 phaseTemp = new Mat(phase.Size(), phase.Type(), Scalar.All(0));
                 phase.ForEachAsVec4b(ForeachFunctionByteForPolygonChoise);
-                imageLaplacian = new Mat();
-                labelsLaplacian = new Mat();
+                labels = new Mat();
+                stats = new Mat();
                 centroids = new Mat();
                 using (Mat colour = phaseTemp) phaseTemp = colour.CvtColor(ColorConversionCodes.BGRA2GRAY);
                 phase = phase.CvtColor(ColorConversionCodes.BGRA2BGR);
-                int numLabels = Cv2.ConnectedComponentsWithStats(phaseTemp, imageLaplacian, labelsLaplacian, centroids);
+                int numLabels = Cv2.ConnectedComponentsWithStats(phaseTemp, labels, stats, centroids);
                 
                 if (centroids != null)
                 {
@@ -365,8 +364,8 @@ namespace PaintDotNet.Adjust
             finally
             {
                 if (phaseTemp != null && !phaseTemp.IsDisposed) phaseTemp.Dispose();
-                if (imageLaplacian != null && !imageLaplacian.IsDisposed) imageLaplacian.Dispose();
-                if (labelsLaplacian != null && !labelsLaplacian.IsDisposed) labelsLaplacian.Dispose();
+                if (labels != null && !labels.IsDisposed) labels.Dispose();
+                if (stats != null && !stats.IsDisposed) stats.Dispose();
                 if (centroids != null && !centroids.IsDisposed) centroids.Dispose();
             }
             return phase;
