@@ -180,14 +180,14 @@ namespace PaintDotNet.Adjust
         /// </summary>
         public static Mat ImageLogarithm(Mat src)
         {
-            bool fg = false;
+            bool alphaDropped = false;
             if (src.Channels() == 4)
             {
                 // At<Vec3b> below reads three 8-bit channels, so alpha is dropped first. The
                 // conversion back to BGRA at the end fills alpha with 255, so the original
                 // transparency is not kept.
                 Cv2.CvtColor(src, src, ColorConversionCodes.BGRA2BGR);
-                fg = true;
+                alphaDropped = true;
             }
             var dst = new Mat();
             try
@@ -223,7 +223,7 @@ namespace PaintDotNet.Adjust
                 dst.Dispose();
             }
 
-            if (fg)
+            if (alphaDropped)
             {
                 Cv2.CvtColor(src, src, ColorConversionCodes.BGR2BGRA);
             }
@@ -237,11 +237,11 @@ namespace PaintDotNet.Adjust
         public static Mat ImageSquareBoot(Mat src)
         {
             var dst = new Mat();
-            bool fg = false;
+            bool alphaDropped = false;
             if (src.Channels() == 4)
             {
                 Cv2.CvtColor(src, src, ColorConversionCodes.BGRA2BGR);
-                fg = true;
+                alphaDropped = true;
             }
             try
             {
@@ -274,7 +274,7 @@ namespace PaintDotNet.Adjust
                 if (src != null) dst.CopyTo(src);
                 dst.Dispose();
             }
-            if (fg)
+            if (alphaDropped)
             {
                 Cv2.CvtColor(src, src, ColorConversionCodes.BGR2BGRA);
             }
@@ -378,13 +378,13 @@ namespace PaintDotNet.Adjust
             Mat image = new Mat();
             Mat mask = new Mat();
             double factor = 1;
-            bool fg = false;
+            bool alphaDropped = false;
             if (src.Channels() == 4)
             {
                 // Drops alpha so src matches the three-channel second image. Alpha is set back to
                 // 255 at the end.
                 Cv2.CvtColor(src, src, ColorConversionCodes.BGRA2BGR);
-                fg = true;
+                alphaDropped = true;
             }
             try
             {
@@ -460,7 +460,7 @@ namespace PaintDotNet.Adjust
                 if (src != null) dst.CopyTo(src);
                 dst.Dispose();
             }
-            if (fg)
+            if (alphaDropped)
             {
                 Cv2.CvtColor(src, src, ColorConversionCodes.BGR2BGRA);
             }
@@ -471,11 +471,11 @@ namespace PaintDotNet.Adjust
         /// </summary>
         public static Mat ShadingMultiply(Mat src, List<Args> lists)
         {
-            bool fg = false;
+            bool alphaDropped = false;
             if (src.Channels() == 4)
             {
                 Cv2.CvtColor(src, src, ColorConversionCodes.BGRA2BGR);
-                fg = true;
+                alphaDropped = true;
             }
             var dst = new Mat();
             var image = new Mat();
@@ -551,7 +551,7 @@ namespace PaintDotNet.Adjust
                 if (src != null) dst.CopyTo(src);
                 dst.Dispose();
             }
-            if (fg)
+            if (alphaDropped)
             {
                 Cv2.CvtColor(src, src, ColorConversionCodes.BGR2BGRA);
             }
@@ -565,11 +565,11 @@ namespace PaintDotNet.Adjust
             var dst = new Mat();
             Mat image = new Mat();
              Mat mask = new Mat();
-            bool fg = false;
+            bool alphaDropped = false;
             if (src.Channels() == 4)
             {
                 Cv2.CvtColor(src, src, ColorConversionCodes.BGRA2BGR);
-                fg = true;
+                alphaDropped = true;
             }
             try
             {
@@ -622,7 +622,7 @@ namespace PaintDotNet.Adjust
                 if (src != null) dst.CopyTo(src);
                 dst.Dispose();
             }
-            if (fg)
+            if (alphaDropped)
             {
                 Cv2.CvtColor(src, src, ColorConversionCodes.BGR2BGRA);
             }
