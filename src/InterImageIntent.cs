@@ -58,9 +58,9 @@ namespace PaintDotNet.Adjust
                 Mat imageTmp = image.Clone(rect2);
                 // RGBA2GRAY needs a four-channel input. Pixels whose gray value is zero are not
                 // copied and stay zero in mask.
-                Mat mask_inv = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
+                Mat imageGray = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
                 Mat roi = new Mat(mask, rect2);
-                imageTmp.CopyTo(roi, mask_inv);
+                imageTmp.CopyTo(roi, imageGray);
 
                 Mat background = src.Clone(rect2);
                 Mat mask2 = background.CvtColor(ColorConversionCodes.RGBA2GRAY);
@@ -119,9 +119,9 @@ namespace PaintDotNet.Adjust
                 mask = new Mat(Height, Width, src.Type(), Scalar.All(0));
                 Rect rect2 = new Rect(0, 0, Math.Min(Width, Width2), Math.Min(Height, Height2));
                 Mat imageTmp = image.Clone(rect2);
-                Mat mask_inv = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
+                Mat imageGray = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
                 Mat roi = new Mat(mask, rect2);
-                imageTmp.CopyTo(roi, mask_inv);
+                imageTmp.CopyTo(roi, imageGray);
 
                 // Outside the overlap mask is zero, so the maximum there is just the src pixel.
                 Cv2.Max(src, mask, dst);
@@ -342,9 +342,9 @@ namespace PaintDotNet.Adjust
                 mask = new Mat(Height, Width, src.Type(), Scalar.All(0));
                 Rect rect2 = new Rect(0, 0, Math.Min(Width, Width2), Math.Min(Height, Height2));
                 Mat imageTmp = image.Clone(rect2);
-                Mat mask_inv = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
+                Mat imageGray = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
                 Mat roi = new Mat(mask, rect2);
-                imageTmp.CopyTo(roi, mask_inv);
+                imageTmp.CopyTo(roi, imageGray);
 
                 Mat background = src.Clone(rect2);
                 Mat mask2 = background.CvtColor(ColorConversionCodes.RGBA2GRAY);
@@ -435,9 +435,9 @@ namespace PaintDotNet.Adjust
                 mask = new Mat(Height, Width, src.Type(), Scalar.All(0));
                 Rect rect2 = new Rect(0, 0, Math.Min(Width, Width2), Math.Min(Height, Height2));
                 Mat imageTmp = image.Clone(rect2);
-                Mat mask_inv = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
+                Mat imageGray = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
                 Mat roi = new Mat(mask, rect2);
-                imageTmp.CopyTo(roi, mask_inv);
+                imageTmp.CopyTo(roi, imageGray);
 
                 Mat background = src.Clone(rect2);
                 Mat mask2 = background.CvtColor(ColorConversionCodes.RGBA2GRAY);
@@ -527,9 +527,9 @@ namespace PaintDotNet.Adjust
                 mask = new Mat(Height, Width, src.Type(), Scalar.All(0));
                 Rect rect2 = new Rect(0, 0, Math.Min(Width, Width2), Math.Min(Height, Height2));
                 Mat imageTmp = image.Clone(rect2);
-                Mat mask_inv = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
+                Mat imageGray = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
                 Mat roi = new Mat(mask, rect2);
-                imageTmp.CopyTo(roi, mask_inv);
+                imageTmp.CopyTo(roi, imageGray);
 
                 Mat background = src.Clone(rect2);
                 Mat mask2 = background.CvtColor(ColorConversionCodes.RGBA2GRAY);
@@ -598,9 +598,9 @@ namespace PaintDotNet.Adjust
                 mask = new Mat(Height, Width, src.Type(), Scalar.All(0));
                 Rect rect2 = new Rect(0, 0, Math.Min(Width, Width2), Math.Min(Height, Height2));
                 Mat imageTmp = image.Clone(rect2);
-                Mat mask_inv = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
+                Mat imageGray = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
                 Mat roi = new Mat(mask, rect2);
-                imageTmp.CopyTo(roi, mask_inv);
+                imageTmp.CopyTo(roi, imageGray);
 
                 Mat background = src.Clone(rect2);
                 Mat mask2 = background.CvtColor(ColorConversionCodes.RGBA2GRAY);
@@ -660,9 +660,9 @@ namespace PaintDotNet.Adjust
                 mask = new Mat(Height3, Width3, src.Type(), Scalar.All(0));
                 Rect rect2 = new Rect(0, 0, Math.Min(Width, Width2), Math.Min(Height, Height2));
                 Mat imageTmp = image.Clone(rect2);
-                Mat mask_inv = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
+                Mat imageGray = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
                 Mat roi = new Mat(mask, rect2);
-                imageTmp.CopyTo(roi, mask_inv);
+                imageTmp.CopyTo(roi, imageGray);
 
                 Mat background = src.Clone(rect2);
                 Mat mask2 = background.CvtColor(ColorConversionCodes.RGBA2GRAY);
