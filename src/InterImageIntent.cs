@@ -654,10 +654,8 @@ namespace PaintDotNet.Adjust
                 int Height = src.Height;
                 int Width2 = image.Width;
                 int Height2 = image.Height;
-                int Width3 = Width;
-                int Height3 = Height;
 
-                mask = new Mat(Height3, Width3, src.Type(), Scalar.All(0));
+                mask = new Mat(Height, Width, src.Type(), Scalar.All(0));
                 Rect rect2 = new Rect(0, 0, Math.Min(Width, Width2), Math.Min(Height, Height2));
                 Mat imageTmp = image.Clone(rect2);
                 Mat imageGray = imageTmp.CvtColor(ColorConversionCodes.RGBA2GRAY);
@@ -666,7 +664,7 @@ namespace PaintDotNet.Adjust
 
                 Mat background = src.Clone(rect2);
                 Mat mask2 = background.CvtColor(ColorConversionCodes.RGBA2GRAY);
-                Mat background_d = new Mat(Height3, Width3, src.Type(), Scalar.All(0));
+                Mat background_d = new Mat(Height, Width, src.Type(), Scalar.All(0));
                 Mat roi1 = new Mat(background_d, rect2);
                 background.CopyTo(roi1, mask2);
 
