@@ -38,7 +38,7 @@ namespace PaintDotNet.Adjust
                 // With MaskOnly the image is left untouched and only the mask is marked. Filled
                 // mask cells get the value 255 in OpenCvSharp 4.13, which is what
                 // the iteration callback tests for. Link8 lets the region spread diagonally.
-                int i = Cv2.FloodFill(sourceTemp,phaseTemp,new OpenCvSharp.Point(point.X,point.Y), new Scalar(255), out marginRect, flags: FloodFillFlags.Link8 | FloodFillFlags.MaskOnly);
+                Cv2.FloodFill(sourceTemp,phaseTemp,new OpenCvSharp.Point(point.X,point.Y), new Scalar(255), out marginRect, flags: FloodFillFlags.Link8 | FloodFillFlags.MaskOnly);
                 sourceTemp.Dispose();
                 // The callback writes into phaseTemp1, a copy of phase. The result is copied back
                 // only after the whole mask has been scanned.
@@ -188,7 +188,7 @@ namespace PaintDotNet.Adjust
                 centroids = new Mat();
                 phase = phase.CvtColor(ColorConversionCodes.BGRA2BGR);
 
-                int numLabels = Cv2.ConnectedComponentsWithStats(regionGray, labels, stats, centroids);
+                Cv2.ConnectedComponentsWithStats(regionGray, labels, stats, centroids);
               
                 
                 if (centroids != null)
@@ -259,7 +259,7 @@ namespace PaintDotNet.Adjust
                 using (Mat colour = phaseTemp) phaseTemp = colour.CvtColor(ColorConversionCodes.BGRA2GRAY);
                 phase = phase.CvtColor(ColorConversionCodes.BGRA2BGR);
                 // Only the centroids are read afterwards; labels and stats are not used.
-                int numLabels = Cv2.ConnectedComponentsWithStats(phaseTemp, labels, stats, centroids);
+                Cv2.ConnectedComponentsWithStats(phaseTemp, labels, stats, centroids);
                 
                 if (centroids != null)
                 {
@@ -336,7 +336,7 @@ namespace PaintDotNet.Adjust
                 centroids = new Mat();
                 using (Mat colour = phaseTemp) phaseTemp = colour.CvtColor(ColorConversionCodes.BGRA2GRAY);
                 phase = phase.CvtColor(ColorConversionCodes.BGRA2BGR);
-                int numLabels = Cv2.ConnectedComponentsWithStats(phaseTemp, labels, stats, centroids);
+                Cv2.ConnectedComponentsWithStats(phaseTemp, labels, stats, centroids);
                 
                 if (centroids != null)
                 {
