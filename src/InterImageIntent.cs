@@ -709,10 +709,10 @@ namespace PaintDotNet.Adjust
             // Moves the rotation centre to the centre of the bounding box. For example, 100x50 at
             // 90° gives a box of about 50x100, so x shifts by 25 − 50 = −25 and y by 50 − 25 =
             // +25, using integer halves.
-            double data1 = M.At<double>(0, 2) + bbox.Width / 2 - src.Cols / 2;
-            double data2 = M.At<double>(1, 2) + bbox.Height / 2 - src.Rows / 2;
-            M.Set(0, 2, data1);
-            M.Set(1, 2, data2);
+            double shiftX = M.At<double>(0, 2) + bbox.Width / 2 - src.Cols / 2;
+            double shiftY = M.At<double>(1, 2) + bbox.Height / 2 - src.Rows / 2;
+            M.Set(0, 2, shiftX);
+            M.Set(1, 2, shiftY);
             // The output takes the bounding-box size, so dst can differ in size from src.
             Cv2.WarpAffine(src, rotated, M, bbox.Size, flags);
             rotated.CopyTo(dst);
