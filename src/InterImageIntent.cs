@@ -395,14 +395,14 @@ namespace PaintDotNet.Adjust
                     {
                         case "Src2":
                             {
-                                var mm = (Mat)data.Value;
+                                var src2 = (Mat)data.Value;
                                 // The second image is converted in place, so the Mat held in lists
                                 // is changed as well.
-                                if (mm.Channels() == 4)
+                                if (src2.Channels() == 4)
                                 {
-                                    Cv2.CvtColor(mm, mm, ColorConversionCodes.BGRA2BGR);
+                                    Cv2.CvtColor(src2, src2, ColorConversionCodes.BGRA2BGR);
                                 }
-                                image = mm;
+                                image = src2;
                             }
                             break;
                         case "Factor":
@@ -490,12 +490,12 @@ namespace PaintDotNet.Adjust
                     {
                         case "Src2":
                             {
-                                var mm = (Mat)data.Value;
-                                if (mm.Channels() == 4)
+                                var src2 = (Mat)data.Value;
+                                if (src2.Channels() == 4)
                                 {
-                                    Cv2.CvtColor(mm, mm, ColorConversionCodes.BGRA2BGR);
+                                    Cv2.CvtColor(src2, src2, ColorConversionCodes.BGRA2BGR);
                                 }
-                                image = mm;
+                                image = src2;
                             }
                             break;
                         case "Factor":
@@ -580,12 +580,12 @@ namespace PaintDotNet.Adjust
                     {
                         case "Src2":
                             {
-                                var mm = (Mat)data.Value;
-                                if (mm.Channels() == 4)
+                                var src2 = (Mat)data.Value;
+                                if (src2.Channels() == 4)
                                 {
-                                    Cv2.CvtColor(mm, mm, ColorConversionCodes.BGRA2BGR);
+                                    Cv2.CvtColor(src2, src2, ColorConversionCodes.BGRA2BGR);
                                 }
-                                image = mm;
+                                image = src2;
                             }
                             break;
                     }
