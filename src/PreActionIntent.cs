@@ -130,12 +130,12 @@ namespace PaintDotNet.Adjust
         public static Mat SingleChoise(Mat phase, int color, System.Drawing.Point point)
         {
             
-            System.Drawing.Color clolr = System.Drawing.Color.FromArgb(color);
+            System.Drawing.Color colorN = System.Drawing.Color.FromArgb(color);
             // The channels are split before the BGR conversion because CvtColor drops alpha.
             // Channel 3 is then reused when the result is merged.
             Mat[] maskRGB = phase.Split();
             phase= phase.CvtColor(ColorConversionCodes.BGRA2BGR);
-            Cv2.FloodFill(phase, new OpenCvSharp.Point(point.X, point.Y), new Scalar(255- clolr.B, 255 - clolr.G, 255 - clolr.R));
+            Cv2.FloodFill(phase, new OpenCvSharp.Point(point.X, point.Y), new Scalar(255- colorN.B, 255 - colorN.G, 255 - colorN.R));
             Mat[] splited = phase.Split();
             // Only B, G and R are taken from the filled image, so the filled pixels keep their
             // original alpha.
@@ -149,7 +149,7 @@ namespace PaintDotNet.Adjust
         #region 矩形形状
         public static Mat SingleChoiseRectangle(Mat phase, int color, System.Drawing.RectangleF rectangle)
         {
-            System.Drawing.Color clolr = System.Drawing.Color.FromArgb(color);
+            System.Drawing.Color colorN = System.Drawing.Color.FromArgb(color);
             Mat regionGray=null;
             Mat labels = null;
             Mat stats=null;
@@ -210,7 +210,7 @@ namespace PaintDotNet.Adjust
                             Rect marginRect;
                             // Link8 lets the fill spread past the rectangle to the whole connected
                             // area of the full image.
-                            Cv2.FloodFill(phase, point, new Scalar(255- clolr.B, 255 - clolr.G, 255 - clolr.R),out marginRect,flags: FloodFillFlags.Link8);
+                            Cv2.FloodFill(phase, point, new Scalar(255- colorN.B, 255 - colorN.G, 255 - colorN.R),out marginRect,flags: FloodFillFlags.Link8);
                         }
                     }
                 }
@@ -239,7 +239,7 @@ namespace PaintDotNet.Adjust
         /// </summary>
         unsafe public static Mat SingleChoiseOval(Mat phase, int color,RectangleF rect)
         {
-            System.Drawing.Color clolr = System.Drawing.Color.FromArgb(color);
+            System.Drawing.Color colorN = System.Drawing.Color.FromArgb(color);
             Mat labels = null;
             Mat stats = null;
             Mat centroids = null;
@@ -271,7 +271,7 @@ namespace PaintDotNet.Adjust
                         if (maskRGB[3].At<byte>(point.Y, point.X) == 255)
                         {
                             Rect marginRect;
-                            Cv2.FloodFill(phase, point, new Scalar(255 - clolr.B, 255 - clolr.G, 255 - clolr.R), out marginRect, flags: FloodFillFlags.Link8);
+                            Cv2.FloodFill(phase, point, new Scalar(255 - colorN.B, 255 - colorN.G, 255 - colorN.R), out marginRect, flags: FloodFillFlags.Link8);
                         }
                     }
                 }
@@ -319,7 +319,7 @@ namespace PaintDotNet.Adjust
         /// </summary>
         unsafe public static Mat SingleChoisePolygon(Mat phase, int color, List<System.Drawing.PointF> points)
         {
-            System.Drawing.Color clolr = System.Drawing.Color.FromArgb(color);
+            System.Drawing.Color colorN = System.Drawing.Color.FromArgb(color);
             Mat labels = null;
             Mat stats = null;
             Mat centroids = null;
@@ -348,7 +348,7 @@ namespace PaintDotNet.Adjust
                         if (maskRGB[3].At<byte>(point.Y, point.X) == 255)
                         {
                             Rect marginRect;
-                            Cv2.FloodFill(phase, point, new Scalar(255 - clolr.B, 255 - clolr.G, 255 - clolr.R), out marginRect, flags: FloodFillFlags.Link8);
+                            Cv2.FloodFill(phase, point, new Scalar(255 - colorN.B, 255 - colorN.G, 255 - colorN.R), out marginRect, flags: FloodFillFlags.Link8);
                         }
                     }
                 }
