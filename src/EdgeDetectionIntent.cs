@@ -267,15 +267,15 @@ namespace PaintDotNet.Adjust
         /// <returns>边缘检测后的图片</returns>
         public static Mat ImagePrewitt(Mat src)
         {
-            Mat lab = null,
+            Mat gray = null,
                 dst = null,
                 Xprewitt = null, Yprewitt = null;
             try
             {
                 Xprewitt = new Mat();
                 Yprewitt = new Mat();
-                lab = new Mat();
-                Cv2.CvtColor(src, lab, ColorConversionCodes.BGR2GRAY);
+                gray = new Mat();
+                Cv2.CvtColor(src, gray, ColorConversionCodes.BGR2GRAY);
 
                 // The X mask responds to change across columns and the Y mask to change across
                 // rows; CV_16S output keeps negative responses until ConvertScaleAbs folds them to
@@ -283,8 +283,8 @@ namespace PaintDotNet.Adjust
                 var k1 = InputArray.Create(new double[,] { { 1, 0, -1 }, { 1, 0, -1 }, { 1, 0, -1 } });
                 var k2 = InputArray.Create(new double[,] { { -1, -1, -1 }, { 0, 0, 0 }, { 1, 1, 1 } });
 
-                Cv2.Filter2D(lab, Xprewitt, MatType.CV_16S, k1);
-                Cv2.Filter2D(lab, Yprewitt, MatType.CV_16S, k2);
+                Cv2.Filter2D(gray, Xprewitt, MatType.CV_16S, k1);
+                Cv2.Filter2D(gray, Yprewitt, MatType.CV_16S, k2);
 
                 // converting back are scaling abs value to 8 bit from 16 bit[ if scaling is int]
                 Cv2.ConvertScaleAbs(Xprewitt, Xprewitt);
@@ -313,7 +313,7 @@ namespace PaintDotNet.Adjust
             }
             finally
             {
-                if (lab != null) lab.Dispose();
+                if (gray != null) gray.Dispose();
                 if (dst != null) dst.Dispose();
                 if (Xprewitt != null) Xprewitt.Dispose();
                 if (Yprewitt != null) Yprewitt.Dispose();
