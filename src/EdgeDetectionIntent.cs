@@ -71,7 +71,7 @@ namespace PaintDotNet.Adjust
                     // These defaults apply when the list lacks a key; despite the names,
                     // KernelSize1 and KernelSize2 are the low and high hysteresis thresholds for
                     // Canny, not kernel sizes.
-                    int kernelsize1 = 20, kernelsize2 = 100;
+                    int lowThreshold = 20, highThreshold = 100;
                     double sigma = 1.5;
                     // Unknown keys are ignored; a repeated key keeps its last value.
                     foreach (var field in lists)
@@ -81,10 +81,10 @@ namespace PaintDotNet.Adjust
                             case "KernelSize1":
                                 // Values are parsed from their string form, so a non-numeric entry
                                 // throws FormatException, which is rethrown to the caller.
-                                kernelsize1 = int.Parse(field.Value.ToString());
+                                lowThreshold = int.Parse(field.Value.ToString());
                                 break;
                             case "KernelSize2":
-                                kernelsize2 = int.Parse(field.Value.ToString());
+                                highThreshold = int.Parse(field.Value.ToString());
                                 break;
                             case "Sigma":
                                 sigma = double.Parse(field.Value.ToString());
@@ -98,7 +98,7 @@ namespace PaintDotNet.Adjust
                     // 转灰度图
                     Cv2.CvtColor(canny, canny, ColorConversionCodes.BGR2GRAY);
                     // 使用Canny实现边缘检测
-                    Cv2.Canny(canny, canny, kernelsize1, kernelsize2);
+                    Cv2.Canny(canny, canny, lowThreshold, highThreshold);
                     // The single-channel edge map replaces the caller's Mat, which afterwards is
                     // 8-bit gray rather than BGR.
                     canny.CopyTo(src);
