@@ -32,9 +32,9 @@ namespace PaintDotNet.Adjust
 
         public static Mat ImageOffset(Mat src, List<Args> lists)
         {
-            int x = 0;
-            int y = 0;
-            Color c = Color.Red;
+            int verticalShift = 0;
+            int horizontalShift = 0;
+            Color fillColor = Color.Red;
             for (int i = 0; i < lists.Count; i++)
             {
                 Args args = lists[i];
@@ -43,13 +43,13 @@ namespace PaintDotNet.Adjust
                     case "Vertical":
                         // The "Vertical" value ends up as the row shift and "Horizal" as the
                         // column shift.
-                        x = int.Parse(args.Value.ToString());
+                        verticalShift = int.Parse(args.Value.ToString());
                         break;
                     case "Horizal":
-                        y = int.Parse(args.Value.ToString());
+                        horizontalShift = int.Parse(args.Value.ToString());
                         break;
                     case "FillColor":
-                        c = Color.FromArgb(int.Parse(args.Value.ToString()));
+                        fillColor = Color.FromArgb(int.Parse(args.Value.ToString()));
                         break;
                 }
             }
@@ -61,11 +61,11 @@ namespace PaintDotNet.Adjust
             Point2f center = new Point2f(src.Cols / 2, src.Rows / 2);
             Mat trans_mat = Cv2.GetRotationMatrix2D(center, 0, 1);
 
-            trans_mat.Set(0, 2, y * 1.0);
-            trans_mat.Set(1, 2, x * 1.0);
+            trans_mat.Set(0, 2, horizontalShift * 1.0);
+            trans_mat.Set(1, 2, verticalShift * 1.0);
 
             // Uncovered area gets the fill colour, fully opaque.
-            Cv2.WarpAffine(src, dst, trans_mat, src.Size(), InterpolationFlags.Linear, BorderTypes.Constant, new Scalar(c.B, c.G, c.R, 255));
+            Cv2.WarpAffine(src, dst, trans_mat, src.Size(), InterpolationFlags.Linear, BorderTypes.Constant, new Scalar(fillColor.B, fillColor.G, fillColor.R, 255));
 
             //  背下来的套路
             dst.CopyTo(src);//赋值
