@@ -28,18 +28,18 @@ namespace PaintDotNet.Adjust
                         break;
                 } 
             } 
-            bool tmp = false;
+            bool hadAlpha = false;
             // The weighted median filter is given 3-channel BGR here, so alpha is dropped first
             // and restored after; the restored alpha does not keep the original values.
             if (mat.Channels() == 4)
             {
                 Cv2.CvtColor(mat, mat, ColorConversionCodes.BGRA2BGR);
-                tmp = true;
+                hadAlpha = true;
 			}
             // The image is its own guide, so weights come from the pixels being filtered; input is
             // overwritten in place.
             CvXImgProc.WeightedMedianFilter(mat, mat, mat, KernelSize, Sigma, WMFWeightType.EXP);
-            if (tmp)
+            if (hadAlpha)
             {
                 Cv2.CvtColor(mat, mat, ColorConversionCodes.BGR2BGRA);
 			} 
