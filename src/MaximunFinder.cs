@@ -18,7 +18,7 @@ namespace PaintDotNet.Adjust
 
         public List<Int16DoubleWithValue> FindMaxima()
         {
-            List<Int16DoubleWithValue> maxas = new List<Int16DoubleWithValue>();
+            List<Int16DoubleWithValue> maxima = new List<Int16DoubleWithValue>();
             int offset = 0;
             for (int j = 0; j < height; j++)
             {
@@ -28,15 +28,15 @@ namespace PaintDotNet.Adjust
                 {
                     if (IsMaxima(i, j, offset))
                     {
-                        maxas.Add(new Int16DoubleWithValue(offset, bmp.GetPixel(offset)));
+                        maxima.Add(new Int16DoubleWithValue(offset, bmp.GetPixel(offset)));
                     }
                 }
             }
 
             // Ascending, so the strongest maximum ends up last.
-            maxas.Sort();
+            maxima.Sort();
 
-            return maxas;
+            return maxima;
         }
 
         private bool IsMaxima(int i, int j, int offset)
