@@ -1,9 +1,7 @@
 using OpenCvSharp;
-using OpenCvSharp.Extensions;
 
 
 using PaintDotNet.Base;
-using System;
 using System.Collections.Generic;
 using System.Drawing;
 

@@ -1,7 +1,6 @@
 using OpenCvSharp;
 using OpenCvSharp.XImgProc;
 using PaintDotNet.Base;
-using System; 
 using System.Collections.Generic; 
 
 namespace PaintDotNet.Adjust
