@@ -131,7 +131,6 @@ namespace PaintDotNet.Adjust
                 gray = new Mat();
                 // 转灰度图
                 Cv2.CvtColor(src, gray, ColorConversionCodes.BGR2GRAY);
-                var type = src.Type();
                 // 创建dx/x,dy/y
                 Xsobel = new Mat();
                 Ysobel = new Mat();
