@@ -160,8 +160,7 @@ namespace PaintDotNet.Adjust
                         // act; with a = b = 255 the root is about 360 and is cut to 255.
                         if (z > 255) { z = 255; }
                         if (z < 0) { z = 0; }
-                        Byte color = (Byte)(z);
-                        XandY.Set(i, j, color);
+                        XandY.Set(i, j, (Byte)z);
                     }
                 }
                 XandY.CopyTo(src);
@@ -363,8 +362,7 @@ namespace PaintDotNet.Adjust
                         int z = (int)Math.Sqrt(x + y);
                         if (z > 255) { z = 255; }
                         if (z < 0) { z = 0; }
-                        Byte color = (Byte)(z);
-                        xyGrad.Set(i, j, color);
+                        xyGrad.Set(i, j, (Byte)z);
                     }
                 }
                 xyGrad.CopyTo(src);
