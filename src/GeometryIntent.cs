@@ -86,16 +86,16 @@ namespace PaintDotNet.Adjust
             //计算图像旋转之后包含图像的最大的矩形
             Size2f size = new Size2f(src.Size().Width, src.Size().Height);
             RotatedRect rotated = new RotatedRect(new Point2f(0, 0), size, -angle);
-            Rect roi2 = rotated.BoundingRect();
+            Rect bounds = rotated.BoundingRect();
 
 
             //修正图像的偏移量
-            double x_offset = affine_matrix.At<double>(0, 2) + roi2.Width / 2 - src.Cols / 2;
-            double y_offset = affine_matrix.At<double>(1, 2) + roi2.Height / 2 - src.Rows / 2;
+            double x_offset = affine_matrix.At<double>(0, 2) + bounds.Width / 2 - src.Cols / 2;
+            double y_offset = affine_matrix.At<double>(1, 2) + bounds.Height / 2 - src.Rows / 2;
             affine_matrix.Set(0, 2, x_offset);
             affine_matrix.Set(1, 2, y_offset);
 
-            Cv2.WarpAffine(src, _dst, affine_matrix, roi2.Size, flags, BorderTypes.Constant);
+            Cv2.WarpAffine(src, _dst, affine_matrix, bounds.Size, flags, BorderTypes.Constant);
             _dst.CopyTo(dst);
             _dst.Dispose();
             affine_matrix.Dispose();
@@ -118,16 +118,16 @@ namespace PaintDotNet.Adjust
             //计算图像旋转之后包含图像的最大的矩形
             Size2f size = new Size2f(src.Size().Width, src.Size().Height);
             RotatedRect rotated = new RotatedRect(new Point2f(0, 0), size, -angle);
-            Rect roi2 = rotated.BoundingRect();
+            Rect bounds = rotated.BoundingRect();
 
 
             //修正图像的偏移量
-            double x_offset = affine_matrix.At<double>(0, 2) + roi2.Width / 2 - src.Cols / 2;
-            double y_offset = affine_matrix.At<double>(1, 2) + roi2.Height / 2 - src.Rows / 2;
+            double x_offset = affine_matrix.At<double>(0, 2) + bounds.Width / 2 - src.Cols / 2;
+            double y_offset = affine_matrix.At<double>(1, 2) + bounds.Height / 2 - src.Rows / 2;
             affine_matrix.Set(0, 2, x_offset);
             affine_matrix.Set(1, 2, y_offset);
 
-            Cv2.WarpAffine(src, dst, affine_matrix, roi2.Size, InterpolationFlags.Linear, BorderTypes.Constant, scalar);
+            Cv2.WarpAffine(src, dst, affine_matrix, bounds.Size, InterpolationFlags.Linear, BorderTypes.Constant, scalar);
             return dst;
         }
     }
