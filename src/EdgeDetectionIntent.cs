@@ -21,16 +21,16 @@ namespace PaintDotNet.Adjust
         public static Mat ImageLog(Mat src)
         {
             using (Mat gray = new Mat(), dst = new Mat(),
-                openBlur = new Mat())
+                blurred = new Mat())
             {
                 try
                 {
                     // 转灰度图
                     Cv2.CvtColor(src, gray, ColorConversionCodes.BGR2GRAY);
                     // 高斯模糊，去噪
-                    Cv2.GaussianBlur(gray, openBlur, new OpenCvSharp.Size(3, 3), 0, 0, BorderTypes.Default);
+                    Cv2.GaussianBlur(gray, blurred, new OpenCvSharp.Size(3, 3), 0, 0, BorderTypes.Default);
                     // 使用Laplacian实现边缘检测
-                    Cv2.Laplacian(openBlur, dst, MatType.CV_16S, 3, 1.0, 0, BorderTypes.Default);
+                    Cv2.Laplacian(blurred, dst, MatType.CV_16S, 3, 1.0, 0, BorderTypes.Default);
                     // Taking the absolute value and saturating to 8 bits gives the displayable
                     // edge strength.
                     Cv2.ConvertScaleAbs(dst, dst);
@@ -47,7 +47,7 @@ namespace PaintDotNet.Adjust
                 {
                     gray.Dispose();
                     dst.Dispose();
-                    openBlur.Dispose();
+                    blurred.Dispose();
                     // A full collection after each call releases managed wrappers of native image
                     // buffers promptly; large images otherwise build up native memory.
                     GC.Collect();
