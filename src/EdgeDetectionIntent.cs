@@ -198,11 +198,11 @@ namespace PaintDotNet.Adjust
                 // 转灰度图
                 Cv2.CvtColor(src, gray, ColorConversionCodes.BGR2GRAY);
 
-                List<Mat> v = new List<Mat>();
+                List<Mat> responses = new List<Mat>();
                 // creating 8 filter masks
                 for (int i = 0; i < 8; i++)
                 {
-                    v.Add(new Mat());
+                    responses.Add(new Mat());
                 }
                 // The eight Kirsch masks are one 5,5,5 / -3 edge pattern rotated by 45 degrees
                 // each step, giving one response per compass direction.
@@ -215,32 +215,32 @@ namespace PaintDotNet.Adjust
                 var k7 = InputArray.Create(new int[,] { { 5, -3, -3 }, { 5, 0, -3 }, { 5, -3, -3 } });
                 var k8 = InputArray.Create(new int[,] { { 5, 5, -3 }, { 5, 0, -3 }, { -3, -3, -3 } });
 
-                Cv2.Filter2D(gray, v[0], MatType.CV_8U, k1);
-                Cv2.Filter2D(gray, v[1], MatType.CV_8U, k2);
-                Cv2.Filter2D(gray, v[2], MatType.CV_8U, k3);
-                Cv2.Filter2D(gray, v[3], MatType.CV_8U, k4);
-                Cv2.Filter2D(gray, v[4], MatType.CV_8U, k5);
-                Cv2.Filter2D(gray, v[5], MatType.CV_8U, k6);
-                Cv2.Filter2D(gray, v[6], MatType.CV_8U, k7);
-                Cv2.Filter2D(gray, v[7], MatType.CV_8U, k8);
+                Cv2.Filter2D(gray, responses[0], MatType.CV_8U, k1);
+                Cv2.Filter2D(gray, responses[1], MatType.CV_8U, k2);
+                Cv2.Filter2D(gray, responses[2], MatType.CV_8U, k3);
+                Cv2.Filter2D(gray, responses[3], MatType.CV_8U, k4);
+                Cv2.Filter2D(gray, responses[4], MatType.CV_8U, k5);
+                Cv2.Filter2D(gray, responses[5], MatType.CV_8U, k6);
+                Cv2.Filter2D(gray, responses[6], MatType.CV_8U, k7);
+                Cv2.Filter2D(gray, responses[7], MatType.CV_8U, k8);
 
                 // Filter2D into CV_8U already saturates negative responses to 0, so the Abs pass
                 // leaves values unchanged; the strongest of the eight directions comes from the
                 // Max loop below.
-                for (int i = 0; i < v.Count(); i++)
+                for (int i = 0; i < responses.Count(); i++)
                 {
-                    Mat filtered = v[i];
-                    v[i] = Cv2.Abs(filtered);
+                    Mat filtered = responses[i];
+                    responses[i] = Cv2.Abs(filtered);
                     filtered.Dispose();
                 }
-                // dst now refers to v[0], and Max writes into it in place, so after the loop v[0]
-                // holds the per-pixel maximum of all eight masks.
+                // dst now refers to responses[0], and Max writes into it in place, so after the loop
+                // responses[0] holds the per-pixel maximum of all eight masks.
                 dst.Dispose();
-                dst = v[0];
-                for (int k = 1; k < v.Count(); k++)
+                dst = responses[0];
+                for (int k = 1; k < responses.Count(); k++)
                 {
-                    Cv2.Max(dst, v[k], dst);
-                    v[k].Dispose();
+                    Cv2.Max(dst, responses[k], dst);
+                    responses[k].Dispose();
                 }
                 dst.CopyTo(src);
                 return src;
