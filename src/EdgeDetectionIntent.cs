@@ -21,16 +21,16 @@ namespace PaintDotNet.Adjust
         public static Mat ImageLog(Mat src)
         {
             using (Mat gray = new Mat(), dst = new Mat(),
-                openBlur = new Mat())
+                blurred = new Mat())
             {
                 try
                 {
                     // 转灰度图
                     Cv2.CvtColor(src, gray, ColorConversionCodes.BGR2GRAY);
                     // 高斯模糊，去噪
-                    Cv2.GaussianBlur(gray, openBlur, new OpenCvSharp.Size(3, 3), 0, 0, BorderTypes.Default);
+                    Cv2.GaussianBlur(gray, blurred, new OpenCvSharp.Size(3, 3), 0, 0, BorderTypes.Default);
                     // 使用Laplacian实现边缘检测
-                    Cv2.Laplacian(openBlur, dst, MatType.CV_16S, 3, 1.0, 0, BorderTypes.Default);
+                    Cv2.Laplacian(blurred, dst, MatType.CV_16S, 3, 1.0, 0, BorderTypes.Default);
                     // Taking the absolute value and saturating to 8 bits gives the displayable
                     // edge strength.
                     Cv2.ConvertScaleAbs(dst, dst);
@@ -47,7 +47,7 @@ namespace PaintDotNet.Adjust
                 {
                     gray.Dispose();
                     dst.Dispose();
-                    openBlur.Dispose();
+                    blurred.Dispose();
                     // A full collection after each call releases managed wrappers of native image
                     // buffers promptly; large images otherwise build up native memory.
                     GC.Collect();
@@ -71,7 +71,7 @@ namespace PaintDotNet.Adjust
                     // These defaults apply when the list lacks a key; despite the names,
                     // KernelSize1 and KernelSize2 are the low and high hysteresis thresholds for
                     // Canny, not kernel sizes.
-                    int kernelsize1 = 20, kernelsize2 = 100;
+                    int lowThreshold = 20, highThreshold = 100;
                     double sigma = 1.5;
                     // Unknown keys are ignored; a repeated key keeps its last value.
                     foreach (var field in lists)
@@ -81,10 +81,10 @@ namespace PaintDotNet.Adjust
                             case "KernelSize1":
                                 // Values are parsed from their string form, so a non-numeric entry
                                 // throws FormatException, which is rethrown to the caller.
-                                kernelsize1 = int.Parse(field.Value.ToString());
+                                lowThreshold = int.Parse(field.Value.ToString());
                                 break;
                             case "KernelSize2":
-                                kernelsize2 = int.Parse(field.Value.ToString());
+                                highThreshold = int.Parse(field.Value.ToString());
                                 break;
                             case "Sigma":
                                 sigma = double.Parse(field.Value.ToString());
@@ -98,7 +98,7 @@ namespace PaintDotNet.Adjust
                     // 转灰度图
                     Cv2.CvtColor(canny, canny, ColorConversionCodes.BGR2GRAY);
                     // 使用Canny实现边缘检测
-                    Cv2.Canny(canny, canny, kernelsize1, kernelsize2);
+                    Cv2.Canny(canny, canny, lowThreshold, highThreshold);
                     // The single-channel edge map replaces the caller's Mat, which afterwards is
                     // 8-bit gray rather than BGR.
                     canny.CopyTo(src);
@@ -131,7 +131,6 @@ namespace PaintDotNet.Adjust
                 gray = new Mat();
                 // 转灰度图
                 Cv2.CvtColor(src, gray, ColorConversionCodes.BGR2GRAY);
-                var type = src.Type();
                 // 创建dx/x,dy/y
                 Xsobel = new Mat();
                 Ysobel = new Mat();
@@ -161,8 +160,7 @@ namespace PaintDotNet.Adjust
                         // act; with a = b = 255 the root is about 360 and is cut to 255.
                         if (z > 255) { z = 255; }
                         if (z < 0) { z = 0; }
-                        Byte color = (Byte)(z);
-                        XandY.Set(i, j, color);
+                        XandY.Set(i, j, (Byte)z);
                     }
                 }
                 XandY.CopyTo(src);
@@ -200,11 +198,11 @@ namespace PaintDotNet.Adjust
                 // 转灰度图
                 Cv2.CvtColor(src, gray, ColorConversionCodes.BGR2GRAY);
 
-                List<Mat> v = new List<Mat>();
+                List<Mat> responses = new List<Mat>();
                 // creating 8 filter masks
                 for (int i = 0; i < 8; i++)
                 {
-                    v.Add(new Mat());
+                    responses.Add(new Mat());
                 }
                 // The eight Kirsch masks are one 5,5,5 / -3 edge pattern rotated by 45 degrees
                 // each step, giving one response per compass direction.
@@ -217,32 +215,32 @@ namespace PaintDotNet.Adjust
                 var k7 = InputArray.Create(new int[,] { { 5, -3, -3 }, { 5, 0, -3 }, { 5, -3, -3 } });
                 var k8 = InputArray.Create(new int[,] { { 5, 5, -3 }, { 5, 0, -3 }, { -3, -3, -3 } });
 
-                Cv2.Filter2D(gray, v[0], MatType.CV_8U, k1);
-                Cv2.Filter2D(gray, v[1], MatType.CV_8U, k2);
-                Cv2.Filter2D(gray, v[2], MatType.CV_8U, k3);
-                Cv2.Filter2D(gray, v[3], MatType.CV_8U, k4);
-                Cv2.Filter2D(gray, v[4], MatType.CV_8U, k5);
-                Cv2.Filter2D(gray, v[5], MatType.CV_8U, k6);
-                Cv2.Filter2D(gray, v[6], MatType.CV_8U, k7);
-                Cv2.Filter2D(gray, v[7], MatType.CV_8U, k8);
+                Cv2.Filter2D(gray, responses[0], MatType.CV_8U, k1);
+                Cv2.Filter2D(gray, responses[1], MatType.CV_8U, k2);
+                Cv2.Filter2D(gray, responses[2], MatType.CV_8U, k3);
+                Cv2.Filter2D(gray, responses[3], MatType.CV_8U, k4);
+                Cv2.Filter2D(gray, responses[4], MatType.CV_8U, k5);
+                Cv2.Filter2D(gray, responses[5], MatType.CV_8U, k6);
+                Cv2.Filter2D(gray, responses[6], MatType.CV_8U, k7);
+                Cv2.Filter2D(gray, responses[7], MatType.CV_8U, k8);
 
                 // Filter2D into CV_8U already saturates negative responses to 0, so the Abs pass
                 // leaves values unchanged; the strongest of the eight directions comes from the
                 // Max loop below.
-                for (int i = 0; i < v.Count(); i++)
+                for (int i = 0; i < responses.Count(); i++)
                 {
-                    Mat filtered = v[i];
-                    v[i] = Cv2.Abs(filtered);
+                    Mat filtered = responses[i];
+                    responses[i] = Cv2.Abs(filtered);
                     filtered.Dispose();
                 }
-                // dst now refers to v[0], and Max writes into it in place, so after the loop v[0]
-                // holds the per-pixel maximum of all eight masks.
+                // dst now refers to responses[0], and Max writes into it in place, so after the loop
+                // responses[0] holds the per-pixel maximum of all eight masks.
                 dst.Dispose();
-                dst = v[0];
-                for (int k = 1; k < v.Count(); k++)
+                dst = responses[0];
+                for (int k = 1; k < responses.Count(); k++)
                 {
-                    Cv2.Max(dst, v[k], dst);
-                    v[k].Dispose();
+                    Cv2.Max(dst, responses[k], dst);
+                    responses[k].Dispose();
                 }
                 dst.CopyTo(src);
                 return src;
@@ -267,15 +265,15 @@ namespace PaintDotNet.Adjust
         /// <returns>边缘检测后的图片</returns>
         public static Mat ImagePrewitt(Mat src)
         {
-            Mat lab = null,
+            Mat gray = null,
                 dst = null,
                 Xprewitt = null, Yprewitt = null;
             try
             {
                 Xprewitt = new Mat();
                 Yprewitt = new Mat();
-                lab = new Mat();
-                Cv2.CvtColor(src, lab, ColorConversionCodes.BGR2GRAY);
+                gray = new Mat();
+                Cv2.CvtColor(src, gray, ColorConversionCodes.BGR2GRAY);
 
                 // The X mask responds to change across columns and the Y mask to change across
                 // rows; CV_16S output keeps negative responses until ConvertScaleAbs folds them to
@@ -283,8 +281,8 @@ namespace PaintDotNet.Adjust
                 var k1 = InputArray.Create(new double[,] { { 1, 0, -1 }, { 1, 0, -1 }, { 1, 0, -1 } });
                 var k2 = InputArray.Create(new double[,] { { -1, -1, -1 }, { 0, 0, 0 }, { 1, 1, 1 } });
 
-                Cv2.Filter2D(lab, Xprewitt, MatType.CV_16S, k1);
-                Cv2.Filter2D(lab, Yprewitt, MatType.CV_16S, k2);
+                Cv2.Filter2D(gray, Xprewitt, MatType.CV_16S, k1);
+                Cv2.Filter2D(gray, Yprewitt, MatType.CV_16S, k2);
 
                 // converting back are scaling abs value to 8 bit from 16 bit[ if scaling is int]
                 Cv2.ConvertScaleAbs(Xprewitt, Xprewitt);
@@ -313,7 +311,7 @@ namespace PaintDotNet.Adjust
             }
             finally
             {
-                if (lab != null) lab.Dispose();
+                if (gray != null) gray.Dispose();
                 if (dst != null) dst.Dispose();
                 if (Xprewitt != null) Xprewitt.Dispose();
                 if (Yprewitt != null) Yprewitt.Dispose();
@@ -364,8 +362,7 @@ namespace PaintDotNet.Adjust
                         int z = (int)Math.Sqrt(x + y);
                         if (z > 255) { z = 255; }
                         if (z < 0) { z = 0; }
-                        Byte color = (Byte)(z);
-                        xyGrad.Set(i, j, color);
+                        xyGrad.Set(i, j, (Byte)z);
                     }
                 }
                 xyGrad.CopyTo(src);

@@ -1,9 +1,7 @@
 using OpenCvSharp;
-using OpenCvSharp.Extensions;
 
 
 using PaintDotNet.Base;
-using System;
 using System.Collections.Generic;
 using System.Drawing;
 
@@ -32,9 +30,9 @@ namespace PaintDotNet.Adjust
 
         public static Mat ImageOffset(Mat src, List<Args> lists)
         {
-            int x = 0;
-            int y = 0;
-            Color c = Color.Red;
+            int verticalShift = 0;
+            int horizontalShift = 0;
+            Color fillColor = Color.Red;
             for (int i = 0; i < lists.Count; i++)
             {
                 Args args = lists[i];
@@ -43,13 +41,13 @@ namespace PaintDotNet.Adjust
                     case "Vertical":
                         // The "Vertical" value ends up as the row shift and "Horizal" as the
                         // column shift.
-                        x = int.Parse(args.Value.ToString());
+                        verticalShift = int.Parse(args.Value.ToString());
                         break;
                     case "Horizal":
-                        y = int.Parse(args.Value.ToString());
+                        horizontalShift = int.Parse(args.Value.ToString());
                         break;
                     case "FillColor":
-                        c = Color.FromArgb(int.Parse(args.Value.ToString()));
+                        fillColor = Color.FromArgb(int.Parse(args.Value.ToString()));
                         break;
                 }
             }
@@ -61,11 +59,11 @@ namespace PaintDotNet.Adjust
             Point2f center = new Point2f(src.Cols / 2, src.Rows / 2);
             Mat trans_mat = Cv2.GetRotationMatrix2D(center, 0, 1);
 
-            trans_mat.Set(0, 2, y * 1.0);
-            trans_mat.Set(1, 2, x * 1.0);
+            trans_mat.Set(0, 2, horizontalShift * 1.0);
+            trans_mat.Set(1, 2, verticalShift * 1.0);
 
             // Uncovered area gets the fill colour, fully opaque.
-            Cv2.WarpAffine(src, dst, trans_mat, src.Size(), InterpolationFlags.Linear, BorderTypes.Constant, new Scalar(c.B, c.G, c.R, 255));
+            Cv2.WarpAffine(src, dst, trans_mat, src.Size(), InterpolationFlags.Linear, BorderTypes.Constant, new Scalar(fillColor.B, fillColor.G, fillColor.R, 255));
 
             //  背下来的套路
             dst.CopyTo(src);//赋值
@@ -88,16 +86,16 @@ namespace PaintDotNet.Adjust
             //计算图像旋转之后包含图像的最大的矩形
             Size2f size = new Size2f(src.Size().Width, src.Size().Height);
             RotatedRect rotated = new RotatedRect(new Point2f(0, 0), size, -angle);
-            Rect roi2 = rotated.BoundingRect();
+            Rect bounds = rotated.BoundingRect();
 
 
             //修正图像的偏移量
-            double x_offset = affine_matrix.At<double>(0, 2) + roi2.Width / 2 - src.Cols / 2;
-            double y_offset = affine_matrix.At<double>(1, 2) + roi2.Height / 2 - src.Rows / 2;
+            double x_offset = affine_matrix.At<double>(0, 2) + bounds.Width / 2 - src.Cols / 2;
+            double y_offset = affine_matrix.At<double>(1, 2) + bounds.Height / 2 - src.Rows / 2;
             affine_matrix.Set(0, 2, x_offset);
             affine_matrix.Set(1, 2, y_offset);
 
-            Cv2.WarpAffine(src, _dst, affine_matrix, roi2.Size, flags, BorderTypes.Constant);
+            Cv2.WarpAffine(src, _dst, affine_matrix, bounds.Size, flags, BorderTypes.Constant);
             _dst.CopyTo(dst);
             _dst.Dispose();
             affine_matrix.Dispose();
@@ -120,16 +118,16 @@ namespace PaintDotNet.Adjust
             //计算图像旋转之后包含图像的最大的矩形
             Size2f size = new Size2f(src.Size().Width, src.Size().Height);
             RotatedRect rotated = new RotatedRect(new Point2f(0, 0), size, -angle);
-            Rect roi2 = rotated.BoundingRect();
+            Rect bounds = rotated.BoundingRect();
 
 
             //修正图像的偏移量
-            double x_offset = affine_matrix.At<double>(0, 2) + roi2.Width / 2 - src.Cols / 2;
-            double y_offset = affine_matrix.At<double>(1, 2) + roi2.Height / 2 - src.Rows / 2;
+            double x_offset = affine_matrix.At<double>(0, 2) + bounds.Width / 2 - src.Cols / 2;
+            double y_offset = affine_matrix.At<double>(1, 2) + bounds.Height / 2 - src.Rows / 2;
             affine_matrix.Set(0, 2, x_offset);
             affine_matrix.Set(1, 2, y_offset);
 
-            Cv2.WarpAffine(src, dst, affine_matrix, roi2.Size, InterpolationFlags.Linear, BorderTypes.Constant, scalar);
+            Cv2.WarpAffine(src, dst, affine_matrix, bounds.Size, InterpolationFlags.Linear, BorderTypes.Constant, scalar);
             return dst;
         }
     }
