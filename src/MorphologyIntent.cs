@@ -517,7 +517,7 @@ namespace PaintDotNet.Adjust
                 dstmat2.CopyTo(mat);
                 return mat;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // On any exception mat is returned without the result. The CopyTo is the last
                 // step, so nothing has been written to it yet.
@@ -591,7 +591,7 @@ namespace PaintDotNet.Adjust
                 dstmat.CopyTo(mat);
                 return mat;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return mat;
             }
@@ -2137,7 +2137,7 @@ namespace PaintDotNet.Adjust
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Fills already made stay in mat, so after an exception it may be partly filled.
                 MessageBox.Show("Abnormal program");
