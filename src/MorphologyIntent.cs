@@ -1892,7 +1892,7 @@ namespace PaintDotNet.Adjust
             Cv2.FillPoly(mat, listss, new Scalar(color.B, color.G, color.R, color.A));
             for (int i = 0; i < newList.Count(); i++)
             {
-                Cv2.DrawContours(mat, contours, (int)newList[i], new Scalar(pcolor.B, pcolor.G, pcolor.R, 255), -1, LineTypes.Link8, hierarchyIndexes, 0);
+                Cv2.DrawContours(mat, contours, newList[i], new Scalar(pcolor.B, pcolor.G, pcolor.R, 255), -1, LineTypes.Link8, hierarchyIndexes, 0);
             }
             return mat;
         }
