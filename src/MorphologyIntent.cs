@@ -1396,8 +1396,7 @@ namespace PaintDotNet.Adjust
             Mat dstMat = mat.CvtColor(ColorConversionCodes.BGRA2BGR);
             Mat bw = GetBW(grayMat);
 
-            Mat output = Oper_Deal(bw, dstMat);
-            return output;
+            return Oper_Deal(bw, dstMat);
         }
 
         private static Mat Oper_Deal(Mat ImIn, Mat src_3)
@@ -1415,8 +1414,7 @@ namespace PaintDotNet.Adjust
             Mat dst_norm = new Mat(ImTrans.Size(), MatType.CV_8UC1);
             ImTrans.ConvertTo(dst_norm, MatType.CV_8UC1, 1.0, 0);
             Cv2.Threshold(dst_norm, dst_norm, 0.0, 255.0, ThresholdTypes.Otsu);
-            Mat B = dst_norm;
-            Cv2.FindContours(B, out Point[][] contours, out HierarchyIndex[] hierarchy, RetrievalModes.Tree, ContourApproximationModes.ApproxSimple);
+            Cv2.FindContours(dst_norm, out Point[][] contours, out HierarchyIndex[] hierarchy, RetrievalModes.Tree, ContourApproximationModes.ApproxSimple);
 
             Mat ImIn_copy = new Mat(ImIn.Size(), MatType.CV_32SC1, Scalar.All(0));
             for (int i = 0; i < contours.Length; i++)
@@ -1507,8 +1505,7 @@ namespace PaintDotNet.Adjust
         {
             // A pixel becomes 255 when it exceeds the mean of its 35x35 neighbourhood minus 5. The
             // block size must be odd.
-            Mat dst = Src.AdaptiveThreshold(255, AdaptiveThresholdTypes.MeanC, ThresholdTypes.Binary, 35, 5);
-            return dst;
+            return Src.AdaptiveThreshold(255, AdaptiveThresholdTypes.MeanC, ThresholdTypes.Binary, 35, 5);
         }
 
         /// <summary>
