@@ -638,12 +638,12 @@ namespace PaintDotNet.Adjust
             // Voids iterate
             using (var processed = new Mat())
             {
-                bool hasNo_mark;
+                bool anyRemoved;
                 do
                 {
                     timescount++;
 
-                    hasNo_mark = false;
+                    anyRemoved = false;
                     for (int d = 0; d < 4; ++d)  // traversal direction
                     {
                         // Decisions read from the snapshot in processed while deletions go to dst.
@@ -683,53 +683,53 @@ namespace PaintDotNet.Adjust
                                     continue;
                                 }
 
-                                // conTimes 1 means delete. Each pattern below keeps a pixel that
+                                // deletable 1 means delete. Each pattern below keeps a pixel that
                                 // bridges two foreground groups. For example, the first keeps a
                                 // pixel with background above and below and foreground on both its
                                 // left and right columns, because deleting it would split the
                                 // stroke.
-                                int conTimes = 1;
+                                int deletable = 1;
                                 if (p2 == 0 && p6 == 0 &&
                                     (p9 == 1 || p8 == 1 || p7 == 1) &&
                                     ((p3 == 1 || p4 == 1) || p5 == 1))
                                 {
-                                    conTimes = 0;
+                                    deletable = 0;
                                 }
                                 else if (p4 == 0 && p8 == 0 &&
                                     (p9 == 1 || p2 == 1 || p3 == 1) &&
                                     ((p5 == 1 || p6 == 1) || p7 == 1))
                                 {
-                                    conTimes = 0;
+                                    deletable = 0;
                                 }
                                 else if (p8 == 0 && p2 == 0 &&
                                     (p9 == 1 && ((p3 == 1 || p4 == 1 || p5 == 1 || p6 == 1) || p7 == 1)))
                                 {
-                                    conTimes = 0;
+                                    deletable = 0;
                                 }
                                 else if (p4 == 0 && p2 == 0 &&
                                     (p3 == 1 && ((p5 == 1 || p6 == 1 || p7 == 1 || p8 == 1) || p9 == 1)))
                                 {
-                                    conTimes = 0;
+                                    deletable = 0;
                                 }
                                 else if (p8 == 0 && p6 == 0 &&
                                     (p7 == 1 && ((p3 == 9 || p2 == 1 || p3 == 1 || p4 == 1) || p5 == 1)))
                                 {
-                                    conTimes = 0;
+                                    deletable = 0;
                                 }
                                 else if (p4 == 0 && p6 == 0 &&
                                     (p5 == 1 && ((p9 == 1 || p8 == 1 || p7 == 1 || p2 == 1) || p3 == 1)))
                                 {
-                                    conTimes = 0;
+                                    deletable = 0;
                                 }
-                                if (conTimes == 1)
+                                if (deletable == 1)
                                 {
                                     dst.Set(i, j, (byte)0);
-                                    hasNo_mark = true;
+                                    anyRemoved = true;
                                 }
                             }
                         }
                     }
-                } while (hasNo_mark && (times == 0 || timescount < times));
+                } while (anyRemoved && (times == 0 || timescount < times));
             }
             // dst becomes a view of the padded buffer without its frame. It shares that buffer's
             // data and has the source's size.
@@ -2044,7 +2044,7 @@ namespace PaintDotNet.Adjust
             int code;
             int index2;
             // Width is used as the row stride, which holds for the continuous single-channel dst.
-            int wy = tempMat.Width;
+            int stride = tempMat.Width;
             for (int y = yMin; y <= yMax; y++)
             {
                 index2 = xMin + y * tempMat.Width;
@@ -2054,14 +2054,14 @@ namespace PaintDotNet.Adjust
                     pixel = gal4;
                     if (pixel != bg)
                     {
-                        gal0 = (int)cloned[index2 - wy - 1];
-                        gal1 = (int)cloned[index2 - wy];
-                        gal2 = (int)cloned[index2 - wy + 1];
+                        gal0 = (int)cloned[index2 - stride - 1];
+                        gal1 = (int)cloned[index2 - stride];
+                        gal2 = (int)cloned[index2 - stride + 1];
                         gal3 = (int)cloned[index2 - 1];
                         gal5 = (int)cloned[index2 + 1];
-                        gal6 = (int)cloned[index2 + wy - 1];
-                        gal7 = (int)cloned[index2 + wy];
-                        gal8 = (int)cloned[index2 + wy + 1];
+                        gal6 = (int)cloned[index2 + stride - 1];
+                        gal7 = (int)cloned[index2 + stride];
+                        gal8 = (int)cloned[index2 + stride + 1];
                         index = 0;
                         // Bits run clockwise from NW: NW = 1, N = 2, NE = 4, E = 8, SE = 16, S =
                         // 32, SW = 64, W = 128.
