@@ -824,9 +824,9 @@ namespace PaintDotNet.Adjust
 
             BitMap2d distanceMap = new BitMap2d(distance);
 
-            MaximunFinder mf = new MaximunFinder(distanceMap);
+            MaximunFinder maximumFinder = new MaximunFinder(distanceMap);
 
-            List<Int16DoubleWithValue> peaks = mf.FindMaxima();
+            List<Int16DoubleWithValue> peaks = maximumFinder.FindMaxima();
 
             BitMap2d outputMap = new BitMap2d(width, height, 0);
 
@@ -856,11 +856,11 @@ namespace PaintDotNet.Adjust
                     -width,-width + 1,1,width + 1,width,width - 1,-1,-width - 1 
             };
 
-            // sqrt2 holds sqrt(2)/2 ≈ 0.7071, so inverseWeightThreshold ≈ 0.778. A neighbour more
-            // than 0.778 above the current height discards the seed. A neighbour more than feature
-            // (0.5) below it is left out of the basin.
-            double sqrt2 = Math.Sqrt(2) / 2;
-            float inverseWeightThreshold = (float)(1.1 * sqrt2);
+            // halfSqrt2 holds sqrt(2)/2 ≈ 0.7071, so inverseWeightThreshold ≈ 0.778. A neighbour
+            // more than 0.778 above the current height discards the seed. A neighbour more than
+            // feature (0.5) below it is left out of the basin.
+            double halfSqrt2 = Math.Sqrt(2) / 2;
+            float inverseWeightThreshold = (float)(1.1 * halfSqrt2);
             float feature = 0.5f;
 
             /* The key part of the algorithm: process every seed pixel and grow it into its
@@ -947,11 +947,11 @@ namespace PaintDotNet.Adjust
                     {
                         // ~LISTED is the int -3, and its low byte 0xFD clears LISTED when AND-ed
                         // after the cast to byte.
-                        int ewgh = ~LISTED;
+                        int clearListed = ~LISTED;
                         for (int i = 0; i < listsize; ++i)
                         {
                             int n = equivalences[i];
-                            outputMap.SetPixel(n, (byte)((byte)outputMap.GetPixel(n) & ewgh));
+                            outputMap.SetPixel(n, (byte)((byte)outputMap.GetPixel(n) & clearListed));
                             outputMap.SetPixel(n, (byte)((byte)outputMap.GetPixel(n) | PROCESSED));
                             if (allvaluable)
                             {
@@ -1098,25 +1098,25 @@ namespace PaintDotNet.Adjust
             // Number of pixels on levels 1..254. Background (0) and maxima (255) are not repaired.
             int unProcessedPoints = width * height - histogram[0] - histogram[255];
             int[] allPoints = new int[unProcessedPoints];
-            int levelStarthighestlevel = 0, maxsize = 0, levelStart = 0;
-            int[] levelHistogram = new int[256];
+            int highestLevel = 0, maxsize = 0, levelStart = 0;
+            int[] levelOffsets = new int[256];
 
             // put the points into a table of lists that index the height and x y coordinates
             for (int level = 1; level < 255; level++)
             {
                 // Prefix sum: each level's first slot in allPoints. For example, histogram[1] = 3
                 // and histogram[2] = 5 give offsets 0, 3 and 8.
-                levelHistogram[level] = levelStart;
+                levelOffsets[level] = levelStart;
                 levelStart += histogram[level];
                 if (histogram[level] > 0)
-                    levelStarthighestlevel = level;
+                    highestLevel = level;
                 if (histogram[level] > maxsize)
                     maxsize = histogram[level];
             }
 
             // Sized to the highest occupied level, which bounds every lev met in the fill loop
             // below.
-            int[] levelEnds = new int[levelStarthighestlevel + 1];
+            int[] levelEnds = new int[highestLevel + 1];
 
             for (int y = 0, serial = 0; y < height; y++)
             {
@@ -1125,7 +1125,7 @@ namespace PaintDotNet.Adjust
                     int lev = (byte)outmap.GetPixel(serial) & 0xFF;
                     if (lev > 0 && lev < 255)
                     {
-                        levelStart = levelHistogram[lev] + levelEnds[lev];
+                        levelStart = levelOffsets[lev] + levelEnds[lev];
                         allPoints[levelStart] = x + y * width;
                         levelEnds[lev]++;
                     }
@@ -1150,7 +1150,7 @@ namespace PaintDotNet.Adjust
             // fix up all the toplogical problems in the result.  Passes continue until no fixups required
             // each level is a separate pass
 
-            for (int level = levelStarthighestlevel; level >= 1; level--)
+            for (int level = highestLevel; level >= 1; level--)
             {
                 int nPointsOnLevel = histogram[level];
                 int pass = 0;
@@ -1166,7 +1166,7 @@ namespace PaintDotNet.Adjust
                             alternatingDirs[currentpointer % 8],
                             outmap,
                             fateTable,
-                            levelHistogram[level],
+                            levelOffsets[level],
                             nPointsOnLevel,
                             allPoints,
                             setpoints,
@@ -1197,8 +1197,8 @@ namespace PaintDotNet.Adjust
                         // The lower level's slice ends where the next level's begins, and the
                         // levels between are empty. Writes therefore never overtake the read
                         // pointer, and the move can be done in place.
-                        int loweroffset = levelHistogram[lowerlevelpointer] + histogram[lowerlevelpointer];
-                        for (int i = 0, pointpointer = levelHistogram[level]; i < nPointsOnLevel; i++, pointpointer++)
+                        int loweroffset = levelOffsets[lowerlevelpointer] + histogram[lowerlevelpointer];
+                        for (int i = 0, pointpointer = levelOffsets[level]; i < nPointsOnLevel; i++, pointpointer++)
                         {
                             int pointindex = allPoints[pointpointer];
                             int x = pointindex % width;
@@ -1220,7 +1220,7 @@ namespace PaintDotNet.Adjust
                             if (outedge)
                                 allPoints[loweroffset++] = pointindex;
                         }
-                        histogram[lowerlevelpointer] = loweroffset - levelHistogram[lowerlevelpointer];
+                        histogram[lowerlevelpointer] = loweroffset - levelOffsets[lowerlevelpointer];
                     }
                 }
             }
