@@ -1930,11 +1930,11 @@ namespace PaintDotNet.Adjust
             foreground = 255 - block;
             int minThreshold = 0;
             dst = new Mat();
-            bool pf = hasEdgePixels(mat);//判断图像是否有图形在边界
+            bool touchesEdge = hasEdgePixels(mat);//判断图像是否有图形在边界
             int count;
             // The thin loops never touch the outer one-pixel frame. When foreground reaches the
             // edge, a zero frame is added so those pixels are thinned too.
-            if (pf)
+            if (touchesEdge)
             {
                 dst = new Mat(new OpenCvSharp.Size(mat.Width + 2, mat.Height + 2), MatType.CV_8UC1, Scalar.All(0));
                 Cv2.CopyMakeBorder(mat, dst, 1, 1, 1, 1, BorderTypes.Constant, Scalar.All(0));
@@ -1969,7 +1969,7 @@ namespace PaintDotNet.Adjust
                 count += thin(minThreshold++, BaseImage.BaseTools.table2);
             } while (count > 0);
 
-            BaseImage.BaseTools.shrink(mat, dst, pf);//形成单像素图像
+            BaseImage.BaseTools.shrink(mat, dst, touchesEdge);//形成单像素图像
 
             Color tColor = Color.FromArgb(color);
             Mat tmat = new Mat(mat.Size(), MatType.CV_8UC4);
