@@ -544,51 +544,51 @@ namespace PaintDotNet.Adjust
             // Thins the coloured phase. Pixels with alpha above 0 are foreground, and only the
             // remaining skeleton is painted in color over a transparent background.
             Color tColor = Color.FromArgb(color);
+            Mat dstmat2 = null;
             Mat dstmat = null;
             Mat srcmat = null;
-            Mat dstmat2 = null;
             try
             {
 
-                dstmat2 = new Mat(mat.Size(), MatType.CV_8UC1);
-                for (int i = 0; i < dstmat2.Height; i++)
+                srcmat = new Mat(mat.Size(), MatType.CV_8UC1);
+                for (int i = 0; i < srcmat.Height; i++)
                 {
-                    for (int j = 0; j < dstmat2.Width; j++)
+                    for (int j = 0; j < srcmat.Width; j++)
                     {
                         byte val = mat.At<Vec4b>(i, j).Item3;
                         if (val > 0)
                         {
-                            dstmat2.Set(i, j, (byte)255);
+                            srcmat.Set(i, j, (byte)255);
                         }
                         else
                         {
-                            dstmat2.Set(i, j, (byte)0);
+                            srcmat.Set(i, j, (byte)0);
                         }
 
                     }
                 }
 
                 int count = GetArgCount(lists);
-                Thinning(dstmat2, out srcmat, count);
-                dstmat = new Mat(mat.Size(), MatType.CV_8UC4);
+                Thinning(srcmat, out dstmat, count);
+                dstmat2 = new Mat(mat.Size(), MatType.CV_8UC4);
                 for (int i = 0; i < mat.Height; i++)
                 {
                     for (int j = 0; j < mat.Width; j++)
                     {
-                        byte val = srcmat.At<byte>(i, j);
+                        byte val = dstmat.At<byte>(i, j);
                         if (val > 0)
                         {
-                            dstmat.Set(i, j, new Vec4b(tColor.B, tColor.G, tColor.R, 255));
+                            dstmat2.Set(i, j, new Vec4b(tColor.B, tColor.G, tColor.R, 255));
                         }
                         else
                         {
-                            dstmat.Set(i, j, new Vec4b(0, 0, 0, 0));
+                            dstmat2.Set(i, j, new Vec4b(0, 0, 0, 0));
                         }
 
                     }
                 }
 
-                dstmat.CopyTo(mat);
+                dstmat2.CopyTo(mat);
                 return mat;
             }
             catch (Exception)
@@ -597,9 +597,9 @@ namespace PaintDotNet.Adjust
             }
             finally
             {
+                if (dstmat2 != null && !dstmat2.IsDisposed) dstmat2.Dispose();
                 if (dstmat != null && !dstmat.IsDisposed) dstmat.Dispose();
                 if (srcmat != null && !srcmat.IsDisposed) srcmat.Dispose();
-                if (dstmat2 != null && !dstmat2.IsDisposed) dstmat2.Dispose();
             }
         }
 
