@@ -1783,15 +1783,15 @@ namespace PaintDotNet.Adjust
             // With Tree retrieval every contour that has a parent counts. That includes holes and
             // shapes inside holes at any depth.
             Cv2.FindContours(dstMat.CvtColor(ColorConversionCodes.BGR2GRAY), out contours, out hierarchyIndexes, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
-            List<int> newList = new List<int>();
-            List<List<Point>> listss = new List<List<Point>>();
+            List<int> inRange = new List<int>();
+            List<List<Point>> innerContours = new List<List<Point>>();
             for (int i = 0; i < hierarchyIndexes.Length; i++)
             {
                 if (hierarchyIndexes[i].Parent > -1)
                 {
                     // Every inner contour is collected for the HoleColor fill, whether or not its
                     // measure is in range.
-                    listss.Add(contours[i].ToList());
+                    innerContours.Add(contours[i].ToList());
                     if (param == FilterParameters.Area)
                     {
                         double area = Math.Abs(Cv2.ContourArea(contours[i], false));
@@ -1811,7 +1811,7 @@ namespace PaintDotNet.Adjust
                         }
                         if (area >= min && area <= max)
                         {
-                            newList.Add(i);
+                            inRange.Add(i);
                         }
                     }
                     else if (param == FilterParameters.Roundness)
@@ -1837,7 +1837,7 @@ namespace PaintDotNet.Adjust
                         // so 0.786 passes a max of 0.79.
                         if ((area / dostArea) >= min && Math.Round((area / dostArea), 2) <= max)
                         {
-                            newList.Add(i);
+                            inRange.Add(i);
                         }
                     }
                     else if (param == FilterParameters.Aspect)
@@ -1857,7 +1857,7 @@ namespace PaintDotNet.Adjust
                         }
                         if (value2 >= min && value2 <= max)
                         {
-                            newList.Add(i);
+                            inRange.Add(i);
                         }
                     }
                     else if (param == FilterParameters.Perimeter)
@@ -1879,17 +1879,17 @@ namespace PaintDotNet.Adjust
                         }
                         if (value2 >= min && value2 <= max)
                         {
-                            newList.Add(i);
+                            inRange.Add(i);
                         }
                     }
                 }
             }
             // All inner contours are filled with HoleColor, including its alpha. The in-range ones
             // are then redrawn solid in pColor, with maxLevel 0 so only that contour is drawn.
-            Cv2.FillPoly(mat, listss, new Scalar(color.B, color.G, color.R, color.A));
-            for (int i = 0; i < newList.Count(); i++)
+            Cv2.FillPoly(mat, innerContours, new Scalar(color.B, color.G, color.R, color.A));
+            for (int i = 0; i < inRange.Count(); i++)
             {
-                Cv2.DrawContours(mat, contours, newList[i], new Scalar(pcolor.B, pcolor.G, pcolor.R, 255), -1, LineTypes.Link8, hierarchyIndexes, 0);
+                Cv2.DrawContours(mat, contours, inRange[i], new Scalar(pcolor.B, pcolor.G, pcolor.R, 255), -1, LineTypes.Link8, hierarchyIndexes, 0);
             }
             return mat;
         }
