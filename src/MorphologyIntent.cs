@@ -1599,7 +1599,7 @@ namespace PaintDotNet.Adjust
                 #endregion
             }
             #region //筛选出碎屑的部分
-            List<List<OpenCvSharp.Point>> lists2 = new List<List<OpenCvSharp.Point>>();
+            List<List<OpenCvSharp.Point>> selected = new List<List<OpenCvSharp.Point>>();
             for (int i = 0; i < hierarchyIndexes.Length; i++)
             {
                 // Edge contours and their children take no part in the size filter.
@@ -1615,7 +1615,7 @@ namespace PaintDotNet.Adjust
                         if (area >= min && area <= max
                                && hierarchyIndexes[i].Parent == -1)
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                     else if (function == FunctionParameters.ExcludeConditions)
@@ -1625,7 +1625,7 @@ namespace PaintDotNet.Adjust
                         // grouping applies to the other exclude tests below.
                         if (area <= min || (area >= max && hierarchyIndexes[i].Parent == -1))
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                 }
@@ -1650,7 +1650,7 @@ namespace PaintDotNet.Adjust
                         if ((area / dostArea) > min && (area / dostArea) < max
                                && hierarchyIndexes[i].Parent == -1)
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                     else if (function == FunctionParameters.ExcludeConditions)
@@ -1658,7 +1658,7 @@ namespace PaintDotNet.Adjust
                         if ((area / dostArea) < min || ((area / dostArea) > max
                                && hierarchyIndexes[i].Parent == -1))
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                 }
@@ -1671,7 +1671,7 @@ namespace PaintDotNet.Adjust
                         if (value > min && value < max
                                && hierarchyIndexes[i].Parent == -1)
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                     else if (function == FunctionParameters.ExcludeConditions)
@@ -1679,7 +1679,7 @@ namespace PaintDotNet.Adjust
                         if (value < min || (value > max
                                && hierarchyIndexes[i].Parent == -1))
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                 }
@@ -1693,7 +1693,7 @@ namespace PaintDotNet.Adjust
                         if (value > min && value < max
                                && hierarchyIndexes[i].Parent == -1)
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                     else if (function == FunctionParameters.ExcludeConditions)
@@ -1701,16 +1701,16 @@ namespace PaintDotNet.Adjust
                         if (value < min || (value > max
                                && hierarchyIndexes[i].Parent == -1))
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                 }
             }
             // Exclude paints the selected contours red. Include fills them with all-zero values.
             if (function == FunctionParameters.ExcludeConditions)
-                Cv2.FillPoly(dstMat, lists2, Scalar.Red);
+                Cv2.FillPoly(dstMat, selected, Scalar.Red);
             else if (function == FunctionParameters.IncludeConditions)
-                Cv2.FillPoly(dstMat, lists2, new Scalar(0, 0, 0, 0));
+                Cv2.FillPoly(dstMat, selected, new Scalar(0, 0, 0, 0));
             #endregion
             return dstMat;
         }
