@@ -1638,16 +1638,16 @@ namespace PaintDotNet.Adjust
                     // Roundness is area divided by the area of the minimum enclosing circle: 1 for
                     // a disc and about 0.64 for a square. A contour with zero radius gives NaN,
                     // which fails every comparison and is never selected.
-                    double dostArea = Math.PI * radius * radius;
+                    double circleArea = Math.PI * radius * radius;
                     if (unit == MeasurementUnit.CM)
                     {
                         area = area * rule * rule;
-                        dostArea = dostArea * rule * rule;
+                        circleArea = circleArea * rule * rule;
                     }
 
                     if (function == FunctionParameters.IncludeConditions)
                     {
-                        if ((area / dostArea) > min && (area / dostArea) < max
+                        if ((area / circleArea) > min && (area / circleArea) < max
                                && hierarchyIndexes[i].Parent == -1)
                         {
                             selected.Add(contours[i].ToList());
@@ -1655,7 +1655,7 @@ namespace PaintDotNet.Adjust
                     }
                     else if (function == FunctionParameters.ExcludeConditions)
                     {
-                        if ((area / dostArea) < min || ((area / dostArea) > max
+                        if ((area / circleArea) < min || ((area / circleArea) > max
                                && hierarchyIndexes[i].Parent == -1))
                         {
                             selected.Add(contours[i].ToList());
@@ -1820,22 +1820,22 @@ namespace PaintDotNet.Adjust
                         Point2f center;
                         float radius;
                         Cv2.MinEnclosingCircle(contours[i], out center, out radius);
-                        double dostArea = Math.PI * radius * radius;
+                        double circleArea = Math.PI * radius * radius;
                         if (outmin == -1)
                         {
-                            outmin = area / dostArea;
-                            outmax = Math.Round(area / dostArea, 2);
+                            outmin = area / circleArea;
+                            outmax = Math.Round(area / circleArea, 2);
                         }
                         else
                         {
-                            if (outmin > area / dostArea)
-                                outmin = area / dostArea;
-                            if (outmax < area / dostArea)
-                                outmax = Math.Round(area / dostArea, 2);
+                            if (outmin > area / circleArea)
+                                outmin = area / circleArea;
+                            if (outmax < area / circleArea)
+                                outmax = Math.Round(area / circleArea, 2);
                         }
                         // The upper bound is compared against the value rounded to two decimals,
                         // so 0.786 passes a max of 0.79.
-                        if ((area / dostArea) >= min && Math.Round((area / dostArea), 2) <= max)
+                        if ((area / circleArea) >= min && Math.Round((area / circleArea), 2) <= max)
                         {
                             inRange.Add(i);
                         }
