@@ -2213,10 +2213,10 @@ namespace PaintDotNet.Adjust
                 Mat centroids = new Mat();
                 int num = Cv2.ConnectedComponentsWithStats(tempMask, labels, stats, centroids, PixelConnectivity.Connectivity8);
                 mask11.Dispose();
-                // mask11 is computed before the restore below. count2 therefore measures the bare
+                // mask11 is computed before the restore below. remaining therefore measures the bare
                 // erosion, and 0 means this erosion wiped everything.
                 mask11 = tempMask.Erode(kernels);
-                int count2 = Cv2.CountNonZero(mask11);
+                int remaining = Cv2.CountNonZero(mask11);
                 for (int i = 1; i < centroids.Height; ++i)
                 {
                     double cx = centroids.At<double>(i, 0); //中心点X
@@ -2231,12 +2231,12 @@ namespace PaintDotNet.Adjust
                     Console.WriteLine("x：" + x.ToString() + " y:" + y.ToString());
                     Rect roi = new Rect(x, y, w, h); //外部矩形框
                     Mat tempmask2 = new Mat(mask11, roi);
-                    int count3 = Cv2.CountNonZero(tempmask2);
+                    int remainingInBox = Cv2.CountNonZero(tempmask2);
                     tempmask2.Dispose();
                     // A component that would vanish entirely is copied back into mask11 so it
                     // survives as a seed. The whole bounding box is copied, including pixels of
                     // other components inside it.
-                    if (count3 == 0)
+                    if (remainingInBox == 0)
                     {
                         Rect roi2 = new Rect(x, y, w, h); //外部矩形框
                         Mat tempmask3 = new Mat(tempMask, roi2);
@@ -2254,11 +2254,11 @@ namespace PaintDotNet.Adjust
                 {
                     break;
                 }
-                // The restored mask becomes the next input before the count2 check, so the last
+                // The restored mask becomes the next input before remaining is checked, so the last
                 // seeds are kept.
                 mask11.CopyTo(tempMask);
                 p++;
-                if (count2 == 0)
+                if (remaining == 0)
                 {
                     break;
                 }
