@@ -517,7 +517,7 @@ namespace PaintDotNet.Adjust
                 dstmat2.CopyTo(mat);
                 return mat;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // On any exception mat is returned without the result. The CopyTo is the last
                 // step, so nothing has been written to it yet.
@@ -544,62 +544,62 @@ namespace PaintDotNet.Adjust
             // Thins the coloured phase. Pixels with alpha above 0 are foreground, and only the
             // remaining skeleton is painted in color over a transparent background.
             Color tColor = Color.FromArgb(color);
+            Mat dstmat2 = null;
             Mat dstmat = null;
             Mat srcmat = null;
-            Mat dstmat2 = null;
             try
             {
 
-                dstmat2 = new Mat(mat.Size(), MatType.CV_8UC1);
-                for (int i = 0; i < dstmat2.Height; i++)
+                srcmat = new Mat(mat.Size(), MatType.CV_8UC1);
+                for (int i = 0; i < srcmat.Height; i++)
                 {
-                    for (int j = 0; j < dstmat2.Width; j++)
+                    for (int j = 0; j < srcmat.Width; j++)
                     {
                         byte val = mat.At<Vec4b>(i, j).Item3;
                         if (val > 0)
                         {
-                            dstmat2.Set(i, j, (byte)255);
+                            srcmat.Set(i, j, (byte)255);
                         }
                         else
                         {
-                            dstmat2.Set(i, j, (byte)0);
+                            srcmat.Set(i, j, (byte)0);
                         }
 
                     }
                 }
 
                 int count = GetArgCount(lists);
-                Thinning(dstmat2, out srcmat, count);
-                dstmat = new Mat(mat.Size(), MatType.CV_8UC4);
+                Thinning(srcmat, out dstmat, count);
+                dstmat2 = new Mat(mat.Size(), MatType.CV_8UC4);
                 for (int i = 0; i < mat.Height; i++)
                 {
                     for (int j = 0; j < mat.Width; j++)
                     {
-                        byte val = srcmat.At<byte>(i, j);
+                        byte val = dstmat.At<byte>(i, j);
                         if (val > 0)
                         {
-                            dstmat.Set(i, j, new Vec4b(tColor.B, tColor.G, tColor.R, 255));
+                            dstmat2.Set(i, j, new Vec4b(tColor.B, tColor.G, tColor.R, 255));
                         }
                         else
                         {
-                            dstmat.Set(i, j, new Vec4b(0, 0, 0, 0));
+                            dstmat2.Set(i, j, new Vec4b(0, 0, 0, 0));
                         }
 
                     }
                 }
 
-                dstmat.CopyTo(mat);
+                dstmat2.CopyTo(mat);
                 return mat;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return mat;
             }
             finally
             {
+                if (dstmat2 != null && !dstmat2.IsDisposed) dstmat2.Dispose();
                 if (dstmat != null && !dstmat.IsDisposed) dstmat.Dispose();
                 if (srcmat != null && !srcmat.IsDisposed) srcmat.Dispose();
-                if (dstmat2 != null && !dstmat2.IsDisposed) dstmat2.Dispose();
             }
         }
 
@@ -638,12 +638,12 @@ namespace PaintDotNet.Adjust
             // Voids iterate
             using (var processed = new Mat())
             {
-                bool hasNo_mark;
+                bool anyRemoved;
                 do
                 {
                     timescount++;
 
-                    hasNo_mark = false;
+                    anyRemoved = false;
                     for (int d = 0; d < 4; ++d)  // traversal direction
                     {
                         // Decisions read from the snapshot in processed while deletions go to dst.
@@ -683,53 +683,53 @@ namespace PaintDotNet.Adjust
                                     continue;
                                 }
 
-                                // conTimes 1 means delete. Each pattern below keeps a pixel that
+                                // deletable 1 means delete. Each pattern below keeps a pixel that
                                 // bridges two foreground groups. For example, the first keeps a
                                 // pixel with background above and below and foreground on both its
                                 // left and right columns, because deleting it would split the
                                 // stroke.
-                                int conTimes = 1;
+                                int deletable = 1;
                                 if (p2 == 0 && p6 == 0 &&
                                     (p9 == 1 || p8 == 1 || p7 == 1) &&
                                     ((p3 == 1 || p4 == 1) || p5 == 1))
                                 {
-                                    conTimes = 0;
+                                    deletable = 0;
                                 }
                                 else if (p4 == 0 && p8 == 0 &&
                                     (p9 == 1 || p2 == 1 || p3 == 1) &&
                                     ((p5 == 1 || p6 == 1) || p7 == 1))
                                 {
-                                    conTimes = 0;
+                                    deletable = 0;
                                 }
                                 else if (p8 == 0 && p2 == 0 &&
                                     (p9 == 1 && ((p3 == 1 || p4 == 1 || p5 == 1 || p6 == 1) || p7 == 1)))
                                 {
-                                    conTimes = 0;
+                                    deletable = 0;
                                 }
                                 else if (p4 == 0 && p2 == 0 &&
                                     (p3 == 1 && ((p5 == 1 || p6 == 1 || p7 == 1 || p8 == 1) || p9 == 1)))
                                 {
-                                    conTimes = 0;
+                                    deletable = 0;
                                 }
                                 else if (p8 == 0 && p6 == 0 &&
                                     (p7 == 1 && ((p3 == 9 || p2 == 1 || p3 == 1 || p4 == 1) || p5 == 1)))
                                 {
-                                    conTimes = 0;
+                                    deletable = 0;
                                 }
                                 else if (p4 == 0 && p6 == 0 &&
                                     (p5 == 1 && ((p9 == 1 || p8 == 1 || p7 == 1 || p2 == 1) || p3 == 1)))
                                 {
-                                    conTimes = 0;
+                                    deletable = 0;
                                 }
-                                if (conTimes == 1)
+                                if (deletable == 1)
                                 {
                                     dst.Set(i, j, (byte)0);
-                                    hasNo_mark = true;
+                                    anyRemoved = true;
                                 }
                             }
                         }
                     }
-                } while (hasNo_mark && (times == 0 || timescount < times));
+                } while (anyRemoved && (times == 0 || timescount < times));
             }
             // dst becomes a view of the padded buffer without its frame. It shares that buffer's
             // data and has the source's size.
@@ -824,9 +824,9 @@ namespace PaintDotNet.Adjust
 
             BitMap2d distanceMap = new BitMap2d(distance);
 
-            MaximunFinder mf = new MaximunFinder(distanceMap);
+            MaximunFinder maximumFinder = new MaximunFinder(distanceMap);
 
-            List<Int16DoubleWithValue> peaks = mf.FindMaxima();
+            List<Int16DoubleWithValue> peaks = maximumFinder.FindMaxima();
 
             BitMap2d outputMap = new BitMap2d(width, height, 0);
 
@@ -856,11 +856,11 @@ namespace PaintDotNet.Adjust
                     -width,-width + 1,1,width + 1,width,width - 1,-1,-width - 1 
             };
 
-            // sqrt2 holds sqrt(2)/2 ≈ 0.7071, so inverseWeightThreshold ≈ 0.778. A neighbour more
-            // than 0.778 above the current height discards the seed. A neighbour more than feature
-            // (0.5) below it is left out of the basin.
-            double sqrt2 = Math.Sqrt(2) / 2;
-            float inverseWeightThreshold = (float)(1.1 * sqrt2);
+            // halfSqrt2 holds sqrt(2)/2 ≈ 0.7071, so inverseWeightThreshold ≈ 0.778. A neighbour
+            // more than 0.778 above the current height discards the seed. A neighbour more than
+            // feature (0.5) below it is left out of the basin.
+            double halfSqrt2 = Math.Sqrt(2) / 2;
+            float inverseWeightThreshold = (float)(1.1 * halfSqrt2);
             float feature = 0.5f;
 
             /* The key part of the algorithm: process every seed pixel and grow it into its
@@ -947,11 +947,11 @@ namespace PaintDotNet.Adjust
                     {
                         // ~LISTED is the int -3, and its low byte 0xFD clears LISTED when AND-ed
                         // after the cast to byte.
-                        int ewgh = ~LISTED;
+                        int clearListed = ~LISTED;
                         for (int i = 0; i < listsize; ++i)
                         {
                             int n = equivalences[i];
-                            outputMap.SetPixel(n, (byte)((byte)outputMap.GetPixel(n) & ewgh));
+                            outputMap.SetPixel(n, (byte)((byte)outputMap.GetPixel(n) & clearListed));
                             outputMap.SetPixel(n, (byte)((byte)outputMap.GetPixel(n) | PROCESSED));
                             if (allvaluable)
                             {
@@ -1098,25 +1098,25 @@ namespace PaintDotNet.Adjust
             // Number of pixels on levels 1..254. Background (0) and maxima (255) are not repaired.
             int unProcessedPoints = width * height - histogram[0] - histogram[255];
             int[] allPoints = new int[unProcessedPoints];
-            int levelStarthighestlevel = 0, maxsize = 0, levelStart = 0;
-            int[] levelHistogram = new int[256];
+            int highestLevel = 0, maxsize = 0, levelStart = 0;
+            int[] levelOffsets = new int[256];
 
             // put the points into a table of lists that index the height and x y coordinates
             for (int level = 1; level < 255; level++)
             {
                 // Prefix sum: each level's first slot in allPoints. For example, histogram[1] = 3
                 // and histogram[2] = 5 give offsets 0, 3 and 8.
-                levelHistogram[level] = levelStart;
+                levelOffsets[level] = levelStart;
                 levelStart += histogram[level];
                 if (histogram[level] > 0)
-                    levelStarthighestlevel = level;
+                    highestLevel = level;
                 if (histogram[level] > maxsize)
                     maxsize = histogram[level];
             }
 
             // Sized to the highest occupied level, which bounds every lev met in the fill loop
             // below.
-            int[] levelEnds = new int[levelStarthighestlevel + 1];
+            int[] levelEnds = new int[highestLevel + 1];
 
             for (int y = 0, serial = 0; y < height; y++)
             {
@@ -1125,7 +1125,7 @@ namespace PaintDotNet.Adjust
                     int lev = (byte)outmap.GetPixel(serial) & 0xFF;
                     if (lev > 0 && lev < 255)
                     {
-                        levelStart = levelHistogram[lev] + levelEnds[lev];
+                        levelStart = levelOffsets[lev] + levelEnds[lev];
                         allPoints[levelStart] = x + y * width;
                         levelEnds[lev]++;
                     }
@@ -1150,7 +1150,7 @@ namespace PaintDotNet.Adjust
             // fix up all the toplogical problems in the result.  Passes continue until no fixups required
             // each level is a separate pass
 
-            for (int level = levelStarthighestlevel; level >= 1; level--)
+            for (int level = highestLevel; level >= 1; level--)
             {
                 int nPointsOnLevel = histogram[level];
                 int pass = 0;
@@ -1166,7 +1166,7 @@ namespace PaintDotNet.Adjust
                             alternatingDirs[currentpointer % 8],
                             outmap,
                             fateTable,
-                            levelHistogram[level],
+                            levelOffsets[level],
                             nPointsOnLevel,
                             allPoints,
                             setpoints,
@@ -1197,8 +1197,8 @@ namespace PaintDotNet.Adjust
                         // The lower level's slice ends where the next level's begins, and the
                         // levels between are empty. Writes therefore never overtake the read
                         // pointer, and the move can be done in place.
-                        int loweroffset = levelHistogram[lowerlevelpointer] + histogram[lowerlevelpointer];
-                        for (int i = 0, pointpointer = levelHistogram[level]; i < nPointsOnLevel; i++, pointpointer++)
+                        int loweroffset = levelOffsets[lowerlevelpointer] + histogram[lowerlevelpointer];
+                        for (int i = 0, pointpointer = levelOffsets[level]; i < nPointsOnLevel; i++, pointpointer++)
                         {
                             int pointindex = allPoints[pointpointer];
                             int x = pointindex % width;
@@ -1220,7 +1220,7 @@ namespace PaintDotNet.Adjust
                             if (outedge)
                                 allPoints[loweroffset++] = pointindex;
                         }
-                        histogram[lowerlevelpointer] = loweroffset - levelHistogram[lowerlevelpointer];
+                        histogram[lowerlevelpointer] = loweroffset - levelOffsets[lowerlevelpointer];
                     }
                 }
             }
@@ -1396,8 +1396,7 @@ namespace PaintDotNet.Adjust
             Mat dstMat = mat.CvtColor(ColorConversionCodes.BGRA2BGR);
             Mat bw = GetBW(grayMat);
 
-            Mat output = Oper_Deal(bw, dstMat);
-            return output;
+            return Oper_Deal(bw, dstMat);
         }
 
         private static Mat Oper_Deal(Mat ImIn, Mat src_3)
@@ -1415,8 +1414,7 @@ namespace PaintDotNet.Adjust
             Mat dst_norm = new Mat(ImTrans.Size(), MatType.CV_8UC1);
             ImTrans.ConvertTo(dst_norm, MatType.CV_8UC1, 1.0, 0);
             Cv2.Threshold(dst_norm, dst_norm, 0.0, 255.0, ThresholdTypes.Otsu);
-            Mat B = dst_norm;
-            Cv2.FindContours(B, out Point[][] contours, out HierarchyIndex[] hierarchy, RetrievalModes.Tree, ContourApproximationModes.ApproxSimple);
+            Cv2.FindContours(dst_norm, out Point[][] contours, out HierarchyIndex[] hierarchy, RetrievalModes.Tree, ContourApproximationModes.ApproxSimple);
 
             Mat ImIn_copy = new Mat(ImIn.Size(), MatType.CV_32SC1, Scalar.All(0));
             for (int i = 0; i < contours.Length; i++)
@@ -1507,8 +1505,7 @@ namespace PaintDotNet.Adjust
         {
             // A pixel becomes 255 when it exceeds the mean of its 35x35 neighbourhood minus 5. The
             // block size must be odd.
-            Mat dst = Src.AdaptiveThreshold(255, AdaptiveThresholdTypes.MeanC, ThresholdTypes.Binary, 35, 5);
-            return dst;
+            return Src.AdaptiveThreshold(255, AdaptiveThresholdTypes.MeanC, ThresholdTypes.Binary, 35, 5);
         }
 
         /// <summary>
@@ -1602,7 +1599,7 @@ namespace PaintDotNet.Adjust
                 #endregion
             }
             #region //筛选出碎屑的部分
-            List<List<OpenCvSharp.Point>> lists2 = new List<List<OpenCvSharp.Point>>();
+            List<List<OpenCvSharp.Point>> selected = new List<List<OpenCvSharp.Point>>();
             for (int i = 0; i < hierarchyIndexes.Length; i++)
             {
                 // Edge contours and their children take no part in the size filter.
@@ -1618,7 +1615,7 @@ namespace PaintDotNet.Adjust
                         if (area >= min && area <= max
                                && hierarchyIndexes[i].Parent == -1)
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                     else if (function == FunctionParameters.ExcludeConditions)
@@ -1628,7 +1625,7 @@ namespace PaintDotNet.Adjust
                         // grouping applies to the other exclude tests below.
                         if (area <= min || (area >= max && hierarchyIndexes[i].Parent == -1))
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                 }
@@ -1641,27 +1638,27 @@ namespace PaintDotNet.Adjust
                     // Roundness is area divided by the area of the minimum enclosing circle: 1 for
                     // a disc and about 0.64 for a square. A contour with zero radius gives NaN,
                     // which fails every comparison and is never selected.
-                    double dostArea = Math.PI * radius * radius;
+                    double circleArea = Math.PI * radius * radius;
                     if (unit == MeasurementUnit.CM)
                     {
                         area = area * rule * rule;
-                        dostArea = dostArea * rule * rule;
+                        circleArea = circleArea * rule * rule;
                     }
 
                     if (function == FunctionParameters.IncludeConditions)
                     {
-                        if ((area / dostArea) > min && (area / dostArea) < max
+                        if ((area / circleArea) > min && (area / circleArea) < max
                                && hierarchyIndexes[i].Parent == -1)
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                     else if (function == FunctionParameters.ExcludeConditions)
                     {
-                        if ((area / dostArea) < min || ((area / dostArea) > max
+                        if ((area / circleArea) < min || ((area / circleArea) > max
                                && hierarchyIndexes[i].Parent == -1))
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                 }
@@ -1674,7 +1671,7 @@ namespace PaintDotNet.Adjust
                         if (value > min && value < max
                                && hierarchyIndexes[i].Parent == -1)
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                     else if (function == FunctionParameters.ExcludeConditions)
@@ -1682,7 +1679,7 @@ namespace PaintDotNet.Adjust
                         if (value < min || (value > max
                                && hierarchyIndexes[i].Parent == -1))
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                 }
@@ -1696,7 +1693,7 @@ namespace PaintDotNet.Adjust
                         if (value > min && value < max
                                && hierarchyIndexes[i].Parent == -1)
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                     else if (function == FunctionParameters.ExcludeConditions)
@@ -1704,16 +1701,16 @@ namespace PaintDotNet.Adjust
                         if (value < min || (value > max
                                && hierarchyIndexes[i].Parent == -1))
                         {
-                            lists2.Add(contours[i].ToList());
+                            selected.Add(contours[i].ToList());
                         }
                     }
                 }
             }
             // Exclude paints the selected contours red. Include fills them with all-zero values.
             if (function == FunctionParameters.ExcludeConditions)
-                Cv2.FillPoly(dstMat, lists2, Scalar.Red);
+                Cv2.FillPoly(dstMat, selected, Scalar.Red);
             else if (function == FunctionParameters.IncludeConditions)
-                Cv2.FillPoly(dstMat, lists2, new Scalar(0, 0, 0, 0));
+                Cv2.FillPoly(dstMat, selected, new Scalar(0, 0, 0, 0));
             #endregion
             return dstMat;
         }
@@ -1786,15 +1783,15 @@ namespace PaintDotNet.Adjust
             // With Tree retrieval every contour that has a parent counts. That includes holes and
             // shapes inside holes at any depth.
             Cv2.FindContours(dstMat.CvtColor(ColorConversionCodes.BGR2GRAY), out contours, out hierarchyIndexes, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
-            List<int> newList = new List<int>();
-            List<List<Point>> listss = new List<List<Point>>();
+            List<int> inRange = new List<int>();
+            List<List<Point>> innerContours = new List<List<Point>>();
             for (int i = 0; i < hierarchyIndexes.Length; i++)
             {
                 if (hierarchyIndexes[i].Parent > -1)
                 {
                     // Every inner contour is collected for the HoleColor fill, whether or not its
                     // measure is in range.
-                    listss.Add(contours[i].ToList());
+                    innerContours.Add(contours[i].ToList());
                     if (param == FilterParameters.Area)
                     {
                         double area = Math.Abs(Cv2.ContourArea(contours[i], false));
@@ -1814,7 +1811,7 @@ namespace PaintDotNet.Adjust
                         }
                         if (area >= min && area <= max)
                         {
-                            newList.Add(i);
+                            inRange.Add(i);
                         }
                     }
                     else if (param == FilterParameters.Roundness)
@@ -1823,24 +1820,24 @@ namespace PaintDotNet.Adjust
                         Point2f center;
                         float radius;
                         Cv2.MinEnclosingCircle(contours[i], out center, out radius);
-                        double dostArea = Math.PI * radius * radius;
+                        double circleArea = Math.PI * radius * radius;
                         if (outmin == -1)
                         {
-                            outmin = area / dostArea;
-                            outmax = Math.Round(area / dostArea, 2);
+                            outmin = area / circleArea;
+                            outmax = Math.Round(area / circleArea, 2);
                         }
                         else
                         {
-                            if (outmin > area / dostArea)
-                                outmin = area / dostArea;
-                            if (outmax < area / dostArea)
-                                outmax = Math.Round(area / dostArea, 2);
+                            if (outmin > area / circleArea)
+                                outmin = area / circleArea;
+                            if (outmax < area / circleArea)
+                                outmax = Math.Round(area / circleArea, 2);
                         }
                         // The upper bound is compared against the value rounded to two decimals,
                         // so 0.786 passes a max of 0.79.
-                        if ((area / dostArea) >= min && Math.Round((area / dostArea), 2) <= max)
+                        if ((area / circleArea) >= min && Math.Round((area / circleArea), 2) <= max)
                         {
-                            newList.Add(i);
+                            inRange.Add(i);
                         }
                     }
                     else if (param == FilterParameters.Aspect)
@@ -1860,7 +1857,7 @@ namespace PaintDotNet.Adjust
                         }
                         if (value2 >= min && value2 <= max)
                         {
-                            newList.Add(i);
+                            inRange.Add(i);
                         }
                     }
                     else if (param == FilterParameters.Perimeter)
@@ -1882,17 +1879,17 @@ namespace PaintDotNet.Adjust
                         }
                         if (value2 >= min && value2 <= max)
                         {
-                            newList.Add(i);
+                            inRange.Add(i);
                         }
                     }
                 }
             }
             // All inner contours are filled with HoleColor, including its alpha. The in-range ones
             // are then redrawn solid in pColor, with maxLevel 0 so only that contour is drawn.
-            Cv2.FillPoly(mat, listss, new Scalar(color.B, color.G, color.R, color.A));
-            for (int i = 0; i < newList.Count(); i++)
+            Cv2.FillPoly(mat, innerContours, new Scalar(color.B, color.G, color.R, color.A));
+            for (int i = 0; i < inRange.Count(); i++)
             {
-                Cv2.DrawContours(mat, contours, (int)newList[i], new Scalar(pcolor.B, pcolor.G, pcolor.R, 255), -1, LineTypes.Link8, hierarchyIndexes, 0);
+                Cv2.DrawContours(mat, contours, inRange[i], new Scalar(pcolor.B, pcolor.G, pcolor.R, 255), -1, LineTypes.Link8, hierarchyIndexes, 0);
             }
             return mat;
         }
@@ -1933,11 +1930,11 @@ namespace PaintDotNet.Adjust
             foreground = 255 - block;
             int minThreshold = 0;
             dst = new Mat();
-            bool pf = hasEdgePixels(mat);//判断图像是否有图形在边界
+            bool touchesEdge = hasEdgePixels(mat);//判断图像是否有图形在边界
             int count;
             // The thin loops never touch the outer one-pixel frame. When foreground reaches the
             // edge, a zero frame is added so those pixels are thinned too.
-            if (pf)
+            if (touchesEdge)
             {
                 dst = new Mat(new OpenCvSharp.Size(mat.Width + 2, mat.Height + 2), MatType.CV_8UC1, Scalar.All(0));
                 Cv2.CopyMakeBorder(mat, dst, 1, 1, 1, 1, BorderTypes.Constant, Scalar.All(0));
@@ -1972,7 +1969,7 @@ namespace PaintDotNet.Adjust
                 count += thin(minThreshold++, BaseImage.BaseTools.table2);
             } while (count > 0);
 
-            BaseImage.BaseTools.shrink(mat, dst, pf);//形成单像素图像
+            BaseImage.BaseTools.shrink(mat, dst, touchesEdge);//形成单像素图像
 
             Color tColor = Color.FromArgb(color);
             Mat tmat = new Mat(mat.Size(), MatType.CV_8UC4);
@@ -2047,7 +2044,7 @@ namespace PaintDotNet.Adjust
             int code;
             int index2;
             // Width is used as the row stride, which holds for the continuous single-channel dst.
-            int wy = tempMat.Width;
+            int stride = tempMat.Width;
             for (int y = yMin; y <= yMax; y++)
             {
                 index2 = xMin + y * tempMat.Width;
@@ -2057,14 +2054,14 @@ namespace PaintDotNet.Adjust
                     pixel = gal4;
                     if (pixel != bg)
                     {
-                        gal0 = (int)cloned[index2 - wy - 1];
-                        gal1 = (int)cloned[index2 - wy];
-                        gal2 = (int)cloned[index2 - wy + 1];
+                        gal0 = (int)cloned[index2 - stride - 1];
+                        gal1 = (int)cloned[index2 - stride];
+                        gal2 = (int)cloned[index2 - stride + 1];
                         gal3 = (int)cloned[index2 - 1];
                         gal5 = (int)cloned[index2 + 1];
-                        gal6 = (int)cloned[index2 + wy - 1];
-                        gal7 = (int)cloned[index2 + wy];
-                        gal8 = (int)cloned[index2 + wy + 1];
+                        gal6 = (int)cloned[index2 + stride - 1];
+                        gal7 = (int)cloned[index2 + stride];
+                        gal8 = (int)cloned[index2 + stride + 1];
                         index = 0;
                         // Bits run clockwise from NW: NW = 1, N = 2, NE = 4, E = 8, SE = 16, S =
                         // 32, SW = 64, W = 128.
@@ -2137,7 +2134,7 @@ namespace PaintDotNet.Adjust
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Fills already made stay in mat, so after an exception it may be partly filled.
                 MessageBox.Show("Abnormal program");
@@ -2216,10 +2213,10 @@ namespace PaintDotNet.Adjust
                 Mat centroids = new Mat();
                 int num = Cv2.ConnectedComponentsWithStats(tempMask, labels, stats, centroids, PixelConnectivity.Connectivity8);
                 mask11.Dispose();
-                // mask11 is computed before the restore below. count2 therefore measures the bare
+                // mask11 is computed before the restore below. remaining therefore measures the bare
                 // erosion, and 0 means this erosion wiped everything.
                 mask11 = tempMask.Erode(kernels);
-                int count2 = Cv2.CountNonZero(mask11);
+                int remaining = Cv2.CountNonZero(mask11);
                 for (int i = 1; i < centroids.Height; ++i)
                 {
                     double cx = centroids.At<double>(i, 0); //中心点X
@@ -2234,12 +2231,12 @@ namespace PaintDotNet.Adjust
                     Console.WriteLine("x：" + x.ToString() + " y:" + y.ToString());
                     Rect roi = new Rect(x, y, w, h); //外部矩形框
                     Mat tempmask2 = new Mat(mask11, roi);
-                    int count3 = Cv2.CountNonZero(tempmask2);
+                    int remainingInBox = Cv2.CountNonZero(tempmask2);
                     tempmask2.Dispose();
                     // A component that would vanish entirely is copied back into mask11 so it
                     // survives as a seed. The whole bounding box is copied, including pixels of
                     // other components inside it.
-                    if (count3 == 0)
+                    if (remainingInBox == 0)
                     {
                         Rect roi2 = new Rect(x, y, w, h); //外部矩形框
                         Mat tempmask3 = new Mat(tempMask, roi2);
@@ -2257,11 +2254,11 @@ namespace PaintDotNet.Adjust
                 {
                     break;
                 }
-                // The restored mask becomes the next input before the count2 check, so the last
+                // The restored mask becomes the next input before remaining is checked, so the last
                 // seeds are kept.
                 mask11.CopyTo(tempMask);
                 p++;
-                if (count2 == 0)
+                if (remaining == 0)
                 {
                     break;
                 }
