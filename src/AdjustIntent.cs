@@ -4,20 +4,6 @@ using OpenCvSharp;
 namespace PaintDotNet.Adjust
 {
     public partial class AdjustIntent {
-        #region ColorTemp2Mul
-
-        private static Mat phaseTemp1 = null;
-        private static Mat phaseTempMax = null;
-        private static Mat phaseTempMin = null;
-
-        private static Mat localMeansMatrix = null;
-        private static Mat localVarianceMatrix = null;
-        private static int localThreshold = 0;
-        private static int dstWidth = 0;
-        private static int dstChannel = 4;
-
-        private static Mat calMats = null;
-        #endregion
         public static System.Drawing.Point MosaicsMoveP = new System.Drawing.Point(0, 0);
 
         public static Mat LastMat = null;
