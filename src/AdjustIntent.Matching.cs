@@ -240,7 +240,7 @@ namespace PaintDotNet.Adjust
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 errorFlag = true;
             }
@@ -438,7 +438,7 @@ namespace PaintDotNet.Adjust
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 errorFlag = true;
             }

@@ -257,7 +257,7 @@ namespace PaintDotNet.Adjust
             {
                 return MatchPic(img0, img1);
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 errorFlag = true;
             }
@@ -638,7 +638,7 @@ namespace PaintDotNet.Adjust
                 mat.Dispose();
                 mat = stitched;
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 LastMat = BackupMat;
                 errorFlag = true;
