@@ -711,7 +711,7 @@ namespace PaintDotNet.Adjust
 	    };
 
             double u, v;	// uv
-            double t, t_prev = 0.0;
+            double t_prev = 0.0;
             double dt;
 
             double tmp = 0.0;
