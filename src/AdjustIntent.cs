@@ -61,28 +61,28 @@ namespace PaintDotNet.Adjust
                     break;
                 }
             }
-            var label5Text = "-0.50";
-            var label6Text = "1.00";
+            var offsetText = "-0.50";
+            var contrastText = "1.00";
             // methodType 1 clips 100 per mille (10 %) at each end. Type 2 uses the first and last
             // occupied levels. Any other value keeps the full-range defaults. Example: X=1 and
             // Y=254 give "1.01" and "-0.50".
             if (methodType == 1)
             {
                 Point col = getStartIndex(src, hists, 100.0f, isGray);
-                label6Text = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-                label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
+                contrastText = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
+                offsetText = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
             }
             else if (methodType == 2)
             {
                 Point col = getStartIndex(src, hists, 0f, isGray);
-                label6Text = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-                label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
+                contrastText = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
+                offsetText = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
             }
             return scrollMethod
             (
                 src,
-                label5Text,
-                label6Text,
+                offsetText,
+                contrastText,
                 gamma45 ? "0.45" : "1.00",
                 isGray,
                 hists
@@ -91,7 +91,7 @@ namespace PaintDotNet.Adjust
         }
 
         /// <summary>
-        /// Applies gamma 0.45 with the fixed full-range labels, so no levels are clipped.
+        /// Applies gamma 0.45 at the fixed full-range offset and contrast, so no levels are clipped.
         /// </summary>
         public static Mat Gamma45ButtonMethod(Mat src)
         {
@@ -185,15 +185,15 @@ namespace PaintDotNet.Adjust
                 }
             }
             Point col = getStartIndex(src, hists, 0f, isGray);
-            var label6Text = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-            int max = Math.Min(999, (int)(double.Parse(label6Text, CultureInfo.InvariantCulture) * 100));
-            var label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
-            int min = (int)(double.Parse(label5Text, CultureInfo.InvariantCulture) * 100);
+            var contrastText = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
+            int max = Math.Min(999, (int)(double.Parse(contrastText, CultureInfo.InvariantCulture) * 100));
+            var offsetText = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
+            int min = (int)(double.Parse(offsetText, CultureInfo.InvariantCulture) * 100);
             return scrollMethod
             (
                 src,
-                label5Text,
-                label6Text,
+                offsetText,
+                contrastText,
                 "1.00",
                 isGray,
                 hists
@@ -240,28 +240,28 @@ namespace PaintDotNet.Adjust
                 }
             }
             Point col = getStartIndex(src, hists, 100.0f, isGray);
-            var label6Text = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-            int max = Math.Min(999, (int)(double.Parse(label6Text, CultureInfo.InvariantCulture) * 100));
-            var label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
-            int min = (int)(double.Parse(label5Text, CultureInfo.InvariantCulture) * 100);
+            var contrastText = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
+            int max = Math.Min(999, (int)(double.Parse(contrastText, CultureInfo.InvariantCulture) * 100));
+            var offsetText = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
+            int min = (int)(double.Parse(offsetText, CultureInfo.InvariantCulture) * 100);
             return scrollMethod
             (
                 src,
-                label5Text,
-                label6Text,
+                offsetText,
+                contrastText,
                 "1.00",
                 isGray,
                 hists
             );
         }
-        private static Mat scrollMethod(Mat src, string label5_Text, string label6_Text, string label7_Text, bool isGray, Mat[] oldHists)
+        private static Mat scrollMethod(Mat src, string offsetText, string contrastText, string gammaText, bool isGray, Mat[] oldHists)
         {
             var channels = Cv2.Split(src);
             //得到起始位置
-            int maxSideOffset = (int)((0 - (256.0 / (double.Parse(label6_Text, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(label6_Text, CultureInfo.InvariantCulture))
-                                                     + (double.Parse(label5_Text, CultureInfo.InvariantCulture) * 510.0))) / 2.0);
-            int minSideOffset = (int)((256.0 / (double.Parse(label6_Text, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(label6_Text, CultureInfo.InvariantCulture))
-                                               - (double.Parse(label5_Text, CultureInfo.InvariantCulture) * 510.0)) / 2.0);
+            int maxSideOffset = (int)((0 - (256.0 / (double.Parse(contrastText, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(contrastText, CultureInfo.InvariantCulture))
+                                                     + (double.Parse(offsetText, CultureInfo.InvariantCulture) * 510.0))) / 2.0);
+            int minSideOffset = (int)((256.0 / (double.Parse(contrastText, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(contrastText, CultureInfo.InvariantCulture))
+                                               - (double.Parse(offsetText, CultureInfo.InvariantCulture) * 510.0)) / 2.0);
             // The defaults "-0.50" and "1.00" give 0 and 255, which keeps the full range. When the
             // low level reaches the high one, the input Mat itself is returned and the gamma step
             // does not run.
@@ -296,9 +296,9 @@ namespace PaintDotNet.Adjust
             // Gamma works on 0..1 values. At 0.45, level 128 (0.502) becomes about 0.733, i.e.
             // 187. The conversion back to 8-bit saturates.
             dst.ConvertTo(dst, MatType.CV_64F, 1 / 255d);
-            // The exponent has a floor of 0.01, so a label of 0 or below cannot make it zero or
+            // The exponent has a floor of 0.01, so a gamma of 0 or below cannot make it zero or
             // negative.
-            Cv2.Pow(dst, Math.Max(0.01, double.Parse(label7_Text, CultureInfo.InvariantCulture)), dst);
+            Cv2.Pow(dst, Math.Max(0.01, double.Parse(gammaText, CultureInfo.InvariantCulture)), dst);
             dst.ConvertTo(dst, MatType.CV_8U, 255);
             return dst;
         }
