@@ -258,14 +258,14 @@ namespace PaintDotNet.Adjust
         {
             var channels = Cv2.Split(src);
             //得到起始位置
-            int maxSideOffset = (int)((0 - (256.0 / (double.Parse(contrastText, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(contrastText, CultureInfo.InvariantCulture))
-                                                     + (double.Parse(offsetText, CultureInfo.InvariantCulture) * 510.0))) / 2.0);
-            int minSideOffset = (int)((256.0 / (double.Parse(contrastText, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(contrastText, CultureInfo.InvariantCulture))
-                                               - (double.Parse(offsetText, CultureInfo.InvariantCulture) * 510.0)) / 2.0);
+            int lowLevel = (int)((0 - (256.0 / (double.Parse(contrastText, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(contrastText, CultureInfo.InvariantCulture))
+                                                + (double.Parse(offsetText, CultureInfo.InvariantCulture) * 510.0))) / 2.0);
+            int highLevel = (int)((256.0 / (double.Parse(contrastText, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(contrastText, CultureInfo.InvariantCulture))
+                                           - (double.Parse(offsetText, CultureInfo.InvariantCulture) * 510.0)) / 2.0);
             // The defaults "-0.50" and "1.00" give 0 and 255, which keeps the full range. When the
             // low level reaches the high one, the input Mat itself is returned and the gamma step
             // does not run.
-            if (maxSideOffset >= minSideOffset)
+            if (lowLevel >= highLevel)
             {
                 return src;
             }
@@ -276,8 +276,8 @@ namespace PaintDotNet.Adjust
             {
                 // Min then Max clamps every level into [low, high] before MinMax normalization
                 // spreads that span over 0..255.
-                Cv2.Min(channels[0], new Mat(channels[0].Rows, channels[0].Cols, MatType.CV_8UC1, new Scalar(minSideOffset)), dst);
-                Cv2.Max(dst, new Mat(channels[0].Rows, channels[0].Cols, MatType.CV_8UC1, new Scalar(maxSideOffset)), dst);
+                Cv2.Min(channels[0], new Mat(channels[0].Rows, channels[0].Cols, MatType.CV_8UC1, new Scalar(highLevel)), dst);
+                Cv2.Max(dst, new Mat(channels[0].Rows, channels[0].Cols, MatType.CV_8UC1, new Scalar(lowLevel)), dst);
                 Cv2.Normalize(dst, dst, 0, 255, NormTypes.MinMax);
             }
             else
@@ -287,8 +287,8 @@ namespace PaintDotNet.Adjust
                 // the balance between channels can shift.
                 for (int k = 0; k < oldHists.Length; k++)
                 {
-                    Cv2.Min(channels[k], new Mat(channels[k].Rows, channels[k].Cols, MatType.CV_8UC1, new Scalar(minSideOffset)), channels[k]);
-                    Cv2.Max(channels[k], new Mat(channels[k].Rows, channels[k].Cols, MatType.CV_8UC1, new Scalar(maxSideOffset)), channels[k]);
+                    Cv2.Min(channels[k], new Mat(channels[k].Rows, channels[k].Cols, MatType.CV_8UC1, new Scalar(highLevel)), channels[k]);
+                    Cv2.Max(channels[k], new Mat(channels[k].Rows, channels[k].Cols, MatType.CV_8UC1, new Scalar(lowLevel)), channels[k]);
                     Cv2.Normalize(channels[k], channels[k], 0, 255, NormTypes.MinMax);
                 }
                 Cv2.Merge(channels, dst);
