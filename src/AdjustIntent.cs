@@ -130,9 +130,6 @@ namespace PaintDotNet.Adjust
                     break;
                 }
             }
-            Point col = getStartIndex(src, hists, 0f, isGray);
-            int max = Math.Min(999, (int)(double.Parse("1.00", CultureInfo.InvariantCulture) * 100));
-            int min = (int)(double.Parse("-0.50", CultureInfo.InvariantCulture) * 100);
             return scrollMethod
             (
                 src,
@@ -186,9 +183,7 @@ namespace PaintDotNet.Adjust
             }
             Point col = getStartIndex(src, hists, 0f, isGray);
             var contrastText = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-            int max = Math.Min(999, (int)(double.Parse(contrastText, CultureInfo.InvariantCulture) * 100));
             var offsetText = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
-            int min = (int)(double.Parse(offsetText, CultureInfo.InvariantCulture) * 100);
             return scrollMethod
             (
                 src,
@@ -241,9 +236,7 @@ namespace PaintDotNet.Adjust
             }
             Point col = getStartIndex(src, hists, 100.0f, isGray);
             var contrastText = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-            int max = Math.Min(999, (int)(double.Parse(contrastText, CultureInfo.InvariantCulture) * 100));
             var offsetText = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
-            int min = (int)(double.Parse(offsetText, CultureInfo.InvariantCulture) * 100);
             return scrollMethod
             (
                 src,
