@@ -537,8 +537,7 @@ namespace PaintDotNet.Adjust
 
         private static Point2d Point2fToPoint2d(Point2f input)
         {
-            Point2d ret = new Point2d(input.X, input.Y);
-            return ret;
+            return new Point2d(input.X, input.Y);
         }
 
 

@@ -317,8 +317,7 @@ namespace PaintDotNet.Adjust
             }
             else
             {
-                Point column0 = getStartRange(mat, histGray, percentValue);
-                return column0;
+                return getStartRange(mat, histGray, percentValue);
             }
         }
         private static Point getStartRange(Mat mat, Mat histGray, float percentValue)
@@ -611,8 +610,7 @@ namespace PaintDotNet.Adjust
             // Same 5 nm layout: indices 0..96 cover 350..830 nm, so S0, S1 and S2 each need 97
             // values.
             int lambda_i = (int)((wavelength - 350.0) / 5.0);
-            double daylight = S0[lambda_i] + m1 * S1[lambda_i] + m2 * S2[lambda_i];
-            return daylight;
+            return S0[lambda_i] + m1 * S1[lambda_i] + m2 * S2[lambda_i];
         }
 
         /**
