@@ -421,8 +421,8 @@ namespace PaintDotNet.Adjust
                     // shift on each axis. When the nominal shift is 0, the limit is 15 pixels. For
                     // example, a nominal X of 800 allows |modx| below 120. A NaN mean fails these
                     // comparisons and so sets errorFlag.
-                    if (usePercent && Xcount > 0 && (Math.Abs(result.X) > 0 ? Math.Abs(modx) < Math.Abs(result.X) * (double)0.15 : Math.Abs(modx) < 15)
-                    && (Math.Abs(result.Y) > 0 ? Math.Abs(mody) < Math.Abs(result.Y) * (double)0.15 : Math.Abs(mody) < 15))
+                    if (usePercent && Xcount > 0 && (Math.Abs(result.X) > 0 ? Math.Abs(modx) < Math.Abs(result.X) * 0.15 : Math.Abs(modx) < 15)
+                    && (Math.Abs(result.Y) > 0 ? Math.Abs(mody) < Math.Abs(result.Y) * 0.15 : Math.Abs(mody) < 15))
                     {
                         result.X += (int)modx;
                         result.Y += (int)mody;
