@@ -320,18 +320,17 @@ namespace PaintDotNet.Adjust
                 return getStartRange(mat, histGray, percentValue);
             }
         }
-        private static Point getStartRange(Mat mat, Mat histGray, float percentValue)
+        private static Point getStartRange(Mat mat, Mat hist, float percentValue)
         {
 
-            // width holds the total pixel count.
-            float width = mat.Cols * mat.Rows;
-            Point columns = new Point(0, histGray.Rows);
+            float pixelCount = mat.Cols * mat.Rows;
+            Point columns = new Point(0, hist.Rows);
             bool match1 = false;
             bool match2 = false;
             float aggPercent = 0;
-            for (int i = 0; i < histGray.Rows; ++i)
+            for (int i = 0; i < hist.Rows; ++i)
             {
-                aggPercent += (float)(histGray.At<float>(i) / (width * 1.0)) * 1000;
+                aggPercent += (float)(hist.At<float>(i) / (pixelCount * 1.0)) * 1000;
                 // aggPercent is the running share of pixels in per mille (0..1000). X is the first
                 // level where it passes percentValue. Y is the first later level where it reaches
                 // 1000 - percentValue. With percentValue 100, about 10 % of pixels fall below X
