@@ -159,7 +159,6 @@ namespace PaintDotNet.Adjust
                     var mody = sumY / Xcount;
                     Console.WriteLine(string.Format("平均横向距离差：{0}  平均纵向距离差：{1}", modx, mody));
 
-                    Mat homography = new Mat();
                     var m_points1 = list.ConvertAll(z => new Point2d(z.X, z.Y));
                     var m_points2 = list2.ConvertAll(z => new Point2d(z.X, z.Y));
                     Mat output = new Mat();

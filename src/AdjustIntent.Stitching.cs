@@ -158,7 +158,6 @@ namespace PaintDotNet.Adjust
                     var srcPoints = srcKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
                     var dstPoints = dstKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
                     Mat img2revised_mat = new Mat();
-                    Mat img3revised_mat = new Mat();
                     if (srcPoints.Count > 0 && dstPoints.Count > 0)
                     {
                         int matSrc_offset_x = 0, matSrc_offset_y = 0, matTo_offset_x = 0, matTo_offset_y = 0;
@@ -560,11 +559,9 @@ namespace PaintDotNet.Adjust
                     LastX = goodMatches > 0 ? LastX + sum_delta_x / goodMatches : 0;
                     LastY = goodMatches > 0 ? LastY + sum_delta_y / goodMatches : 0;
 
-                    Mat h = new Mat();
                     var srcPoints = srcKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
                     var dstPoints = dstKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
                     Mat img2revised_mat = new Mat();
-                    Mat img3revised_mat = new Mat();
                     if (srcPoints.Count > 0 && dstPoints.Count > 0)
                     {
                         int matSrc_offset_x = 0, matSrc_offset_y = 0, matTo_offset_x = 0, matTo_offset_y = 0;
@@ -821,11 +818,9 @@ namespace PaintDotNet.Adjust
                     LastX = goodMatches > 0 ? LastX + sum_delta_x / goodMatches : 0;
                     LastY = goodMatches > 0 ? LastY + sum_delta_y / goodMatches : 0;
 
-                    Mat h = new Mat();
                     var srcPoints = srcKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
                     var dstPoints = dstKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
                     Mat img2revised_mat = new Mat();
-                    Mat img3revised_mat = new Mat();
                     if (srcPoints.Count > 0 && dstPoints.Count > 0)
                     {
                         int matSrc_offset_x = 0, matSrc_offset_y = 0, matTo_offset_x = 0, matTo_offset_y = 0;
