@@ -490,9 +490,9 @@ namespace PaintDotNet.Adjust
             // The Rect must lie inside the bitmap, or constructing the sub-Mat throws. The sub-Mat
             // shares memory with whole until ToBitmap copies it out.
             using (Mat whole = BitmapConverter.ToMat(src))
-            using (Mat mf = new Mat(whole, new Rect(x, y, width, height)))
+            using (Mat piece = new Mat(whole, new Rect(x, y, width, height)))
             {
-                return BitmapConverter.ToBitmap(mf);
+                return BitmapConverter.ToBitmap(piece);
             }
         }
         /// <summary>
@@ -549,10 +549,10 @@ namespace PaintDotNet.Adjust
             // The out flag is passed by ref starting from true, so the VisualMath call alone
             // decides whether it clears. The result preset to -1,-1 is ignored in favour of the
             // returned point.
-            var xp = VisualMath.Tools.MatchByAccordDotNet(bitmap, bitmap2, ref errorFlag);
+            var shift = VisualMath.Tools.MatchByAccordDotNet(bitmap, bitmap2, ref errorFlag);
             bitmap.Dispose();
             bitmap2.Dispose();
-            return xp;
+            return shift;
         }
 
 
