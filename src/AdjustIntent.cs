@@ -68,15 +68,15 @@ namespace PaintDotNet.Adjust
             // Y=254 give "1.01" and "-0.50".
             if (methodType == 1)
             {
-                Point col = getStartIndex(src, hists, 100.0f, isGray);
-                contrastText = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-                offsetText = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
+                Point levelRange = getStartIndex(src, hists, 100.0f, isGray);
+                contrastText = (256.0 / (levelRange.Y - levelRange.X)).ToString("f2", CultureInfo.InvariantCulture);
+                offsetText = ((0 - levelRange.X - levelRange.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
             }
             else if (methodType == 2)
             {
-                Point col = getStartIndex(src, hists, 0f, isGray);
-                contrastText = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-                offsetText = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
+                Point levelRange = getStartIndex(src, hists, 0f, isGray);
+                contrastText = (256.0 / (levelRange.Y - levelRange.X)).ToString("f2", CultureInfo.InvariantCulture);
+                offsetText = ((0 - levelRange.X - levelRange.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
             }
             return scrollMethod
             (
@@ -181,9 +181,9 @@ namespace PaintDotNet.Adjust
                     break;
                 }
             }
-            Point col = getStartIndex(src, hists, 0f, isGray);
-            var contrastText = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-            var offsetText = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
+            Point levelRange = getStartIndex(src, hists, 0f, isGray);
+            var contrastText = (256.0 / (levelRange.Y - levelRange.X)).ToString("f2", CultureInfo.InvariantCulture);
+            var offsetText = ((0 - levelRange.X - levelRange.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
             return scrollMethod
             (
                 src,
@@ -234,9 +234,9 @@ namespace PaintDotNet.Adjust
                     break;
                 }
             }
-            Point col = getStartIndex(src, hists, 100.0f, isGray);
-            var contrastText = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-            var offsetText = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
+            Point levelRange = getStartIndex(src, hists, 100.0f, isGray);
+            var contrastText = (256.0 / (levelRange.Y - levelRange.X)).ToString("f2", CultureInfo.InvariantCulture);
+            var offsetText = ((0 - levelRange.X - levelRange.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
             return scrollMethod
             (
                 src,
