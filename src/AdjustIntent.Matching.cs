@@ -74,56 +74,56 @@ namespace PaintDotNet.Adjust
 
                     // If no match passes the ratio test, xArray is empty and this index throws.
                     // The catch below then sets errorFlag and the caller gets an empty Mat.
-                    int temp = xArray[0];
-                    int groupIndex = 0;
-                    int numMax = 1, num = 0;
+                    int runValueX = xArray[0];
+                    int modeX = 0;
+                    int runLengthX = 1, modeCountX = 0;
 
                     // Finds the mode of the truncated X offsets by run-length counting over the
                     // sorted array. A tie keeps the earlier, smaller value because the comparison
-                    // is strict. For example, {-3,-3,7,7,7} gives groupIndex 7 with num 3.
+                    // is strict. For example, {-3,-3,7,7,7} gives modeX 7 with modeCountX 3.
                     for (int i = 1; i < xArray.Length; i++)
                     {
-                        if (xArray[i] == temp) numMax++;
+                        if (xArray[i] == runValueX) runLengthX++;
                         else
                         {
-                            if (numMax > num)
+                            if (runLengthX > modeCountX)
                             {
-                                groupIndex = temp;
-                                num = numMax;
+                                modeX = runValueX;
+                                modeCountX = runLengthX;
                             }
-                            temp = xArray[i];
-                            numMax = 1;
+                            runValueX = xArray[i];
+                            runLengthX = 1;
                         }
                     }
                     // The final run is never closed inside the loop, so it is checked here.
                     // Without this check, a mode made of the largest values would be missed.
-                    if (numMax > num)
+                    if (runLengthX > modeCountX)
                     {
-                        groupIndex = temp;
-                        num = numMax;
+                        modeX = runValueX;
+                        modeCountX = runLengthX;
                     }
 
-                    int temp2 = yArray[0];
-                    int groupIndex2 = 0;
-                    int numMax2 = 1, num2 = 0;
+                    int runValueY = yArray[0];
+                    int modeY = 0;
+                    int runLengthY = 1, modeCountY = 0;
                     for (int i = 1; i < yArray.Length; i++)
                     {
-                        if (yArray[i] == temp2) numMax2++;
+                        if (yArray[i] == runValueY) runLengthY++;
                         else
                         {
-                            if (numMax2 > num2)
+                            if (runLengthY > modeCountY)
                             {
-                                groupIndex2 = temp2;
-                                num2 = numMax2;
+                                modeY = runValueY;
+                                modeCountY = runLengthY;
                             }
-                            temp2 = yArray[i];
-                            numMax2 = 1;
+                            runValueY = yArray[i];
+                            runLengthY = 1;
                         }
                     }
-                    if (numMax2 > num2)
+                    if (runLengthY > modeCountY)
                     {
-                        groupIndex2 = temp2;
-                        num2 = numMax2;
+                        modeY = runValueY;
+                        modeCountY = runLengthY;
                     }
 
                     // Second pass: only matches whose offset lies within 5 pixels of the modal X
@@ -135,8 +135,8 @@ namespace PaintDotNet.Adjust
                         {
                             var tt_distance_x = keyPointsSrc[item[0].QueryIdx].Pt.X - keyPointsTo[item[0].TrainIdx].Pt.X;
                             var tt_distance_y = keyPointsSrc[item[0].QueryIdx].Pt.Y - keyPointsTo[item[0].TrainIdx].Pt.Y;
-                            if (groupIndex >= (tt_distance_x - 5) && groupIndex <= (tt_distance_x + 5)
-                                && groupIndex2 >= (tt_distance_y - 5) && groupIndex2 <= (tt_distance_y + 5))
+                            if (modeX >= (tt_distance_x - 5) && modeX <= (tt_distance_x + 5)
+                                && modeY >= (tt_distance_y - 5) && modeY <= (tt_distance_y + 5))
                             {
                                 Console.WriteLine(string.Format("横向距离差：{0} 纵向距离差：{1}", tt_distance_x, tt_distance_y));
                                 list.Add(keyPointsSrc[item[0].QueryIdx].Pt);
@@ -344,51 +344,51 @@ namespace PaintDotNet.Adjust
                     Array.Sort(xArray);
                     Array.Sort(yArray);
 
-                    int temp = xArray[0];
-                    int groupIndex = 0;
-                    int numMax = 1, num = 0;
+                    int runValueX = xArray[0];
+                    int modeX = 0;
+                    int runLengthX = 1, modeCountX = 0;
 
                     for (int i = 1; i < xArray.Length; i++)
                     {
-                        if (xArray[i] == temp) numMax++;
+                        if (xArray[i] == runValueX) runLengthX++;
                         else
                         {
-                            if (numMax > num)
+                            if (runLengthX > modeCountX)
                             {
-                                groupIndex = temp;
-                                num = numMax;
+                                modeX = runValueX;
+                                modeCountX = runLengthX;
                             }
-                            temp = xArray[i];
-                            numMax = 1;
+                            runValueX = xArray[i];
+                            runLengthX = 1;
                         }
                     }
-                    if (numMax > num)
+                    if (runLengthX > modeCountX)
                     {
-                        groupIndex = temp;
-                        num = numMax;
+                        modeX = runValueX;
+                        modeCountX = runLengthX;
                     }
 
-                    int temp2 = yArray[0];
-                    int groupIndex2 = 0;
-                    int numMax2 = 1, num2 = 0;
+                    int runValueY = yArray[0];
+                    int modeY = 0;
+                    int runLengthY = 1, modeCountY = 0;
                     for (int i = 1; i < yArray.Length; i++)
                     {
-                        if (yArray[i] == temp2) numMax2++;
+                        if (yArray[i] == runValueY) runLengthY++;
                         else
                         {
-                            if (numMax2 > num2)
+                            if (runLengthY > modeCountY)
                             {
-                                groupIndex2 = temp2;
-                                num2 = numMax2;
+                                modeY = runValueY;
+                                modeCountY = runLengthY;
                             }
-                            temp2 = yArray[i];
-                            numMax2 = 1;
+                            runValueY = yArray[i];
+                            runLengthY = 1;
                         }
                     }
-                    if (numMax2 > num2)
+                    if (runLengthY > modeCountY)
                     {
-                        groupIndex2 = temp2;
-                        num2 = numMax2;
+                        modeY = runValueY;
+                        modeCountY = runLengthY;
                     }
 
                     foreach (var item in matches.Where(x => x.Length > 1))
@@ -397,8 +397,8 @@ namespace PaintDotNet.Adjust
                         {
                             var tt_distance_x = keyPointsSrc[item[0].QueryIdx].Pt.X - keyPointsTo[item[0].TrainIdx].Pt.X;
                             var tt_distance_y = keyPointsSrc[item[0].QueryIdx].Pt.Y - keyPointsTo[item[0].TrainIdx].Pt.Y;
-                            if (groupIndex >= (tt_distance_x - 5) && groupIndex <= (tt_distance_x + 5)
-                                && groupIndex2 >= (tt_distance_y - 5) && groupIndex2 <= (tt_distance_y + 5))
+                            if (modeX >= (tt_distance_x - 5) && modeX <= (tt_distance_x + 5)
+                                && modeY >= (tt_distance_y - 5) && modeY <= (tt_distance_y + 5))
                             {
                                 Console.WriteLine(string.Format("横向距离差：{0} 纵向距离差：{1}", tt_distance_x, tt_distance_y));
                                 list.Add(keyPointsSrc[item[0].QueryIdx].Pt);
