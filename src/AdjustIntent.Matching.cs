@@ -74,56 +74,56 @@ namespace PaintDotNet.Adjust
 
                     // If no match passes the ratio test, xArray is empty and this index throws.
                     // The catch below then sets errorFlag and the caller gets an empty Mat.
-                    int temp = xArray[0];
-                    int groupIndex = 0;
-                    int numMax = 1, num = 0;
+                    int runValueX = xArray[0];
+                    int modeX = 0;
+                    int runLengthX = 1, modeCountX = 0;
 
                     // Finds the mode of the truncated X offsets by run-length counting over the
                     // sorted array. A tie keeps the earlier, smaller value because the comparison
-                    // is strict. For example, {-3,-3,7,7,7} gives groupIndex 7 with num 3.
+                    // is strict. For example, {-3,-3,7,7,7} gives modeX 7 with modeCountX 3.
                     for (int i = 1; i < xArray.Length; i++)
                     {
-                        if (xArray[i] == temp) numMax++;
+                        if (xArray[i] == runValueX) runLengthX++;
                         else
                         {
-                            if (numMax > num)
+                            if (runLengthX > modeCountX)
                             {
-                                groupIndex = temp;
-                                num = numMax;
+                                modeX = runValueX;
+                                modeCountX = runLengthX;
                             }
-                            temp = xArray[i];
-                            numMax = 1;
+                            runValueX = xArray[i];
+                            runLengthX = 1;
                         }
                     }
                     // The final run is never closed inside the loop, so it is checked here.
                     // Without this check, a mode made of the largest values would be missed.
-                    if (numMax > num)
+                    if (runLengthX > modeCountX)
                     {
-                        groupIndex = temp;
-                        num = numMax;
+                        modeX = runValueX;
+                        modeCountX = runLengthX;
                     }
 
-                    int temp2 = yArray[0];
-                    int groupIndex2 = 0;
-                    int numMax2 = 1, num2 = 0;
+                    int runValueY = yArray[0];
+                    int modeY = 0;
+                    int runLengthY = 1, modeCountY = 0;
                     for (int i = 1; i < yArray.Length; i++)
                     {
-                        if (yArray[i] == temp2) numMax2++;
+                        if (yArray[i] == runValueY) runLengthY++;
                         else
                         {
-                            if (numMax2 > num2)
+                            if (runLengthY > modeCountY)
                             {
-                                groupIndex2 = temp2;
-                                num2 = numMax2;
+                                modeY = runValueY;
+                                modeCountY = runLengthY;
                             }
-                            temp2 = yArray[i];
-                            numMax2 = 1;
+                            runValueY = yArray[i];
+                            runLengthY = 1;
                         }
                     }
-                    if (numMax2 > num2)
+                    if (runLengthY > modeCountY)
                     {
-                        groupIndex2 = temp2;
-                        num2 = numMax2;
+                        modeY = runValueY;
+                        modeCountY = runLengthY;
                     }
 
                     // Second pass: only matches whose offset lies within 5 pixels of the modal X
@@ -135,8 +135,8 @@ namespace PaintDotNet.Adjust
                         {
                             var tt_distance_x = keyPointsSrc[item[0].QueryIdx].Pt.X - keyPointsTo[item[0].TrainIdx].Pt.X;
                             var tt_distance_y = keyPointsSrc[item[0].QueryIdx].Pt.Y - keyPointsTo[item[0].TrainIdx].Pt.Y;
-                            if (groupIndex >= (tt_distance_x - 5) && groupIndex <= (tt_distance_x + 5)
-                                && groupIndex2 >= (tt_distance_y - 5) && groupIndex2 <= (tt_distance_y + 5))
+                            if (modeX >= (tt_distance_x - 5) && modeX <= (tt_distance_x + 5)
+                                && modeY >= (tt_distance_y - 5) && modeY <= (tt_distance_y + 5))
                             {
                                 Console.WriteLine(string.Format("横向距离差：{0} 纵向距离差：{1}", tt_distance_x, tt_distance_y));
                                 list.Add(keyPointsSrc[item[0].QueryIdx].Pt);
@@ -159,7 +159,6 @@ namespace PaintDotNet.Adjust
                     var mody = sumY / Xcount;
                     Console.WriteLine(string.Format("平均横向距离差：{0}  平均纵向距离差：{1}", modx, mody));
 
-                    Mat homography = new Mat();
                     var m_points1 = list.ConvertAll(z => new Point2d(z.X, z.Y));
                     var m_points2 = list2.ConvertAll(z => new Point2d(z.X, z.Y));
                     Mat output = new Mat();
@@ -240,7 +239,7 @@ namespace PaintDotNet.Adjust
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 errorFlag = true;
             }
@@ -345,51 +344,51 @@ namespace PaintDotNet.Adjust
                     Array.Sort(xArray);
                     Array.Sort(yArray);
 
-                    int temp = xArray[0];
-                    int groupIndex = 0;
-                    int numMax = 1, num = 0;
+                    int runValueX = xArray[0];
+                    int modeX = 0;
+                    int runLengthX = 1, modeCountX = 0;
 
                     for (int i = 1; i < xArray.Length; i++)
                     {
-                        if (xArray[i] == temp) numMax++;
+                        if (xArray[i] == runValueX) runLengthX++;
                         else
                         {
-                            if (numMax > num)
+                            if (runLengthX > modeCountX)
                             {
-                                groupIndex = temp;
-                                num = numMax;
+                                modeX = runValueX;
+                                modeCountX = runLengthX;
                             }
-                            temp = xArray[i];
-                            numMax = 1;
+                            runValueX = xArray[i];
+                            runLengthX = 1;
                         }
                     }
-                    if (numMax > num)
+                    if (runLengthX > modeCountX)
                     {
-                        groupIndex = temp;
-                        num = numMax;
+                        modeX = runValueX;
+                        modeCountX = runLengthX;
                     }
 
-                    int temp2 = yArray[0];
-                    int groupIndex2 = 0;
-                    int numMax2 = 1, num2 = 0;
+                    int runValueY = yArray[0];
+                    int modeY = 0;
+                    int runLengthY = 1, modeCountY = 0;
                     for (int i = 1; i < yArray.Length; i++)
                     {
-                        if (yArray[i] == temp2) numMax2++;
+                        if (yArray[i] == runValueY) runLengthY++;
                         else
                         {
-                            if (numMax2 > num2)
+                            if (runLengthY > modeCountY)
                             {
-                                groupIndex2 = temp2;
-                                num2 = numMax2;
+                                modeY = runValueY;
+                                modeCountY = runLengthY;
                             }
-                            temp2 = yArray[i];
-                            numMax2 = 1;
+                            runValueY = yArray[i];
+                            runLengthY = 1;
                         }
                     }
-                    if (numMax2 > num2)
+                    if (runLengthY > modeCountY)
                     {
-                        groupIndex2 = temp2;
-                        num2 = numMax2;
+                        modeY = runValueY;
+                        modeCountY = runLengthY;
                     }
 
                     foreach (var item in matches.Where(x => x.Length > 1))
@@ -398,8 +397,8 @@ namespace PaintDotNet.Adjust
                         {
                             var tt_distance_x = keyPointsSrc[item[0].QueryIdx].Pt.X - keyPointsTo[item[0].TrainIdx].Pt.X;
                             var tt_distance_y = keyPointsSrc[item[0].QueryIdx].Pt.Y - keyPointsTo[item[0].TrainIdx].Pt.Y;
-                            if (groupIndex >= (tt_distance_x - 5) && groupIndex <= (tt_distance_x + 5)
-                                && groupIndex2 >= (tt_distance_y - 5) && groupIndex2 <= (tt_distance_y + 5))
+                            if (modeX >= (tt_distance_x - 5) && modeX <= (tt_distance_x + 5)
+                                && modeY >= (tt_distance_y - 5) && modeY <= (tt_distance_y + 5))
                             {
                                 Console.WriteLine(string.Format("横向距离差：{0} 纵向距离差：{1}", tt_distance_x, tt_distance_y));
                                 list.Add(keyPointsSrc[item[0].QueryIdx].Pt);
@@ -421,8 +420,8 @@ namespace PaintDotNet.Adjust
                     // shift on each axis. When the nominal shift is 0, the limit is 15 pixels. For
                     // example, a nominal X of 800 allows |modx| below 120. A NaN mean fails these
                     // comparisons and so sets errorFlag.
-                    if (usePercent && Xcount > 0 && (Math.Abs(result.X) > 0 ? Math.Abs(modx) < Math.Abs(result.X) * (double)0.15 : Math.Abs(modx) < 15)
-                    && (Math.Abs(result.Y) > 0 ? Math.Abs(mody) < Math.Abs(result.Y) * (double)0.15 : Math.Abs(mody) < 15))
+                    if (usePercent && Xcount > 0 && (Math.Abs(result.X) > 0 ? Math.Abs(modx) < Math.Abs(result.X) * 0.15 : Math.Abs(modx) < 15)
+                    && (Math.Abs(result.Y) > 0 ? Math.Abs(mody) < Math.Abs(result.Y) * 0.15 : Math.Abs(mody) < 15))
                     {
                         result.X += (int)modx;
                         result.Y += (int)mody;
@@ -438,7 +437,7 @@ namespace PaintDotNet.Adjust
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 errorFlag = true;
             }
@@ -491,9 +490,9 @@ namespace PaintDotNet.Adjust
             // The Rect must lie inside the bitmap, or constructing the sub-Mat throws. The sub-Mat
             // shares memory with whole until ToBitmap copies it out.
             using (Mat whole = BitmapConverter.ToMat(src))
-            using (Mat mf = new Mat(whole, new Rect(x, y, width, height)))
+            using (Mat piece = new Mat(whole, new Rect(x, y, width, height)))
             {
-                return BitmapConverter.ToBitmap(mf);
+                return BitmapConverter.ToBitmap(piece);
             }
         }
         /// <summary>
@@ -537,8 +536,7 @@ namespace PaintDotNet.Adjust
 
         private static Point2d Point2fToPoint2d(Point2f input)
         {
-            Point2d ret = new Point2d(input.X, input.Y);
-            return ret;
+            return new Point2d(input.X, input.Y);
         }
 
 
@@ -551,10 +549,10 @@ namespace PaintDotNet.Adjust
             // The out flag is passed by ref starting from true, so the VisualMath call alone
             // decides whether it clears. The result preset to -1,-1 is ignored in favour of the
             // returned point.
-            var xp = VisualMath.Tools.MatchByAccordDotNet(bitmap, bitmap2, ref errorFlag);
+            var shift = VisualMath.Tools.MatchByAccordDotNet(bitmap, bitmap2, ref errorFlag);
             bitmap.Dispose();
             bitmap2.Dispose();
-            return xp;
+            return shift;
         }
 
 

@@ -158,7 +158,6 @@ namespace PaintDotNet.Adjust
                     var srcPoints = srcKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
                     var dstPoints = dstKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
                     Mat img2revised_mat = new Mat();
-                    Mat img3revised_mat = new Mat();
                     if (srcPoints.Count > 0 && dstPoints.Count > 0)
                     {
                         int matSrc_offset_x = 0, matSrc_offset_y = 0, matTo_offset_x = 0, matTo_offset_y = 0;
@@ -257,7 +256,7 @@ namespace PaintDotNet.Adjust
             {
                 return MatchPic(img0, img1);
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 errorFlag = true;
             }
@@ -560,11 +559,9 @@ namespace PaintDotNet.Adjust
                     LastX = goodMatches > 0 ? LastX + sum_delta_x / goodMatches : 0;
                     LastY = goodMatches > 0 ? LastY + sum_delta_y / goodMatches : 0;
 
-                    Mat h = new Mat();
                     var srcPoints = srcKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
                     var dstPoints = dstKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
                     Mat img2revised_mat = new Mat();
-                    Mat img3revised_mat = new Mat();
                     if (srcPoints.Count > 0 && dstPoints.Count > 0)
                     {
                         int matSrc_offset_x = 0, matSrc_offset_y = 0, matTo_offset_x = 0, matTo_offset_y = 0;
@@ -638,7 +635,7 @@ namespace PaintDotNet.Adjust
                 mat.Dispose();
                 mat = stitched;
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 LastMat = BackupMat;
                 errorFlag = true;
@@ -821,11 +818,9 @@ namespace PaintDotNet.Adjust
                     LastX = goodMatches > 0 ? LastX + sum_delta_x / goodMatches : 0;
                     LastY = goodMatches > 0 ? LastY + sum_delta_y / goodMatches : 0;
 
-                    Mat h = new Mat();
                     var srcPoints = srcKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
                     var dstPoints = dstKps.ConvertAll(new Converter<Point2f, Point2d>(Point2fToPoint2d));
                     Mat img2revised_mat = new Mat();
-                    Mat img3revised_mat = new Mat();
                     if (srcPoints.Count > 0 && dstPoints.Count > 0)
                     {
                         int matSrc_offset_x = 0, matSrc_offset_y = 0, matTo_offset_x = 0, matTo_offset_y = 0;

@@ -4,20 +4,6 @@ using OpenCvSharp;
 namespace PaintDotNet.Adjust
 {
     public partial class AdjustIntent {
-        #region ColorTemp2Mul
-
-        private static Mat phaseTemp1 = null;
-        private static Mat phaseTempMax = null;
-        private static Mat phaseTempMin = null;
-
-        private static Mat localMeansMatrix = null;
-        private static Mat localVarianceMatrix = null;
-        private static int localThreshold = 0;
-        private static int dstWidth = 0;
-        private static int dstChannel = 4;
-
-        private static Mat calMats = null;
-        #endregion
         public static System.Drawing.Point MosaicsMoveP = new System.Drawing.Point(0, 0);
 
         public static Mat LastMat = null;
@@ -75,28 +61,28 @@ namespace PaintDotNet.Adjust
                     break;
                 }
             }
-            var label5Text = "-0.50";
-            var label6Text = "1.00";
+            var offsetText = "-0.50";
+            var contrastText = "1.00";
             // methodType 1 clips 100 per mille (10 %) at each end. Type 2 uses the first and last
             // occupied levels. Any other value keeps the full-range defaults. Example: X=1 and
             // Y=254 give "1.01" and "-0.50".
             if (methodType == 1)
             {
-                Point col = getStartIndex(src, hists, 100.0f, isGray);
-                label6Text = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-                label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
+                Point levelRange = getStartIndex(src, hists, 100.0f, isGray);
+                contrastText = (256.0 / (levelRange.Y - levelRange.X)).ToString("f2", CultureInfo.InvariantCulture);
+                offsetText = ((0 - levelRange.X - levelRange.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
             }
             else if (methodType == 2)
             {
-                Point col = getStartIndex(src, hists, 0f, isGray);
-                label6Text = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-                label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
+                Point levelRange = getStartIndex(src, hists, 0f, isGray);
+                contrastText = (256.0 / (levelRange.Y - levelRange.X)).ToString("f2", CultureInfo.InvariantCulture);
+                offsetText = ((0 - levelRange.X - levelRange.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
             }
             return scrollMethod
             (
                 src,
-                label5Text,
-                label6Text,
+                offsetText,
+                contrastText,
                 gamma45 ? "0.45" : "1.00",
                 isGray,
                 hists
@@ -105,7 +91,7 @@ namespace PaintDotNet.Adjust
         }
 
         /// <summary>
-        /// Applies gamma 0.45 with the fixed full-range labels, so no levels are clipped.
+        /// Applies gamma 0.45 at the fixed full-range offset and contrast, so no levels are clipped.
         /// </summary>
         public static Mat Gamma45ButtonMethod(Mat src)
         {
@@ -144,9 +130,6 @@ namespace PaintDotNet.Adjust
                     break;
                 }
             }
-            Point col = getStartIndex(src, hists, 0f, isGray);
-            int max = Math.Min(999, (int)(double.Parse("1.00", CultureInfo.InvariantCulture) * 100));
-            int min = (int)(double.Parse("-0.50", CultureInfo.InvariantCulture) * 100);
             return scrollMethod
             (
                 src,
@@ -198,16 +181,14 @@ namespace PaintDotNet.Adjust
                     break;
                 }
             }
-            Point col = getStartIndex(src, hists, 0f, isGray);
-            var label6Text = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-            int max = Math.Min(999, (int)(double.Parse(label6Text, CultureInfo.InvariantCulture) * 100));
-            var label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
-            int min = (int)(double.Parse(label5Text, CultureInfo.InvariantCulture) * 100);
+            Point levelRange = getStartIndex(src, hists, 0f, isGray);
+            var contrastText = (256.0 / (levelRange.Y - levelRange.X)).ToString("f2", CultureInfo.InvariantCulture);
+            var offsetText = ((0 - levelRange.X - levelRange.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
             return scrollMethod
             (
                 src,
-                label5Text,
-                label6Text,
+                offsetText,
+                contrastText,
                 "1.00",
                 isGray,
                 hists
@@ -253,33 +234,31 @@ namespace PaintDotNet.Adjust
                     break;
                 }
             }
-            Point col = getStartIndex(src, hists, 100.0f, isGray);
-            var label6Text = (256.0 / (col.Y - col.X)).ToString("f2", CultureInfo.InvariantCulture);
-            int max = Math.Min(999, (int)(double.Parse(label6Text, CultureInfo.InvariantCulture) * 100));
-            var label5Text = ((0 - col.X - col.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
-            int min = (int)(double.Parse(label5Text, CultureInfo.InvariantCulture) * 100);
+            Point levelRange = getStartIndex(src, hists, 100.0f, isGray);
+            var contrastText = (256.0 / (levelRange.Y - levelRange.X)).ToString("f2", CultureInfo.InvariantCulture);
+            var offsetText = ((0 - levelRange.X - levelRange.Y) / 510.0).ToString("f2", CultureInfo.InvariantCulture);
             return scrollMethod
             (
                 src,
-                label5Text,
-                label6Text,
+                offsetText,
+                contrastText,
                 "1.00",
                 isGray,
                 hists
             );
         }
-        private static Mat scrollMethod(Mat src, string label5_Text, string label6_Text, string label7_Text, bool isGray, Mat[] oldHists)
+        private static Mat scrollMethod(Mat src, string offsetText, string contrastText, string gammaText, bool isGray, Mat[] oldHists)
         {
             var channels = Cv2.Split(src);
             //得到起始位置
-            int maxSideOffset = (int)((0 - (256.0 / (double.Parse(label6_Text, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(label6_Text, CultureInfo.InvariantCulture))
-                                                     + (double.Parse(label5_Text, CultureInfo.InvariantCulture) * 510.0))) / 2.0);
-            int minSideOffset = (int)((256.0 / (double.Parse(label6_Text, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(label6_Text, CultureInfo.InvariantCulture))
-                                               - (double.Parse(label5_Text, CultureInfo.InvariantCulture) * 510.0)) / 2.0);
+            int lowLevel = (int)((0 - (256.0 / (double.Parse(contrastText, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(contrastText, CultureInfo.InvariantCulture))
+                                                + (double.Parse(offsetText, CultureInfo.InvariantCulture) * 510.0))) / 2.0);
+            int highLevel = (int)((256.0 / (double.Parse(contrastText, CultureInfo.InvariantCulture) == 0 ? 0.01 : double.Parse(contrastText, CultureInfo.InvariantCulture))
+                                           - (double.Parse(offsetText, CultureInfo.InvariantCulture) * 510.0)) / 2.0);
             // The defaults "-0.50" and "1.00" give 0 and 255, which keeps the full range. When the
             // low level reaches the high one, the input Mat itself is returned and the gamma step
             // does not run.
-            if (maxSideOffset >= minSideOffset)
+            if (lowLevel >= highLevel)
             {
                 return src;
             }
@@ -290,8 +269,8 @@ namespace PaintDotNet.Adjust
             {
                 // Min then Max clamps every level into [low, high] before MinMax normalization
                 // spreads that span over 0..255.
-                Cv2.Min(channels[0], new Mat(channels[0].Rows, channels[0].Cols, MatType.CV_8UC1, new Scalar(minSideOffset)), dst);
-                Cv2.Max(dst, new Mat(channels[0].Rows, channels[0].Cols, MatType.CV_8UC1, new Scalar(maxSideOffset)), dst);
+                Cv2.Min(channels[0], new Mat(channels[0].Rows, channels[0].Cols, MatType.CV_8UC1, new Scalar(highLevel)), dst);
+                Cv2.Max(dst, new Mat(channels[0].Rows, channels[0].Cols, MatType.CV_8UC1, new Scalar(lowLevel)), dst);
                 Cv2.Normalize(dst, dst, 0, 255, NormTypes.MinMax);
             }
             else
@@ -301,8 +280,8 @@ namespace PaintDotNet.Adjust
                 // the balance between channels can shift.
                 for (int k = 0; k < oldHists.Length; k++)
                 {
-                    Cv2.Min(channels[k], new Mat(channels[k].Rows, channels[k].Cols, MatType.CV_8UC1, new Scalar(minSideOffset)), channels[k]);
-                    Cv2.Max(channels[k], new Mat(channels[k].Rows, channels[k].Cols, MatType.CV_8UC1, new Scalar(maxSideOffset)), channels[k]);
+                    Cv2.Min(channels[k], new Mat(channels[k].Rows, channels[k].Cols, MatType.CV_8UC1, new Scalar(highLevel)), channels[k]);
+                    Cv2.Max(channels[k], new Mat(channels[k].Rows, channels[k].Cols, MatType.CV_8UC1, new Scalar(lowLevel)), channels[k]);
                     Cv2.Normalize(channels[k], channels[k], 0, 255, NormTypes.MinMax);
                 }
                 Cv2.Merge(channels, dst);
@@ -310,9 +289,9 @@ namespace PaintDotNet.Adjust
             // Gamma works on 0..1 values. At 0.45, level 128 (0.502) becomes about 0.733, i.e.
             // 187. The conversion back to 8-bit saturates.
             dst.ConvertTo(dst, MatType.CV_64F, 1 / 255d);
-            // The exponent has a floor of 0.01, so a label of 0 or below cannot make it zero or
+            // The exponent has a floor of 0.01, so a gamma of 0 or below cannot make it zero or
             // negative.
-            Cv2.Pow(dst, Math.Max(0.01, double.Parse(label7_Text, CultureInfo.InvariantCulture)), dst);
+            Cv2.Pow(dst, Math.Max(0.01, double.Parse(gammaText, CultureInfo.InvariantCulture)), dst);
             dst.ConvertTo(dst, MatType.CV_8U, 255);
             return dst;
         }
@@ -338,22 +317,20 @@ namespace PaintDotNet.Adjust
             }
             else
             {
-                Point column0 = getStartRange(mat, histGray, percentValue);
-                return column0;
+                return getStartRange(mat, histGray, percentValue);
             }
         }
-        private static Point getStartRange(Mat mat, Mat histGray, float percentValue)
+        private static Point getStartRange(Mat mat, Mat hist, float percentValue)
         {
 
-            // width holds the total pixel count.
-            float width = mat.Cols * mat.Rows;
-            Point columns = new Point(0, histGray.Rows);
+            float pixelCount = mat.Cols * mat.Rows;
+            Point columns = new Point(0, hist.Rows);
             bool match1 = false;
             bool match2 = false;
             float aggPercent = 0;
-            for (int i = 0; i < histGray.Rows; ++i)
+            for (int i = 0; i < hist.Rows; ++i)
             {
-                aggPercent += (float)(histGray.At<float>(i) / (width * 1.0)) * 1000;
+                aggPercent += (float)(hist.At<float>(i) / (pixelCount * 1.0)) * 1000;
                 // aggPercent is the running share of pixels in per mille (0..1000). X is the first
                 // level where it passes percentValue. Y is the first later level where it reaches
                 // 1000 - percentValue. With percentValue 100, about 10 % of pixels fall below X
@@ -632,8 +609,7 @@ namespace PaintDotNet.Adjust
             // Same 5 nm layout: indices 0..96 cover 350..830 nm, so S0, S1 and S2 each need 97
             // values.
             int lambda_i = (int)((wavelength - 350.0) / 5.0);
-            double daylight = S0[lambda_i] + m1 * S1[lambda_i] + m2 * S2[lambda_i];
-            return daylight;
+            return S0[lambda_i] + m1 * S1[lambda_i] + m2 * S2[lambda_i];
         }
 
         /**
@@ -725,7 +701,7 @@ namespace PaintDotNet.Adjust
 	    };
 
             double u, v;	// uv
-            double t, t_prev = 0.0;
+            double t_prev = 0.0;
             double dt;
 
             double tmp = 0.0;
