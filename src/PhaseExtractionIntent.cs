@@ -73,10 +73,10 @@ namespace PaintDotNet.Adjust
             vec4B = new Vec4b { Item0 = color.B, Item1 = color.G, Item2 = color.R, Item3 = 255 };
 
             List<Args> wholeArg = lists[0].choiseList[0].Lists;
-            List<Args> single = lists[0].choiseList[1].Lists;
+            List<Args> singleArg = lists[0].choiseList[1].Lists;
 
             bool whole = (bool)lists[0].choiseList[0].Value;
-            bool single2 = (bool)lists[0].choiseList[1].Value;
+            bool single = (bool)lists[0].choiseList[1].Value;
             targetSelection = (Base.Enum.FieldOfViewParameters)lists[0].choiseList[2].Value;
             binaryType = (Base.Enum.StyleParameters)lists[0].choiseList[0].Lists[1].Value;
             targetProcess = (Base.Enum.ProcessingParameters)lists[0].choiseList[0].Lists[2].Value;
@@ -111,9 +111,9 @@ namespace PaintDotNet.Adjust
                 item0R = (int)((List<double>)wholeArg[7].choiseList[0].Lists[2].Value)[1];
             }
 
-            if (single2)
+            if (single)
             {
-                deviation = (int)single[0].Value;
+                deviation = (int)singleArg[0].Value;
             }
 
             if (whole)
@@ -123,7 +123,7 @@ namespace PaintDotNet.Adjust
 
             // If both modes are set, the single-point result overwrites the whole-image result
             // because it is assigned last.
-            if (single2)
+            if (single)
             {
                 newMat = SingleExtract(src, phase.mat, point);
             }
@@ -397,10 +397,10 @@ namespace PaintDotNet.Adjust
             vec4B = new Vec4b { Item0 = color.B, Item1 = color.G, Item2 = color.R, Item3 = 255 };
 
             List<Args> wholeArg = lists[0].choiseList[0].Lists;
-            List<Args> single2 = lists[0].choiseList[1].Lists;
+            List<Args> singleArg = lists[0].choiseList[1].Lists;
 
             bool whole = (bool)lists[0].choiseList[0].Value;
-            bool single1 = (bool)lists[0].choiseList[1].Value;
+            bool single = (bool)lists[0].choiseList[1].Value;
             targetSelection = (Base.Enum.FieldOfViewParameters)lists[0].choiseList[2].Value;
             binaryType = (Base.Enum.StyleParameters)lists[0].choiseList[0].Lists[1].Value;
             targetProcess = (Base.Enum.ProcessingParameters)lists[0].choiseList[0].Lists[2].Value;
@@ -426,9 +426,9 @@ namespace PaintDotNet.Adjust
                 item0L = (int)((List<double>)wholeArg[7].choiseList[0].Lists[2].Value)[0];
                 item0R = (int)((List<double>)wholeArg[7].choiseList[0].Lists[2].Value)[1];
             }
-            if (single1)
+            if (single)
             {
-                deviation = (int)single2[0].Value;
+                deviation = (int)singleArg[0].Value;
             }
 
             if (whole)
@@ -439,7 +439,7 @@ namespace PaintDotNet.Adjust
                 newMat = WholeExtractView(hls, phase.mat, rgb);
             }
 
-            if (single1)
+            if (single)
             {
                 newMat = SingleExtractView(hls, phase.mat, point);
             }
