@@ -208,33 +208,33 @@ namespace PaintDotNet.Adjust
         /// </summary>
         public static unsafe void ForeachFunctionByteForWhole4B(Vec4b* t, int* position)
         {
-            int x = *position;
-            int y = *(position + 1);
+            int row = *position;
+            int col = *(position + 1);
             if (targetProcess == Base.Enum.ProcessingParameters.extraction)
             {
                 // In extraction mode the pixel is cleared first, so a pixel that does not match
                 // ends up transparent.
-                phaseTemp1.Set(x, y, vec4BTransparent);
+                phaseTemp1.Set(row, col, vec4BTransparent);
             }
             // All bounds are inclusive. For example, with item0L = 10 and item0R = 20, Item0
             // values of 10 and 20 both match.
             if (t->Item0 >= item0L && t->Item0 <= item0R && t->Item1 >= item1L && t->Item1 <= item1R && t->Item2 >= item2L && t->Item2 <= item2R)
             {
-                phaseTemp1.Set(x, y, vec4B);
+                phaseTemp1.Set(row, col, vec4B);
             }
         }
 
         public static unsafe void ForeachFunctionByteForWhole3B(Vec3b* t, int* position)
         {
-            int x = *position;
-            int y = *(position + 1);
+            int row = *position;
+            int col = *(position + 1);
             if (targetProcess == Base.Enum.ProcessingParameters.extraction)
             {
-                phaseTemp1.Set(x, y, vec4BTransparent);
+                phaseTemp1.Set(row, col, vec4BTransparent);
             }
             if (t->Item0 >= item0L && t->Item0 <= item0R && t->Item1 >= item1L && t->Item1 <= item1R && t->Item2 >= item2L && t->Item2 <= item2R)
             {
-                phaseTemp1.Set(x, y, vec4B);
+                phaseTemp1.Set(row, col, vec4B);
             }
         }
 
@@ -303,14 +303,14 @@ namespace PaintDotNet.Adjust
 
         public static unsafe void ForeachFunctionByteForChoise(byte* value, int* position)
         {
-            int x = *position;
-            int y = *(position + 1);
+            int row = *position;
+            int col = *(position + 1);
             byte b = *value;
             // Skips the 1-pixel border that exists only in the mask, then shifts by -1 to map the
-            // mask pixel back to image coordinates. Here y is the column and x is the row.
-            if (b == 255 && y > 0 && x > 0 && y < phaseTemp.Width - 1 && x < phaseTemp.Height - 1)
+            // mask pixel back to image coordinates.
+            if (b == 255 && col > 0 && row > 0 && col < phaseTemp.Width - 1 && row < phaseTemp.Height - 1)
             {
-                phaseTemp1.Set(x - 1, y - 1, vec4B);
+                phaseTemp1.Set(row - 1, col - 1, vec4B);
             }
         }
 
@@ -514,46 +514,46 @@ namespace PaintDotNet.Adjust
 
         public static unsafe void ForeachFunctionByteForChoiseWithView(byte* value, int* position)
         {
-            int x = *position;
-            int y = *(position + 1);
+            int row = *position;
+            int col = *(position + 1);
             byte b = *value;
-            if (b == 255 && y > 0 && x > 0 && y < phaseTemp.Width - 1 && x < phaseTemp.Height - 1)
+            if (b == 255 && col > 0 && row > 0 && col < phaseTemp.Width - 1 && row < phaseTemp.Height - 1)
             {
                 // Only pixels inside the view, meaning those with alpha above 0, are marked.
-                if(viewMat.At<Vec4b>(x - 1, y - 1).Item3 > 0) phaseTemp1.Set(x - 1, y - 1, vec4B);
+                if(viewMat.At<Vec4b>(row - 1, col - 1).Item3 > 0) phaseTemp1.Set(row - 1, col - 1, vec4B);
             }
         }
 
         public static unsafe void ForeachFunctionByteForWholeWithView4B(Vec4b* t, int* position)
         {
-            int x = *position;
-            int y = *(position + 1);
+            int row = *position;
+            int col = *(position + 1);
             if (targetProcess == Base.Enum.ProcessingParameters.extraction)
             {
-                phaseTemp1.Set(x, y, vec4BTransparent);
+                phaseTemp1.Set(row, col, vec4BTransparent);
             }
             if (t->Item0 >= item0L && t->Item0 <= item0R && t->Item1 >= item1L && t->Item1 <= item1R && t->Item2 >= item2L && t->Item2 <= item2R)
             {
-                phaseTemp.Set(x, y, vec4B);
+                phaseTemp.Set(row, col, vec4B);
                 // In the 4-channel path the pixel's own alpha decides whether it is inside the
                 // view.
-                if (t->Item3 > 0) phaseTemp1.Set(x, y, vec4B);
+                if (t->Item3 > 0) phaseTemp1.Set(row, col, vec4B);
             }
         }
 
         public static unsafe void ForeachFunctionByteForWholeWithView3B(Vec3b* t, int* position)
         {
-            int x = *position;
-            int y = *(position + 1);
+            int row = *position;
+            int col = *(position + 1);
             if (targetProcess == Base.Enum.ProcessingParameters.extraction)
             {
-                phaseTemp1.Set(x, y, vec4BTransparent);
+                phaseTemp1.Set(row, col, vec4BTransparent);
             }
-            Vec4b vec4b = phaseTemp2.At<Vec4b>(x, y);
+            Vec4b vec4b = phaseTemp2.At<Vec4b>(row, col);
             if (t->Item0 >= item0L && t->Item0 <= item0R && t->Item1 >= item1L && t->Item1 <= item1R && t->Item2 >= item2L && t->Item2 <= item2R)
             {
-                phaseTemp.Set(x, y, vec4B);
-                if (vec4b.Item3 > 0) phaseTemp1.Set(x, y, vec4B);
+                phaseTemp.Set(row, col, vec4B);
+                if (vec4b.Item3 > 0) phaseTemp1.Set(row, col, vec4B);
             }
         }
 
