@@ -549,11 +549,11 @@ namespace PaintDotNet.Adjust
             {
                 phaseTemp1.Set(row, col, vec4BTransparent);
             }
-            Vec4b vec4b = phaseTemp2.At<Vec4b>(row, col);
+            Vec4b viewPixel = phaseTemp2.At<Vec4b>(row, col);
             if (t->Item0 >= item0L && t->Item0 <= item0R && t->Item1 >= item1L && t->Item1 <= item1R && t->Item2 >= item2L && t->Item2 <= item2R)
             {
                 phaseTemp.Set(row, col, vec4B);
-                if (vec4b.Item3 > 0) phaseTemp1.Set(row, col, vec4B);
+                if (viewPixel.Item3 > 0) phaseTemp1.Set(row, col, vec4B);
             }
         }
 
