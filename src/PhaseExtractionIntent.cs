@@ -469,13 +469,13 @@ namespace PaintDotNet.Adjust
                 hls.ForEachAsVec3b(new MatForeachFunctionVec3b(ForeachFunctionByteForWholeWithView3B));
             }
 
-            Cv2.FindContours(phaseTemp.CvtColor(ColorConversionCodes.BGR2GRAY), out Point[][] contours2, out HierarchyIndex[] hierachy2, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
+            Cv2.FindContours(phaseTemp.CvtColor(ColorConversionCodes.BGR2GRAY), out Point[][] originContours, out HierarchyIndex[] originHierachy, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
             Cv2.FindContours(phaseTemp1.CvtColor(ColorConversionCodes.BGR2GRAY), out Point[][] contours, out HierarchyIndex[] hierachy, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
             phaseTemp1 = HoleFillingWithView(holeFilling, hierachy, contours, phaseTemp1, vec4B);
             Cv2.FindContours(phaseTemp1.CvtColor(ColorConversionCodes.BGR2GRAY), out contours, out hierachy, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
             DeleteContoursWithView(deleteBoundaryObject, debrisRemoval, contours, hierachy, debrisAreaStart, debrisAreaEnd, deleteIndexs, phaseTemp1);
 
-            phaseTemp1 = FillOrDrawContoursWithView(holeFilling, null, contours, contours2, deleteIndexs, binaryType, vec4B, hierachy, hierachy2, targetSelection);
+            phaseTemp1 = FillOrDrawContoursWithView(holeFilling, null, contours, originContours, deleteIndexs, binaryType, vec4B, hierachy, originHierachy, targetSelection);
 
             return phaseTemp1;
         }
