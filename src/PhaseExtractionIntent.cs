@@ -350,7 +350,7 @@ namespace PaintDotNet.Adjust
                 {
                     for (int i = 0; i < contours.Length; i++)
                     {
-                        bool flag = false;
+                        bool removedAsDebris = false;
                         if (debrisRemoval)
                         {
                             double area = Cv2.ContourArea(contours[i]);
@@ -360,13 +360,13 @@ namespace PaintDotNet.Adjust
                                 {
                                     deleteIndexs.Add(i);
                                     RecursiveFindChildContours(contours.ToList(), hierachy, i, deleteIndexs);
-                                    flag = true;
+                                    removedAsDebris = true;
                                 }
                             }
                         }
-                        // flag prevents a contour that was already removed as debris from being
-                        // tested and added again for touching the edge.
-                        if (deleteBoundaryObject && !flag)
+                        // removedAsDebris prevents a contour that was already removed as debris from
+                        // being tested and added again for touching the edge.
+                        if (deleteBoundaryObject && !removedAsDebris)
                         {
                             for (int j = 0; j < contours[i].Length; j++)
                             {
@@ -593,7 +593,7 @@ namespace PaintDotNet.Adjust
                 {
                     for (int i = 0; i < contours.Length; i++)
                     {
-                        bool flag = false;
+                        bool removedAsDebris = false;
                         if (debrisRemoval)
                         {
                             double area = Cv2.ContourArea(contours[i]);
@@ -605,11 +605,11 @@ namespace PaintDotNet.Adjust
                                 {
                                     deleteIndexs.Add(i);
                                     RecursiveFindChildContours(contours.ToList(), hierachy, i, deleteIndexs);
-                                    flag = true;
+                                    removedAsDebris = true;
                                 }
                             }
                         }
-                        if (deleteBoundaryObject && !flag)
+                        if (deleteBoundaryObject && !removedAsDebris)
                         {
                             for (int j = 0; j < contours[i].Length; j++)
                             {
