@@ -738,8 +738,8 @@ namespace PaintDotNet.Adjust
         {
             int row = *position;
             int col = *(position + 1);
-            int temp = *value;
-            if (temp > 0 && keyValuePairs.ContainsKey(temp))
+            int label = *value;
+            if (label > 0 && keyValuePairs.ContainsKey(label))
             {
                 rgb_ap.Set(row, col, new Vec3b(0, 0, 0));
                 temp_ap.Set<byte>(row, col, 0);
