@@ -333,9 +333,6 @@ namespace PaintDotNet.Adjust
 
         private static unsafe void RGBForEachAsByteForHoleFillingNew(Vec3b* value, int* position)
         {
-            int row = *position;
-            int col = *(position + 1);
-
             // Only exact white (255,255,255) is recoloured; a mask colour that is itself white is
             // left unchanged.
             if (value->Item0 == 255 && value->Item1 == 255 && value->Item2 == 255)
@@ -360,7 +357,7 @@ namespace PaintDotNet.Adjust
             Mat stats = new Mat();
             Mat centroids = new Mat();
 
-            int i = Cv2.ConnectedComponentsWithStats(temp_ap, labels, stats, centroids);
+            Cv2.ConnectedComponentsWithStats(temp_ap, labels, stats, centroids);
             keyValuePairs.Clear();
 
             for (int j = 1; j < centroids.Height; j++)
@@ -585,7 +582,7 @@ namespace PaintDotNet.Adjust
             Mat stats = new Mat();
             Mat centroids = new Mat();
 
-            int i = Cv2.ConnectedComponentsWithStats(temp_ap, labels, stats, centroids);
+            Cv2.ConnectedComponentsWithStats(temp_ap, labels, stats, centroids);
             keyValuePairs.Clear();
 
             for (int j = 1; j < centroids.Height; j++)
@@ -635,9 +632,6 @@ namespace PaintDotNet.Adjust
 
         private static unsafe void RGBForEachAsByteForHoleFillingNewWithView(Vec3b* value, int* position)
         {
-            int row = *position;
-            int col = *(position + 1);
-
             if (value->Item0 == 255 && value->Item1 == 255 && value->Item2 == 255)
             {
                 value->Item0 = vec4B.Item0;
