@@ -311,7 +311,7 @@ namespace PaintDotNet.Adjust
         /// </summary>
         private static unsafe Mat HoleFilling_New(Mat src)
         {
-            Mat[] dst_new = src.Split(); ;
+            Mat[] dst_new = src.Split();
             Mat alpha_new = dst_new[3];
             Mat rgb_new = src.CvtColor(ColorConversionCodes.BGRA2BGR);
 
@@ -611,7 +611,7 @@ namespace PaintDotNet.Adjust
 
         private static unsafe Mat HoleFilling_NewWithView(Mat src)
         {
-            Mat[] dst = src.Split(); ;
+            Mat[] dst = src.Split();
             Mat alpha = dst[3];
             Mat rgb = src.CvtColor(ColorConversionCodes.BGRA2BGR);
 
