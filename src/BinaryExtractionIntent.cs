@@ -92,11 +92,10 @@ namespace PaintDotNet.Adjust
                     case "colorInterval":
                         if (args.Value is bool)
                         {
-                            bool interval = (bool)args.Value;
                             // A bool true selects the two-range mode (2) and false the
                             // single-range mode (1). Any int other than 1 also behaves as
                             // two-range mode in GrayForEachAsByte.
-                            colorInterval = interval == true ? 2 : 1;
+                            colorInterval = (bool)args.Value ? 2 : 1;
                         }
                         else
                         {
@@ -423,8 +422,7 @@ namespace PaintDotNet.Adjust
                     case "colorInterval":
                         if (args.Value is bool)
                         {
-                            bool interval = (bool)args.Value;
-                            colorInterval = interval == true ? 2 : 1;
+                            colorInterval = (bool)args.Value ? 2 : 1;
                         }
                         else
                         {
