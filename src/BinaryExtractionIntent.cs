@@ -668,9 +668,9 @@ namespace PaintDotNet.Adjust
                     {
                         // Filling gray with 0 also keeps the outer loop from visiting the same
                         // blob twice.
-                        int num = Cv2.FloodFill(gray, new Point(col, row), new Scalar(0), out rect, null, null, FloodFillFlags.Link8);
-                        int num1 = Cv2.FloodFill(rgb_new, new Point(col, row), new Scalar(0, 0, 0), out rect, null, null, FloodFillFlags.Link8);
-                        if (num != num1)
+                        int grayFilled = Cv2.FloodFill(gray, new Point(col, row), new Scalar(0), out rect, null, null, FloodFillFlags.Link8);
+                        int rgbFilled = Cv2.FloodFill(rgb_new, new Point(col, row), new Scalar(0, 0, 0), out rect, null, null, FloodFillFlags.Link8);
+                        if (grayFilled != rgbFilled)
                         {
                             points.Add(new Point(col, row));
                         }
@@ -705,10 +705,10 @@ namespace PaintDotNet.Adjust
             //选择方式对象
             if (targetSelection == 3)
             {
-                Mat gs = new Mat(mask, new Rect(1, 1, rgb.Width, rgb.Height));
+                Mat innerMask = new Mat(mask, new Rect(1, 1, rgb.Width, rgb.Height));
                 // FloodFill marks mask pixels with 1, so multiplying by 255 makes those pixels
                 // opaque. The addition saturates at 255.
-                alpha = alpha + gs * 255;
+                alpha = alpha + innerMask * 255;
             }
 
             Mat[] rgb_array = rgb.Split();
