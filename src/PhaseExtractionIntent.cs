@@ -279,11 +279,11 @@ namespace PaintDotNet.Adjust
                     // In outline mode the region is first painted into the mask. Then every
                     // contour in the accumulated mask, earlier marks included, is outlined on a
                     // blank Mat, and that outline replaces the mask.
-                    Mat mat = new Mat(source.Rows, source.Cols, MatType.CV_8UC4, new Scalar(0, 0, 0, 0));
+                    Mat outline = new Mat(source.Rows, source.Cols, MatType.CV_8UC4, new Scalar(0, 0, 0, 0));
                     phaseTemp.ForEachAsByte(new MatForeachFunctionByte(ForeachFunctionByteForChoise));
                     Cv2.FindContours(phaseTemp1.CvtColor(ColorConversionCodes.BGRA2GRAY), out Point[][] contours, out HierarchyIndex[] hierachy, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
-                    Cv2.DrawContours(mat, contours, -1, new Scalar(vec4B.Item0, vec4B.Item1, vec4B.Item2, 255));
-                    mat.CopyTo(phaseTemp1);
+                    Cv2.DrawContours(outline, contours, -1, new Scalar(vec4B.Item0, vec4B.Item1, vec4B.Item2, 255));
+                    outline.CopyTo(phaseTemp1);
                 }
                 else
                 {
