@@ -14,7 +14,7 @@ namespace PaintDotNet.Adjust
 
         private static Mat phaseTemp1;
 
-        private static Mat phaseTemp2;
+        private static Mat viewOrigin;
 
         private static Mat viewMat;
 
@@ -456,9 +456,9 @@ namespace PaintDotNet.Adjust
             List<int> deleteIndexs = new List<int>();
             phaseTemp = new Mat(hls.Rows, hls.Cols, MatType.CV_8UC4, new Scalar(0, 0, 0, 0));
             phaseTemp1 = new Mat(hls.Rows, hls.Cols, MatType.CV_8UC4, new Scalar(0, 0, 0, 0));
-            // The 3-channel callback reads view alpha from phaseTemp2, so origin must be 4-channel
+            // The 3-channel callback reads view alpha from viewOrigin, so origin must be 4-channel
             // and the same size as hls.
-            phaseTemp2 = origin;
+            viewOrigin = origin;
 
             if (rgborhls == 0)
             {
@@ -549,7 +549,7 @@ namespace PaintDotNet.Adjust
             {
                 phaseTemp1.Set(row, col, vec4BTransparent);
             }
-            Vec4b viewPixel = phaseTemp2.At<Vec4b>(row, col);
+            Vec4b viewPixel = viewOrigin.At<Vec4b>(row, col);
             if (t->Item0 >= item0L && t->Item0 <= item0R && t->Item1 >= item1L && t->Item1 <= item1R && t->Item2 >= item2L && t->Item2 <= item2R)
             {
                 phaseTemp.Set(row, col, vec4B);
