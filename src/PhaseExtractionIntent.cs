@@ -712,8 +712,8 @@ namespace PaintDotNet.Adjust
                 // The two index lists stop the same contour from being added twice. Children are
                 // added only when holes are not being filled, since filled holes have no children
                 // worth drawing.
-                List<int> coincidenceIndexs = new List<int>();
-                List<int> coincidenceIndexs2 = new List<int>();
+                List<int> addedDrawIndexs = new List<int>();
+                List<int> addedOriginIndexs = new List<int>();
                 int drawContoursC = 0;
                 foreach (Point[] drawps in drawContours)
                 {
@@ -734,9 +734,9 @@ namespace PaintDotNet.Adjust
                             {
                                 if (originHierachy[originContoursC].Parent == -1)
                                 {
-                                    if (!coincidenceIndexs.Exists(a => a == drawContoursC))
+                                    if (!addedDrawIndexs.Exists(a => a == drawContoursC))
                                     {
-                                        coincidenceIndexs.Add(drawContoursC);
+                                        addedDrawIndexs.Add(drawContoursC);
                                         newContours.Add(drawps);
                                         if (!holeFilling)
                                         {
@@ -751,9 +751,9 @@ namespace PaintDotNet.Adjust
                             {
                                 if (originHierachy[originContoursC].Parent == -1)
                                 {
-                                    if (!coincidenceIndexs2.Exists(a => a == originContoursC))
+                                    if (!addedOriginIndexs.Exists(a => a == originContoursC))
                                     {
-                                        coincidenceIndexs2.Add(originContoursC);
+                                        addedOriginIndexs.Add(originContoursC);
                                         newContours.Add(originp);
                                         if (!holeFilling)
                                         {
