@@ -92,11 +92,10 @@ namespace PaintDotNet.Adjust
                     case "colorInterval":
                         if (args.Value is bool)
                         {
-                            bool interval = (bool)args.Value;
                             // A bool true selects the two-range mode (2) and false the
                             // single-range mode (1). Any int other than 1 also behaves as
                             // two-range mode in GrayForEachAsByte.
-                            colorInterval = interval == true ? 2 : 1;
+                            colorInterval = (bool)args.Value ? 2 : 1;
                         }
                         else
                         {
@@ -311,7 +310,7 @@ namespace PaintDotNet.Adjust
         /// </summary>
         private static unsafe Mat HoleFilling_New(Mat src)
         {
-            Mat[] dst_new = src.Split(); ;
+            Mat[] dst_new = src.Split();
             Mat alpha_new = dst_new[3];
             Mat rgb_new = src.CvtColor(ColorConversionCodes.BGRA2BGR);
 
@@ -333,9 +332,6 @@ namespace PaintDotNet.Adjust
 
         private static unsafe void RGBForEachAsByteForHoleFillingNew(Vec3b* value, int* position)
         {
-            int row = *position;
-            int col = *(position + 1);
-
             // Only exact white (255,255,255) is recoloured; a mask colour that is itself white is
             // left unchanged.
             if (value->Item0 == 255 && value->Item1 == 255 && value->Item2 == 255)
@@ -360,7 +356,7 @@ namespace PaintDotNet.Adjust
             Mat stats = new Mat();
             Mat centroids = new Mat();
 
-            int i = Cv2.ConnectedComponentsWithStats(temp_ap, labels, stats, centroids);
+            Cv2.ConnectedComponentsWithStats(temp_ap, labels, stats, centroids);
             keyValuePairs.Clear();
 
             for (int j = 1; j < centroids.Height; j++)
@@ -426,8 +422,7 @@ namespace PaintDotNet.Adjust
                     case "colorInterval":
                         if (args.Value is bool)
                         {
-                            bool interval = (bool)args.Value;
-                            colorInterval = interval == true ? 2 : 1;
+                            colorInterval = (bool)args.Value ? 2 : 1;
                         }
                         else
                         {
@@ -585,7 +580,7 @@ namespace PaintDotNet.Adjust
             Mat stats = new Mat();
             Mat centroids = new Mat();
 
-            int i = Cv2.ConnectedComponentsWithStats(temp_ap, labels, stats, centroids);
+            Cv2.ConnectedComponentsWithStats(temp_ap, labels, stats, centroids);
             keyValuePairs.Clear();
 
             for (int j = 1; j < centroids.Height; j++)
@@ -614,7 +609,7 @@ namespace PaintDotNet.Adjust
 
         private static unsafe Mat HoleFilling_NewWithView(Mat src)
         {
-            Mat[] dst = src.Split(); ;
+            Mat[] dst = src.Split();
             Mat alpha = dst[3];
             Mat rgb = src.CvtColor(ColorConversionCodes.BGRA2BGR);
 
@@ -635,9 +630,6 @@ namespace PaintDotNet.Adjust
 
         private static unsafe void RGBForEachAsByteForHoleFillingNewWithView(Vec3b* value, int* position)
         {
-            int row = *position;
-            int col = *(position + 1);
-
             if (value->Item0 == 255 && value->Item1 == 255 && value->Item2 == 255)
             {
                 value->Item0 = vec4B.Item0;
@@ -676,9 +668,9 @@ namespace PaintDotNet.Adjust
                     {
                         // Filling gray with 0 also keeps the outer loop from visiting the same
                         // blob twice.
-                        int num = Cv2.FloodFill(gray, new Point(col, row), new Scalar(0), out rect, null, null, FloodFillFlags.Link8);
-                        int num1 = Cv2.FloodFill(rgb_new, new Point(col, row), new Scalar(0, 0, 0), out rect, null, null, FloodFillFlags.Link8);
-                        if (num != num1)
+                        int grayFilled = Cv2.FloodFill(gray, new Point(col, row), new Scalar(0), out rect, null, null, FloodFillFlags.Link8);
+                        int rgbFilled = Cv2.FloodFill(rgb_new, new Point(col, row), new Scalar(0, 0, 0), out rect, null, null, FloodFillFlags.Link8);
+                        if (grayFilled != rgbFilled)
                         {
                             points.Add(new Point(col, row));
                         }
@@ -713,10 +705,10 @@ namespace PaintDotNet.Adjust
             //选择方式对象
             if (targetSelection == 3)
             {
-                Mat gs = new Mat(mask, new Rect(1, 1, rgb.Width, rgb.Height));
+                Mat innerMask = new Mat(mask, new Rect(1, 1, rgb.Width, rgb.Height));
                 // FloodFill marks mask pixels with 1, so multiplying by 255 makes those pixels
                 // opaque. The addition saturates at 255.
-                alpha = alpha + gs * 255;
+                alpha = alpha + innerMask * 255;
             }
 
             Mat[] rgb_array = rgb.Split();
@@ -738,8 +730,8 @@ namespace PaintDotNet.Adjust
         {
             int row = *position;
             int col = *(position + 1);
-            int temp = *value;
-            if (temp > 0 && keyValuePairs.ContainsKey(temp))
+            int label = *value;
+            if (label > 0 && keyValuePairs.ContainsKey(label))
             {
                 rgb_ap.Set(row, col, new Vec3b(0, 0, 0));
                 temp_ap.Set<byte>(row, col, 0);

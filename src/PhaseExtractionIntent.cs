@@ -14,7 +14,7 @@ namespace PaintDotNet.Adjust
 
         private static Mat phaseTemp1;
 
-        private static Mat phaseTemp2;
+        private static Mat viewOrigin;
 
         private static Mat viewMat;
 
@@ -73,10 +73,10 @@ namespace PaintDotNet.Adjust
             vec4B = new Vec4b { Item0 = color.B, Item1 = color.G, Item2 = color.R, Item3 = 255 };
 
             List<Args> wholeArg = lists[0].choiseList[0].Lists;
-            List<Args> single = lists[0].choiseList[1].Lists;
+            List<Args> singleArg = lists[0].choiseList[1].Lists;
 
             bool whole = (bool)lists[0].choiseList[0].Value;
-            bool single2 = (bool)lists[0].choiseList[1].Value;
+            bool single = (bool)lists[0].choiseList[1].Value;
             targetSelection = (Base.Enum.FieldOfViewParameters)lists[0].choiseList[2].Value;
             binaryType = (Base.Enum.StyleParameters)lists[0].choiseList[0].Lists[1].Value;
             targetProcess = (Base.Enum.ProcessingParameters)lists[0].choiseList[0].Lists[2].Value;
@@ -111,9 +111,9 @@ namespace PaintDotNet.Adjust
                 item0R = (int)((List<double>)wholeArg[7].choiseList[0].Lists[2].Value)[1];
             }
 
-            if (single2)
+            if (single)
             {
-                deviation = (int)single[0].Value;
+                deviation = (int)singleArg[0].Value;
             }
 
             if (whole)
@@ -123,7 +123,7 @@ namespace PaintDotNet.Adjust
 
             // If both modes are set, the single-point result overwrites the whole-image result
             // because it is assigned last.
-            if (single2)
+            if (single)
             {
                 newMat = SingleExtract(src, phase.mat, point);
             }
@@ -208,33 +208,33 @@ namespace PaintDotNet.Adjust
         /// </summary>
         public static unsafe void ForeachFunctionByteForWhole4B(Vec4b* t, int* position)
         {
-            int x = *position;
-            int y = *(position + 1);
+            int row = *position;
+            int col = *(position + 1);
             if (targetProcess == Base.Enum.ProcessingParameters.extraction)
             {
                 // In extraction mode the pixel is cleared first, so a pixel that does not match
                 // ends up transparent.
-                phaseTemp1.Set(x, y, vec4BTransparent);
+                phaseTemp1.Set(row, col, vec4BTransparent);
             }
             // All bounds are inclusive. For example, with item0L = 10 and item0R = 20, Item0
             // values of 10 and 20 both match.
             if (t->Item0 >= item0L && t->Item0 <= item0R && t->Item1 >= item1L && t->Item1 <= item1R && t->Item2 >= item2L && t->Item2 <= item2R)
             {
-                phaseTemp1.Set(x, y, vec4B);
+                phaseTemp1.Set(row, col, vec4B);
             }
         }
 
         public static unsafe void ForeachFunctionByteForWhole3B(Vec3b* t, int* position)
         {
-            int x = *position;
-            int y = *(position + 1);
+            int row = *position;
+            int col = *(position + 1);
             if (targetProcess == Base.Enum.ProcessingParameters.extraction)
             {
-                phaseTemp1.Set(x, y, vec4BTransparent);
+                phaseTemp1.Set(row, col, vec4BTransparent);
             }
             if (t->Item0 >= item0L && t->Item0 <= item0R && t->Item1 >= item1L && t->Item1 <= item1R && t->Item2 >= item2L && t->Item2 <= item2R)
             {
-                phaseTemp1.Set(x, y, vec4B);
+                phaseTemp1.Set(row, col, vec4B);
             }
         }
 
@@ -279,11 +279,11 @@ namespace PaintDotNet.Adjust
                     // In outline mode the region is first painted into the mask. Then every
                     // contour in the accumulated mask, earlier marks included, is outlined on a
                     // blank Mat, and that outline replaces the mask.
-                    Mat mat = new Mat(source.Rows, source.Cols, MatType.CV_8UC4, new Scalar(0, 0, 0, 0));
+                    Mat outline = new Mat(source.Rows, source.Cols, MatType.CV_8UC4, new Scalar(0, 0, 0, 0));
                     phaseTemp.ForEachAsByte(new MatForeachFunctionByte(ForeachFunctionByteForChoise));
                     Cv2.FindContours(phaseTemp1.CvtColor(ColorConversionCodes.BGRA2GRAY), out Point[][] contours, out HierarchyIndex[] hierachy, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
-                    Cv2.DrawContours(mat, contours, -1, new Scalar(vec4B.Item0, vec4B.Item1, vec4B.Item2, 255));
-                    mat.CopyTo(phaseTemp1);
+                    Cv2.DrawContours(outline, contours, -1, new Scalar(vec4B.Item0, vec4B.Item1, vec4B.Item2, 255));
+                    outline.CopyTo(phaseTemp1);
                 }
                 else
                 {
@@ -303,14 +303,14 @@ namespace PaintDotNet.Adjust
 
         public static unsafe void ForeachFunctionByteForChoise(byte* value, int* position)
         {
-            int x = *position;
-            int y = *(position + 1);
+            int row = *position;
+            int col = *(position + 1);
             byte b = *value;
             // Skips the 1-pixel border that exists only in the mask, then shifts by -1 to map the
-            // mask pixel back to image coordinates. Here y is the column and x is the row.
-            if (b == 255 && y > 0 && x > 0 && y < phaseTemp.Width - 1 && x < phaseTemp.Height - 1)
+            // mask pixel back to image coordinates.
+            if (b == 255 && col > 0 && row > 0 && col < phaseTemp.Width - 1 && row < phaseTemp.Height - 1)
             {
-                phaseTemp1.Set(x - 1, y - 1, vec4B);
+                phaseTemp1.Set(row - 1, col - 1, vec4B);
             }
         }
 
@@ -350,7 +350,7 @@ namespace PaintDotNet.Adjust
                 {
                     for (int i = 0; i < contours.Length; i++)
                     {
-                        bool flag = false;
+                        bool removedAsDebris = false;
                         if (debrisRemoval)
                         {
                             double area = Cv2.ContourArea(contours[i]);
@@ -360,13 +360,13 @@ namespace PaintDotNet.Adjust
                                 {
                                     deleteIndexs.Add(i);
                                     RecursiveFindChildContours(contours.ToList(), hierachy, i, deleteIndexs);
-                                    flag = true;
+                                    removedAsDebris = true;
                                 }
                             }
                         }
-                        // flag prevents a contour that was already removed as debris from being
-                        // tested and added again for touching the edge.
-                        if (deleteBoundaryObject && !flag)
+                        // removedAsDebris prevents a contour that was already removed as debris from
+                        // being tested and added again for touching the edge.
+                        if (deleteBoundaryObject && !removedAsDebris)
                         {
                             for (int j = 0; j < contours[i].Length; j++)
                             {
@@ -397,10 +397,10 @@ namespace PaintDotNet.Adjust
             vec4B = new Vec4b { Item0 = color.B, Item1 = color.G, Item2 = color.R, Item3 = 255 };
 
             List<Args> wholeArg = lists[0].choiseList[0].Lists;
-            List<Args> single2 = lists[0].choiseList[1].Lists;
+            List<Args> singleArg = lists[0].choiseList[1].Lists;
 
             bool whole = (bool)lists[0].choiseList[0].Value;
-            bool single1 = (bool)lists[0].choiseList[1].Value;
+            bool single = (bool)lists[0].choiseList[1].Value;
             targetSelection = (Base.Enum.FieldOfViewParameters)lists[0].choiseList[2].Value;
             binaryType = (Base.Enum.StyleParameters)lists[0].choiseList[0].Lists[1].Value;
             targetProcess = (Base.Enum.ProcessingParameters)lists[0].choiseList[0].Lists[2].Value;
@@ -426,9 +426,9 @@ namespace PaintDotNet.Adjust
                 item0L = (int)((List<double>)wholeArg[7].choiseList[0].Lists[2].Value)[0];
                 item0R = (int)((List<double>)wholeArg[7].choiseList[0].Lists[2].Value)[1];
             }
-            if (single1)
+            if (single)
             {
-                deviation = (int)single2[0].Value;
+                deviation = (int)singleArg[0].Value;
             }
 
             if (whole)
@@ -439,7 +439,7 @@ namespace PaintDotNet.Adjust
                 newMat = WholeExtractView(hls, phase.mat, rgb);
             }
 
-            if (single1)
+            if (single)
             {
                 newMat = SingleExtractView(hls, phase.mat, point);
             }
@@ -456,9 +456,9 @@ namespace PaintDotNet.Adjust
             List<int> deleteIndexs = new List<int>();
             phaseTemp = new Mat(hls.Rows, hls.Cols, MatType.CV_8UC4, new Scalar(0, 0, 0, 0));
             phaseTemp1 = new Mat(hls.Rows, hls.Cols, MatType.CV_8UC4, new Scalar(0, 0, 0, 0));
-            // The 3-channel callback reads view alpha from phaseTemp2, so origin must be 4-channel
+            // The 3-channel callback reads view alpha from viewOrigin, so origin must be 4-channel
             // and the same size as hls.
-            phaseTemp2 = origin;
+            viewOrigin = origin;
 
             if (rgborhls == 0)
             {
@@ -469,13 +469,13 @@ namespace PaintDotNet.Adjust
                 hls.ForEachAsVec3b(new MatForeachFunctionVec3b(ForeachFunctionByteForWholeWithView3B));
             }
 
-            Cv2.FindContours(phaseTemp.CvtColor(ColorConversionCodes.BGR2GRAY), out Point[][] contours2, out HierarchyIndex[] hierachy2, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
+            Cv2.FindContours(phaseTemp.CvtColor(ColorConversionCodes.BGR2GRAY), out Point[][] originContours, out HierarchyIndex[] originHierachy, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
             Cv2.FindContours(phaseTemp1.CvtColor(ColorConversionCodes.BGR2GRAY), out Point[][] contours, out HierarchyIndex[] hierachy, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
             phaseTemp1 = HoleFillingWithView(holeFilling, hierachy, contours, phaseTemp1, vec4B);
             Cv2.FindContours(phaseTemp1.CvtColor(ColorConversionCodes.BGR2GRAY), out contours, out hierachy, RetrievalModes.Tree, ContourApproximationModes.ApproxNone);
             DeleteContoursWithView(deleteBoundaryObject, debrisRemoval, contours, hierachy, debrisAreaStart, debrisAreaEnd, deleteIndexs, phaseTemp1);
 
-            phaseTemp1 = FillOrDrawContoursWithView(holeFilling, null, contours, contours2, deleteIndexs, binaryType, vec4B, hierachy, hierachy2, targetSelection);
+            phaseTemp1 = FillOrDrawContoursWithView(holeFilling, null, contours, originContours, deleteIndexs, binaryType, vec4B, hierachy, originHierachy, targetSelection);
 
             return phaseTemp1;
         }
@@ -514,46 +514,46 @@ namespace PaintDotNet.Adjust
 
         public static unsafe void ForeachFunctionByteForChoiseWithView(byte* value, int* position)
         {
-            int x = *position;
-            int y = *(position + 1);
+            int row = *position;
+            int col = *(position + 1);
             byte b = *value;
-            if (b == 255 && y > 0 && x > 0 && y < phaseTemp.Width - 1 && x < phaseTemp.Height - 1)
+            if (b == 255 && col > 0 && row > 0 && col < phaseTemp.Width - 1 && row < phaseTemp.Height - 1)
             {
                 // Only pixels inside the view, meaning those with alpha above 0, are marked.
-                if(viewMat.At<Vec4b>(x - 1, y - 1).Item3 > 0) phaseTemp1.Set(x - 1, y - 1, vec4B);
+                if(viewMat.At<Vec4b>(row - 1, col - 1).Item3 > 0) phaseTemp1.Set(row - 1, col - 1, vec4B);
             }
         }
 
         public static unsafe void ForeachFunctionByteForWholeWithView4B(Vec4b* t, int* position)
         {
-            int x = *position;
-            int y = *(position + 1);
+            int row = *position;
+            int col = *(position + 1);
             if (targetProcess == Base.Enum.ProcessingParameters.extraction)
             {
-                phaseTemp1.Set(x, y, vec4BTransparent);
+                phaseTemp1.Set(row, col, vec4BTransparent);
             }
             if (t->Item0 >= item0L && t->Item0 <= item0R && t->Item1 >= item1L && t->Item1 <= item1R && t->Item2 >= item2L && t->Item2 <= item2R)
             {
-                phaseTemp.Set(x, y, vec4B);
+                phaseTemp.Set(row, col, vec4B);
                 // In the 4-channel path the pixel's own alpha decides whether it is inside the
                 // view.
-                if (t->Item3 > 0) phaseTemp1.Set(x, y, vec4B);
+                if (t->Item3 > 0) phaseTemp1.Set(row, col, vec4B);
             }
         }
 
         public static unsafe void ForeachFunctionByteForWholeWithView3B(Vec3b* t, int* position)
         {
-            int x = *position;
-            int y = *(position + 1);
+            int row = *position;
+            int col = *(position + 1);
             if (targetProcess == Base.Enum.ProcessingParameters.extraction)
             {
-                phaseTemp1.Set(x, y, vec4BTransparent);
+                phaseTemp1.Set(row, col, vec4BTransparent);
             }
-            Vec4b vec4b = phaseTemp2.At<Vec4b>(x, y);
+            Vec4b viewPixel = viewOrigin.At<Vec4b>(row, col);
             if (t->Item0 >= item0L && t->Item0 <= item0R && t->Item1 >= item1L && t->Item1 <= item1R && t->Item2 >= item2L && t->Item2 <= item2R)
             {
-                phaseTemp.Set(x, y, vec4B);
-                if (vec4b.Item3 > 0) phaseTemp1.Set(x, y, vec4B);
+                phaseTemp.Set(row, col, vec4B);
+                if (viewPixel.Item3 > 0) phaseTemp1.Set(row, col, vec4B);
             }
         }
 
@@ -593,7 +593,7 @@ namespace PaintDotNet.Adjust
                 {
                     for (int i = 0; i < contours.Length; i++)
                     {
-                        bool flag = false;
+                        bool removedAsDebris = false;
                         if (debrisRemoval)
                         {
                             double area = Cv2.ContourArea(contours[i]);
@@ -605,11 +605,11 @@ namespace PaintDotNet.Adjust
                                 {
                                     deleteIndexs.Add(i);
                                     RecursiveFindChildContours(contours.ToList(), hierachy, i, deleteIndexs);
-                                    flag = true;
+                                    removedAsDebris = true;
                                 }
                             }
                         }
-                        if (deleteBoundaryObject && !flag)
+                        if (deleteBoundaryObject && !removedAsDebris)
                         {
                             for (int j = 0; j < contours[i].Length; j++)
                             {
@@ -712,8 +712,8 @@ namespace PaintDotNet.Adjust
                 // The two index lists stop the same contour from being added twice. Children are
                 // added only when holes are not being filled, since filled holes have no children
                 // worth drawing.
-                List<int> coincidenceIndexs = new List<int>();
-                List<int> coincidenceIndexs2 = new List<int>();
+                List<int> addedDrawIndexs = new List<int>();
+                List<int> addedOriginIndexs = new List<int>();
                 int drawContoursC = 0;
                 foreach (Point[] drawps in drawContours)
                 {
@@ -734,9 +734,9 @@ namespace PaintDotNet.Adjust
                             {
                                 if (originHierachy[originContoursC].Parent == -1)
                                 {
-                                    if (!coincidenceIndexs.Exists(a => a == drawContoursC))
+                                    if (!addedDrawIndexs.Exists(a => a == drawContoursC))
                                     {
-                                        coincidenceIndexs.Add(drawContoursC);
+                                        addedDrawIndexs.Add(drawContoursC);
                                         newContours.Add(drawps);
                                         if (!holeFilling)
                                         {
@@ -751,9 +751,9 @@ namespace PaintDotNet.Adjust
                             {
                                 if (originHierachy[originContoursC].Parent == -1)
                                 {
-                                    if (!coincidenceIndexs2.Exists(a => a == originContoursC))
+                                    if (!addedOriginIndexs.Exists(a => a == originContoursC))
                                     {
-                                        coincidenceIndexs2.Add(originContoursC);
+                                        addedOriginIndexs.Add(originContoursC);
                                         newContours.Add(originp);
                                         if (!holeFilling)
                                         {
