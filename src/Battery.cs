@@ -2693,12 +2693,12 @@ namespace PaintDotNet.Adjust
             }
             for (int k = 0; k < circles.Length; k++)
             {
-                var i1 = (int)circles[k].Center.X - (int)circles[k].Radius;
-                var iy1 = (int)circles[k].Center.X + (int)circles[k].Radius;
-                var i2 = (int)circles[k].Center.Y - (int)circles[k].Radius;
-                var i3 = (int)circles[k].Center.Y + (int)circles[k].Radius;
+                var left = (int)circles[k].Center.X - (int)circles[k].Radius;
+                var right = (int)circles[k].Center.X + (int)circles[k].Radius;
+                var top = (int)circles[k].Center.Y - (int)circles[k].Radius;
+                var bottom = (int)circles[k].Center.Y + (int)circles[k].Radius;
                 // Circles within 10 px of an edge or of the bottom 140-row band are skipped.
-                if (i1 < 10 || iy1 + 10 > temp.Width || i2 < 10 || i3 + 10 > temp.Height - 140)
+                if (left < 10 || right + 10 > temp.Width || top < 10 || bottom + 10 > temp.Height - 140)
                 {
                     continue;
                 }
@@ -2766,9 +2766,9 @@ namespace PaintDotNet.Adjust
                 Cv2.FindContours(abb2, out Point[][] contours2, out HierarchyIndex[] hierarchyIndexes2, RetrievalModes.List, ContourApproximationModes.ApproxSimple);
                 //circle is max sort
                 var contours6 = contours2.OrderByDescending(t => t.Count()).ToList();
-                var area3 = 0.0;
+                var crackArea = 0.0;
                 var longSideTotal = 0f;
-                var xx = 0f;
+                var crackWidth = 0f;
                 for (int i = 0; i < contours2.Length; i++)
                 {
                     RotatedRect box = Cv2.MinAreaRect(contours2[i]);
@@ -2796,7 +2796,7 @@ namespace PaintDotNet.Adjust
                         continue;
                     }
                     longSideTotal += cc2;
-                    area3 += Cv2.ContourArea(contours2[i], false);
+                    crackArea += Cv2.ContourArea(contours2[i], false);
                     if (Cv2.ContourArea(contours2[i], false) > Math.PI * circles[k].Radius * circles[k].Radius * 0.3)
                     {
                         break;
@@ -2812,16 +2812,16 @@ namespace PaintDotNet.Adjust
                 }
                 // When the total crack area exceeds 30% of the disc, the sphere is skipped and no
                 // row is added.
-                if (area3 > Math.PI * circles[k].Radius * circles[k].Radius * 0.3)
+                if (crackArea > Math.PI * circles[k].Radius * circles[k].Radius * 0.3)
                 {
                     continue;
                 }
-                if (area3 > 0)
+                if (crackArea > 0)
                 {
                     // Crack width is estimated as crack area divided by the summed long sides,
                     // with a floor of 1.
-                    xx = (float)area3 / longSideTotal;
-                    xx = xx < 1 ? 1 : xx;
+                    crackWidth = (float)crackArea / longSideTotal;
+                    crackWidth = crackWidth < 1 ? 1 : crackWidth;
                     Cv2.Circle(temp, (int)circles[k].Center.X, (int)circles[k].Center.Y, (int)circles[k].Radius,
                         colorList[1], 2, LineTypes.AntiAlias);
                     Cv2.Circle(temp, (int)circles[k].Center.X, (int)circles[k].Center.Y, 3, colorList[1], 6, LineTypes.AntiAlias);
@@ -2834,7 +2834,7 @@ namespace PaintDotNet.Adjust
                 }
                 //特徴表示
                 var tmpArray = new List<int>() { (int)circles[k].Center.X, (int)circles[k].Center.Y,
-                                                 (int)circles[k].Radius, (int)longSideTotal, (int)xx, area3 > 0?1:0 };
+                                                 (int)circles[k].Radius, (int)longSideTotal, (int)crackWidth, crackArea > 0?1:0 };
                 particlePixles.Add(index++, contours[0].ToList());
                 poList.Add(tmpArray);
             }
