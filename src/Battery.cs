@@ -1323,12 +1323,12 @@ namespace PaintDotNet.Adjust
                         // pixel sets the final colour. With CircleR = 50 and circleCount = 3, a
                         // pixel 70 px from the centre is recoloured by radii 150 and 100 and ends
                         // with vec4BList[1].
-                        var disMax = Convert.ToInt32(Math.Sqrt((col - center.X) * (col - center.X)
+                        var distance = Convert.ToInt32(Math.Sqrt((col - center.X) * (col - center.X)
                                                             + (row - center.Y) * ((row - center.Y))));
                         for (var i = circleCount - 1; i >= 0; i--)
                         {
                             int r = Convert.ToInt32(CircleR * (i + 1));
-                            if (disMax < r)
+                            if (distance < r)
                             {
                                 temp.Set<Vec4b>(row, col, vec4BList[i]);
                             }
@@ -1342,7 +1342,7 @@ namespace PaintDotNet.Adjust
                             int r = Convert.ToInt32(CircleR * (i + 0));
                             int R = Convert.ToInt32(CircleR * (i + 1));
 
-                            if (r < disMax && disMax <= R)
+                            if (r < distance && distance <= R)
                             {
                                 // poAreaList must already hold at least circleCount entries before
                                 // Binarization runs, or this index throws. The callers fill it
@@ -2635,13 +2635,13 @@ namespace PaintDotNet.Adjust
                     // rule used when they were counted.
                     if (circleCount > 1)
                     {
-                        var disMax = Convert.ToInt32(Math.Sqrt((col - center.X) * (col - center.X)
+                        var distance = Convert.ToInt32(Math.Sqrt((col - center.X) * (col - center.X)
                                                             + (row - center.Y) * ((row - center.Y))));
                         for (int i = 0; i < circleCount; i++)
                         {
                             int r = Convert.ToInt32(CircleR * (i + 0));
                             int R = Convert.ToInt32(CircleR * (i + 1));
-                            if (r < disMax && disMax <= R)
+                            if (r < distance && distance <= R)
                             {
                                 lock (locker) poAreaList[i]--;
                                 break;
