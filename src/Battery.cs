@@ -629,12 +629,12 @@ namespace PaintDotNet.Adjust
             else if (imageType == 3)
             {
                 src = WhirtBinarization(src);
-                var tmpRect = new List<int>();
-                var poList = new List<int>();
+                var ballCounts = new List<int>();
+                var ballAreas = new List<int>();
                 var temp1 = new Mat();
                 var temp2 = new Mat();
                 Cv2.MedianBlur(src, temp2, BlurSiaze);
-                var aa = new Mat(src.Rows, src.Cols, MatType.CV_8UC1, new Scalar(0));
+                var ballMask = new Mat(src.Rows, src.Cols, MatType.CV_8UC1, new Scalar(0));
                 var temp3 = temp2.Clone();
                 Cv2.CvtColor(temp2, temp3, ColorConversionCodes.BGR2GRAY);
                 CircleSegment[] circles = Cv2.HoughCircles(temp3, HoughModes.Gradient, 1, 80, 70, param2, minRadius, maxRadius);
@@ -728,7 +728,7 @@ namespace PaintDotNet.Adjust
                     // spheres is left for the contour search below.
                     Cv2.Circle(temp1, (int)circles[i].Center.X, (int)circles[i].Center.Y, (int)circles[i].Radius, new Scalar(0, 0, 0), -1, LineTypes.AntiAlias);
                     Cv2.Circle(temp1, (int)circles[i].Center.X, (int)circles[i].Center.Y, 3, new Scalar(0, 0, 0), 2, LineTypes.AntiAlias);
-                    Cv2.Circle(aa, (int)circles[i].Center.X, (int)circles[i].Center.Y, (int)circles[i].Radius, new Scalar(255), -1, LineTypes.AntiAlias);
+                    Cv2.Circle(ballMask, (int)circles[i].Center.X, (int)circles[i].Center.Y, (int)circles[i].Radius, new Scalar(255), -1, LineTypes.AntiAlias);
                 }
                 // Outlines that matched no detected circle are added as extra spheres, with the
                 // same quadrant counting.
@@ -743,7 +743,7 @@ namespace PaintDotNet.Adjust
                         Cv2.MinEnclosingCircle(sd, out center, out radius);
                         Cv2.Circle(temp1, (int)center.X, (int)center.Y, 3, colorList[0], 2, LineTypes.AntiAlias);
                         Cv2.Circle(temp1, (int)center.X, (int)center.Y, (int)radius, new Scalar(0, 0, 0), -1, LineTypes.AntiAlias);
-                        Cv2.Circle(aa, (int)center.X, (int)center.Y, (int)radius, new Scalar(255), -1, LineTypes.AntiAlias);
+                        Cv2.Circle(ballMask, (int)center.X, (int)center.Y, (int)radius, new Scalar(255), -1, LineTypes.AntiAlias);
                         var areas = Math.PI * radius * radius;
                         if ((int)center.X < centerX && center.Y < centerY)
                         {
@@ -775,27 +775,27 @@ namespace PaintDotNet.Adjust
                 {
                     temp1 = BallCutBottor(temp1);
                     Mat temp5, temp6;
-                    temp5 = new Mat(aa, new Rect(0, 0, centerX, centerY));
+                    temp5 = new Mat(ballMask, new Rect(0, 0, centerX, centerY));
                     var aa1 = temp5.CountNonZero();
-                    temp6 = new Mat(aa, new Rect(boundary, boundary, centerX - boundary, centerY - boundary));
+                    temp6 = new Mat(ballMask, new Rect(boundary, boundary, centerX - boundary, centerY - boundary));
                     var bb1 = temp6.CountNonZero();
                     var cb = aa1 - bb1;
                     areaX -= cb;
-                    temp5 = new Mat(aa, new Rect(0, centerY, centerX, centerY));
+                    temp5 = new Mat(ballMask, new Rect(0, centerY, centerX, centerY));
                     var aa2 = temp5.CountNonZero();
-                    temp6 = new Mat(aa, new Rect(boundary, centerY, centerX - boundary, centerY - boundary));
+                    temp6 = new Mat(ballMask, new Rect(boundary, centerY, centerX - boundary, centerY - boundary));
                     var bb2 = temp6.CountNonZero();
                     var cb2 = aa2 - bb2;
                     areaX1 -= cb2;
-                    temp5 = new Mat(aa, new Rect(centerX, 0, centerX, centerY));
+                    temp5 = new Mat(ballMask, new Rect(centerX, 0, centerX, centerY));
                     var aa3 = temp5.CountNonZero();
-                    temp6 = new Mat(aa, new Rect(centerX, boundary, centerX - boundary, centerY - boundary));
+                    temp6 = new Mat(ballMask, new Rect(centerX, boundary, centerX - boundary, centerY - boundary));
                     var bb3 = temp6.CountNonZero();
                     var cb3 = aa3 - bb3;
                     areaX2 -= cb3;
-                    temp5 = new Mat(aa, new Rect(centerX, centerY, centerX, centerY));
+                    temp5 = new Mat(ballMask, new Rect(centerX, centerY, centerX, centerY));
                     var aa4 = temp5.CountNonZero();
-                    temp6 = new Mat(aa, new Rect(centerX, centerY, centerX - boundary, centerY - boundary));
+                    temp6 = new Mat(ballMask, new Rect(centerX, centerY, centerX - boundary, centerY - boundary));
                     var bb4 = temp6.CountNonZero();
                     var cb4 = aa4 - bb4;
                     areaX3 -= cb4;
@@ -998,20 +998,20 @@ namespace PaintDotNet.Adjust
                 Cv2.Line(src, new Point { X = 0, Y = centerY }, new Point { X = src.Cols, Y = centerY }, colorList[1], 1, LineTypes.Link8);
                 Cv2.Line(src,new Point { X = centerX, Y = 0 }, new Point { X = centerX, Y = src.Rows-70 }, colorList[1], 1, LineTypes.Link8);
 
-                tmpRect.Add(sceX);
-                tmpRect.Add(sceX1);
-                tmpRect.Add(sceX2);
-                tmpRect.Add(sceX3);
-                poList.Add((int)areaX);
-                poList.Add((int)areaX1);
-                poList.Add((int)areaX2);
-                poList.Add((int)areaX3);
+                ballCounts.Add(sceX);
+                ballCounts.Add(sceX1);
+                ballCounts.Add(sceX2);
+                ballCounts.Add(sceX3);
+                ballAreas.Add((int)areaX);
+                ballAreas.Add((int)areaX1);
+                ballAreas.Add((int)areaX2);
+                ballAreas.Add((int)areaX3);
 
                 // Three rows are returned for this mode: sphere counts per quadrant, non-sphere
                 // area per quadrant, and sphere area per quadrant.
-                data.Add(tmpRect);
+                data.Add(ballCounts);
                 data.Add(number);
-                data.Add(poList);
+                data.Add(ballAreas);
             }
             else if (imageType == 4)
             {
