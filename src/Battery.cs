@@ -1926,30 +1926,30 @@ namespace PaintDotNet.Adjust
                 // on Contour.
                 if (Contour != null && Contour.Count > 0)
                 {
-                    Point temp = new Point(x, y);
-                    var old = Cv2.PointPolygonTest(Contour, temp, false);
-                    if (old < 0)
+                    Point corner = new Point(x, y);
+                    var test = Cv2.PointPolygonTest(Contour, corner, false);
+                    if (test < 0)
                     {
                         keyValuePairs.Add(i, 1);
                         continue;
                     }
-                    temp = new Point(x + width, y);
-                    old = Cv2.PointPolygonTest(Contour, temp, false);
-                    if (old < 0)
+                    corner = new Point(x + width, y);
+                    test = Cv2.PointPolygonTest(Contour, corner, false);
+                    if (test < 0)
                     {
                         keyValuePairs.Add(i, 1);
                         continue;
                     }
-                    temp = new Point(x + width, y + height);
-                    old = Cv2.PointPolygonTest(Contour, temp, false);
-                    if (old < 0)
+                    corner = new Point(x + width, y + height);
+                    test = Cv2.PointPolygonTest(Contour, corner, false);
+                    if (test < 0)
                     {
                         keyValuePairs.Add(i, 1);
                         continue;
                     }
-                    temp = new Point(x, y + height);
-                    old = Cv2.PointPolygonTest(Contour, temp, false);
-                    if (old < 0)
+                    corner = new Point(x, y + height);
+                    test = Cv2.PointPolygonTest(Contour, corner, false);
+                    if (test < 0)
                     {
                         keyValuePairs.Add(i, 1);
                         continue;
