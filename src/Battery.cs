@@ -1511,7 +1511,7 @@ namespace PaintDotNet.Adjust
         {
             //色とアルファ画像のみに分離して行う
             Mat[] srcmats = src.Split();
-            var temp = BaseImage.BaseTools.MergeMatFromMatArr(srcmats);
+            var color = BaseImage.BaseTools.MergeMatFromMatArr(srcmats);
             var newMat = srcmats[3].Clone();
             // Any particle touching the top edge is flood-filled to zero in both the colour copy
             // and the alpha copy, so it disappears from both.
@@ -1520,7 +1520,7 @@ namespace PaintDotNet.Adjust
                 byte B = newMat.At<byte>(0, x);
                 if (B > 0)
                 {
-                    Cv2.FloodFill(temp, new Point(x, 0), new Scalar(0), out rect);
+                    Cv2.FloodFill(color, new Point(x, 0), new Scalar(0), out rect);
                     Cv2.FloodFill(newMat, new Point(x, 0), new Scalar(0), out rect);
                 }
             }
@@ -1529,7 +1529,7 @@ namespace PaintDotNet.Adjust
                 byte B = newMat.At<byte>(newMat.Height - 1, y);
                 if (B > 0)
                 {
-                    Cv2.FloodFill(temp, new Point(y, newMat.Height - 1), new Scalar(0), out rect);
+                    Cv2.FloodFill(color, new Point(y, newMat.Height - 1), new Scalar(0), out rect);
                     Cv2.FloodFill(newMat, new Point(y, newMat.Height - 1), new Scalar(0), out rect);
 
                 }
@@ -1539,7 +1539,7 @@ namespace PaintDotNet.Adjust
                 var B = newMat.At<Vec4b>(x, 0).Item3;
                 if (B > 0)
                 {
-                    Cv2.FloodFill(temp, new Point(0, x), new Scalar(0), out rect);
+                    Cv2.FloodFill(color, new Point(0, x), new Scalar(0), out rect);
                     Cv2.FloodFill(newMat, new Point(0, x), new Scalar(0), out rect);
 
                 }
@@ -1549,12 +1549,12 @@ namespace PaintDotNet.Adjust
                 byte B = newMat.At<byte>(y, newMat.Width - 1);
                 if (B > 0)
                 {
-                    Cv2.FloodFill(temp, new Point(newMat.Width - 1, y), new Scalar(0), out rect);
+                    Cv2.FloodFill(color, new Point(newMat.Width - 1, y), new Scalar(0), out rect);
                     Cv2.FloodFill(newMat, new Point(newMat.Width - 1, y), new Scalar(0), out rect);
 
                 }
             }
-            var towMats = temp.Split();
+            var towMats = color.Split();
             srcmats[0] = towMats[0];
             srcmats[1] = towMats[1];
             srcmats[2] = towMats[2];
@@ -1572,13 +1572,13 @@ namespace PaintDotNet.Adjust
             //色とアルファ画像のみに分離して行う
             Mat[] srcmats = src.Split();
             var newMat = srcmats[3];
-            var temp = src.CvtColor(ColorConversionCodes.BGRA2BGR);
+            var color = src.CvtColor(ColorConversionCodes.BGRA2BGR);
             // Holes are filled in the complementary colour, and the alpha plane is filled with
             // 255. Pixels that end up pure white are then recoloured to the phase colour.
-            temp = BaseImage.BaseTools.FillHole(temp, new Scalar(255 - vec4B.Item0, 255 - vec4B.Item1, 255 - vec4B.Item2));
+            color = BaseImage.BaseTools.FillHole(color, new Scalar(255 - vec4B.Item0, 255 - vec4B.Item1, 255 - vec4B.Item2));
             newMat = BaseImage.BaseTools.FillHole(newMat, new Scalar(255));
-            temp.ForEachAsVec3b((value, position) => RGBForEachAsByteForHoleFillingNew(value, position));
-            var towMats = temp.Split();
+            color.ForEachAsVec3b((value, position) => RGBForEachAsByteForHoleFillingNew(value, position));
+            var towMats = color.Split();
             srcmats[0] = towMats[0];
             srcmats[1] = towMats[1];
             srcmats[2] = towMats[2];
@@ -2515,11 +2515,11 @@ namespace PaintDotNet.Adjust
             //色とアルファ画像のみに分離して行う
             Mat[] srcmats = src.Split();
             var newMat = srcmats[3];
-            var temp = src.CvtColor(ColorConversionCodes.BGRA2BGR);
-            temp = BaseImage.BaseTools.FillHole(temp, new Scalar(255 - vec4B.Item0, 255 - vec4B.Item1, 255 - vec4B.Item2));
+            var color = src.CvtColor(ColorConversionCodes.BGRA2BGR);
+            color = BaseImage.BaseTools.FillHole(color, new Scalar(255 - vec4B.Item0, 255 - vec4B.Item1, 255 - vec4B.Item2));
             newMat = BaseImage.BaseTools.FillHole(newMat, new Scalar(255));
-            temp.ForEachAsVec3b((value, position) => RGBForEachAsByteForHoleFillingNewWithView(value, position));
-            var towMats = temp.Split();
+            color.ForEachAsVec3b((value, position) => RGBForEachAsByteForHoleFillingNewWithView(value, position));
+            var towMats = color.Split();
             srcmats[0] = towMats[0];
             srcmats[1] = towMats[1];
             srcmats[2] = towMats[2];
