@@ -568,17 +568,17 @@ namespace PaintDotNet.Adjust
                 else
                 {
                     src = WhirtBinarization(src);
-                    var dd = src.CvtColor(ColorConversionCodes.BGRA2BGR);
-                    var b = new Mat();
+                    var bgr = src.CvtColor(ColorConversionCodes.BGRA2BGR);
+                    var filtered = new Mat();
                     //双边滤波
-                    Cv2.BilateralFilter(dd, b, 21, 132, 181, BorderTypes.Default);
-                    Mat gray = new Mat();
+                    Cv2.BilateralFilter(bgr, filtered, 21, 132, 181, BorderTypes.Default);
+                    Mat blurred = new Mat();
                     Mat pic = new Mat();
                     Mat pic2 = new Mat();
                     //高斯滤波
-                    Cv2.GaussianBlur(b, gray, new Size(3, 3), 40, 0, BorderTypes.Default);
+                    Cv2.GaussianBlur(filtered, blurred, new Size(3, 3), 40, 0, BorderTypes.Default);
                     //灰度化
-                    Cv2.CvtColor(gray, pic, ColorConversionCodes.BGR2GRAY);
+                    Cv2.CvtColor(blurred, pic, ColorConversionCodes.BGR2GRAY);
                     pic2 = pic.Clone();
                     //边缘检测
                     Cv2.Canny(pic, pic, 100, 100, 3);
