@@ -2863,9 +2863,9 @@ namespace PaintDotNet.Adjust
                 int num = 0;
                 for (int mm = 0; mm < contours5[nn].Length; mm++)
                 {
-                    var m1 = contours5[nn][mm].X;
-                    var j1 = contours5[nn][mm].Y;
-                    if (m1 == 0 || j1 == 0 || m1 > src.Cols - 5 || j1 > src.Rows - bottomRatio * src.Rows - 5)
+                    var x = contours5[nn][mm].X;
+                    var y = contours5[nn][mm].Y;
+                    if (x == 0 || y == 0 || x > src.Cols - 5 || y > src.Rows - bottomRatio * src.Rows - 5)
                     {
                         num++;
                     }
@@ -2884,17 +2884,17 @@ namespace PaintDotNet.Adjust
                 var srcRect = Cv2.BoundingRect(contours5[nn]);
                 if (CreackBallPointFs.Count > 0)
                 {
-                    var hh = false;
+                    var excluded = false;
                     foreach (var item in CreackBallPointFs)
                     {
                         var m2 = Cv2.PointPolygonTest(contours5[nn], new Point2f(item.X, item.Y), false);
                         if (m2 > 0)
                         {
-                            hh = true;
+                            excluded = true;
                             break;
                         }
                     }
-                    if (hh)
+                    if (excluded)
                     {
                         continue;
                     }
@@ -3030,7 +3030,7 @@ namespace PaintDotNet.Adjust
                     var cc2 = box.Size.Width >= box.Size.Height ? box.Size.Width : box.Size.Height;
                     var d2 = box.Size.Width < box.Size.Height ? box.Size.Width : box.Size.Height;
                     d2 = d2 == 0 ? 1 : d2;
-                    List<Point> poingtForUse = new List<Point>();
+                    List<Point> crackPoints = new List<Point>();
                     var shiftedPoints = new List<Point>();
                     var count = 0;
                     foreach (var item in contours4[i])
@@ -3049,7 +3049,7 @@ namespace PaintDotNet.Adjust
                     // cracks.
                     if (count * 100 / contours4[i].Count() < 70)
                     {
-                        shiftedPoints.ForEach(p => poingtForUse.Add(p));
+                        shiftedPoints.ForEach(p => crackPoints.Add(p));
                     }
                     var innerArea = Cv2.ContourArea(contours4[i], false);
                     var innerLength = Cv2.ArcLength(contours4[i], true);
@@ -3057,7 +3057,7 @@ namespace PaintDotNet.Adjust
                     data1 = Math.Abs(data1 -1);
                     // Fragments with fewer than 25 usable points, or a perimeter under 30, are
                     // ignored.
-                    if (poingtForUse.Count < 25)
+                    if (crackPoints.Count < 25)
                     {
                         continue;
                     }
@@ -3069,7 +3069,7 @@ namespace PaintDotNet.Adjust
                     feret1 += cc2;
                     area_ += Cv2.ContourArea(contours4[i], false);
                     List<List<Point>> tmp2 = new List<List<Point>>();
-                    tmp2.Add(poingtForUse);
+                    tmp2.Add(crackPoints);
                     Cv2.DrawContours(temp, tmp2, 0, colorList[1], -1, LineTypes.Link8, null, 2, new Point(0, 0));
                 }
                 if (area_ > 0)
