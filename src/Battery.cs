@@ -517,8 +517,7 @@ namespace PaintDotNet.Adjust
                 if (selPointFs != -1 && retMat != null)
                 {
                     keyValueSel.Add(selPointFs, 1);
-                    var clonemat = retMat.Clone();
-                    src = SelectPoint(clonemat);
+                    src = SelectPoint(retMat.Clone());
                 }
                 else
                 {
@@ -664,8 +663,7 @@ namespace PaintDotNet.Adjust
                         foreach (var item in CrystalPointFs)
                         {
                             var onePoint = new Point2f(item.X, item.Y);
-                            var result = onePoint.DistanceTo(circles[i].Center);
-                            if (result < circles[i].Radius)
+                            if (onePoint.DistanceTo(circles[i].Center) < circles[i].Radius)
                             {
                                 flag = 1;
                                 break;
@@ -857,8 +855,7 @@ namespace PaintDotNet.Adjust
                             {
                                 continue;
                             }
-                            var area0 = Cv2.ContourArea(contours[n], false);
-                            area[areaindex] += area0;
+                            area[areaindex] += Cv2.ContourArea(contours[n], false);
                         }
                         number[areaindex] =Convert.ToInt32(area[areaindex]);
                         areaindex++;
@@ -1686,8 +1683,7 @@ namespace PaintDotNet.Adjust
                         continue;
                     }
                     poArea += size;
-                    var temp = new List<int>() { _x, _y, _width, _height, size, i };
-                    poList.Add(temp);
+                    poList.Add(new List<int>() { _x, _y, _width, _height, size, i });
                 }
             }
             labelMatForSel = labels;
@@ -1833,11 +1829,10 @@ namespace PaintDotNet.Adjust
                         // times 1000. For a circle of radius 10 both diameters are 20, which gives
                         // 1000; less compact shapes give less.
                         circul = Convert.ToInt32(equivDiameter / hullDiameter * 1000);
-                        List<int> tmpRound = new List<int>()
+                        poList.Add(new List<int>()
                         {
                             x,y,width,height,areat,i,longLength,shortLength,circul
-                        };
-                        poList.Add(tmpRound);
+                        });
                     }
                 }
                 else
@@ -2037,8 +2032,7 @@ namespace PaintDotNet.Adjust
                             else
                             {
                             var circul = (int)data1;
-                            List<int> tmpRound = new List<int>() { x, y, width, height, area23, i, longLength, shortLength, circul };
-                                poList.Add(tmpRound);
+                            poList.Add(new List<int>() { x, y, width, height, area23, i, longLength, shortLength, circul });
                             }
                     }
                     else
@@ -2925,8 +2919,7 @@ namespace PaintDotNet.Adjust
                     if (flag)
                     {
                         Cv2.DrawContours(temp, contours5, nn, new Scalar(0, 0, 255, 255), 2, LineTypes.Link8, null, 4, new Point(0, 0));
-                        var tmp = new List<int>() { srcRect.X, srcRect.Y, srcRect.Height, -1, -1, 1, (int)data };
-                        poList.Add(tmp);
+                        poList.Add(new List<int>() { srcRect.X, srcRect.Y, srcRect.Height, -1, -1, 1, (int)data });
                         continue;
                     }
                 }
@@ -2945,8 +2938,7 @@ namespace PaintDotNet.Adjust
                     if (flag)
                     {
                         Cv2.DrawContours(temp, contours5, nn, new Scalar(255, 0, 0, 255), 2, LineTypes.Link8, null, 4, new Point(0, 0));
-                        var tmp = new List<int>() { srcRect.X, srcRect.Y, srcRect.Height, -1, -1, 0, (int)data };
-                        poList.Add(tmp);
+                        poList.Add(new List<int>() { srcRect.X, srcRect.Y, srcRect.Height, -1, -1, 0, (int)data });
                         continue;
                     }
                 }
@@ -3086,8 +3078,7 @@ namespace PaintDotNet.Adjust
                 }
                 particlePixles.Add(index++, contourPoints);
                 // Row format: x, y, height, feret sum, crack width, cracked flag, shape factor.
-                var tmpList = new List<int>() { srcRect.X, srcRect.Y, srcRect.Height, (int)feret1, (int)ratio, area_ > 0 ? 1 : 0, (int)data };
-                poList.Add(tmpList);
+                poList.Add(new List<int>() { srcRect.X, srcRect.Y, srcRect.Height, (int)feret1, (int)ratio, area_ > 0 ? 1 : 0, (int)data });
             }
             return temp.Clone();
         }
