@@ -539,7 +539,7 @@ namespace PaintDotNet.Adjust
                     {
                         for (var i = 0; i < circleCount; i++)
                         {
-                            Cv2.Circle(src, center, Convert.ToInt32(CircleR * (i + 1)), colorList[i], 2, LineTypes.Link8);
+                            Cv2.Circle(src, center, CircleR * (i + 1), colorList[i], 2, LineTypes.Link8);
                         }
                     }
                     // The first row of data is the per-ring pixel counts, followed by poArea and
@@ -1324,7 +1324,7 @@ namespace PaintDotNet.Adjust
                                                             + (row - center.Y) * ((row - center.Y))));
                         for (var i = circleCount - 1; i >= 0; i--)
                         {
-                            int r = Convert.ToInt32(CircleR * (i + 1));
+                            int r = CircleR * (i + 1);
                             if (distance < r)
                             {
                                 temp.Set<Vec4b>(row, col, vec4BList[i]);
@@ -1336,8 +1336,8 @@ namespace PaintDotNet.Adjust
                         // no ring.
                         for (int i = 0; i < circleCount; i++)
                         {
-                            int r = Convert.ToInt32(CircleR * (i + 0));
-                            int R = Convert.ToInt32(CircleR * (i + 1));
+                            int r = CircleR * (i + 0);
+                            int R = CircleR * (i + 1);
 
                             if (r < distance && distance <= R)
                             {
@@ -1816,7 +1816,7 @@ namespace PaintDotNet.Adjust
                         var length23 = (contours2[i] as System.Collections.IList).Count;
                         // Circularity is sqrt(4πA / n²), where n is the number of contour points
                         // rather than the arc length. It is replaced below by the diameter ratio.
-                        var tmpdata = Math.Sqrt(Convert.ToDouble(4 * Math.PI * area23t) / ((double)length23 * length23));
+                        var tmpdata = Math.Sqrt(4 * Math.PI * area23t / ((double)length23 * length23));
                         var circul = (Convert.ToInt32((tmpdata) * 1000));
                         //凸包周長から求めた直径と円相当直径の比
                         var convexHull = InputArray.Create(contours2[i]);
@@ -2633,8 +2633,8 @@ namespace PaintDotNet.Adjust
                                                             + (row - center.Y) * ((row - center.Y))));
                         for (int i = 0; i < circleCount; i++)
                         {
-                            int r = Convert.ToInt32(CircleR * (i + 0));
-                            int R = Convert.ToInt32(CircleR * (i + 1));
+                            int r = CircleR * (i + 0);
+                            int R = CircleR * (i + 1);
                             if (r < distance && distance <= R)
                             {
                                 lock (locker) poAreaList[i]--;
