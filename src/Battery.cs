@@ -651,8 +651,8 @@ namespace PaintDotNet.Adjust
                 // (1024 - 70) / 2 = 477.
                 var centerY = (src.Rows - 70) / 2;
                 List<int> delBallCounts = new List<int>();
-                List<List<PointF>> trmpList = new List<List<PointF>>();
-                CrystalLunkuo.ForEach(s => trmpList.Add(s));
+                List<List<PointF>> unmatchedOutlines = new List<List<PointF>>();
+                CrystalLunkuo.ForEach(s => unmatchedOutlines.Add(s));
                 for (int i = 0; i < circles.Length; i++)
                 {
                     // A detected circle that contains any CrystalPointFs point is dropped. Its
@@ -676,27 +676,27 @@ namespace PaintDotNet.Adjust
                         }
                     }
                     //特殊の時真中の円の心の位置変更
-                    if (trmpList.Count > 0)
+                    if (unmatchedOutlines.Count > 0)
                     {
-                        int index1 = -1;
-                        for (int j = 0; j < trmpList.Count; j++)
+                        int matchedIndex = -1;
+                        for (int j = 0; j < unmatchedOutlines.Count; j++)
                         {
-                            var sd = new List<Point>();
-                            trmpList[j].ForEach(pp => sd.Add(new Point(pp.X, pp.Y)));
+                            var outlinePoints = new List<Point>();
+                            unmatchedOutlines[j].ForEach(pp => outlinePoints.Add(new Point(pp.X, pp.Y)));
                             Point2f center = new Point2f();
                             float radius = 0;
-                            Cv2.MinEnclosingCircle(sd, out center, out radius);
+                            Cv2.MinEnclosingCircle(outlinePoints, out center, out radius);
                             if (center.DistanceTo(circles[i].Center) < circles[i].Radius)
                             {
                                 circles[i].Center = center;
                                 circles[i].Radius = radius;
-                                index1 = j;
+                                matchedIndex = j;
                                 break;
                             }
                         }
-                        if(index1>=0)
+                        if(matchedIndex>=0)
                         {
-                            trmpList.RemoveAt(index1);
+                            unmatchedOutlines.RemoveAt(matchedIndex);
                         }
                     }
                     var areas = Math.PI * circles[i].Radius * circles[i].Radius;
@@ -730,15 +730,15 @@ namespace PaintDotNet.Adjust
                 }
                 // Outlines that matched no detected circle are added as extra spheres, with the
                 // same quadrant counting.
-                if (trmpList.Count > 0)
+                if (unmatchedOutlines.Count > 0)
                 {
-                    for (var i = 0; i < trmpList.Count; i++)
+                    for (var i = 0; i < unmatchedOutlines.Count; i++)
                     {
-                        var sd = new List<Point>();
-                        trmpList[i].ForEach(pp => sd.Add(new Point(pp.X, pp.Y)));
+                        var outlinePoints = new List<Point>();
+                        unmatchedOutlines[i].ForEach(pp => outlinePoints.Add(new Point(pp.X, pp.Y)));
                         Point2f center = new Point2f();
                         float radius = 0;
-                        Cv2.MinEnclosingCircle(sd, out center, out radius);
+                        Cv2.MinEnclosingCircle(outlinePoints, out center, out radius);
                         Cv2.Circle(temp1, (int)center.X, (int)center.Y, 3, colorList[0], 2, LineTypes.AntiAlias);
                         Cv2.Circle(temp1, (int)center.X, (int)center.Y, (int)radius, new Scalar(0, 0, 0), -1, LineTypes.AntiAlias);
                         Cv2.Circle(ballMask, (int)center.X, (int)center.Y, (int)radius, new Scalar(255), -1, LineTypes.AntiAlias);
@@ -983,11 +983,11 @@ namespace PaintDotNet.Adjust
                 {
                     for (int i = 0; i < CrystalLunkuo.Count; i++)
                     {
-                        var sd = new List<Point>();
-                        CrystalLunkuo[i].ForEach(pp => sd.Add(new Point(pp.X, pp.Y)));
+                        var outlinePoints = new List<Point>();
+                        CrystalLunkuo[i].ForEach(pp => outlinePoints.Add(new Point(pp.X, pp.Y)));
                         Point2f center = new Point2f();
                         float radius = 0;
-                        Cv2.MinEnclosingCircle(sd, out center, out radius);
+                        Cv2.MinEnclosingCircle(outlinePoints, out center, out radius);
                         Cv2.Circle(src, (int)center.X, (int)center.Y, 3, colorList[0], 2, LineTypes.AntiAlias);
                     }
                 }
