@@ -2233,8 +2233,8 @@ namespace PaintDotNet.Adjust
         {
             var row = *position;
             var col = *(position + 1);
-            var pl = *value;
-            if (pl > 0)
+            var label = *value;
+            if (label > 0)
             {
                 try
                 {
@@ -2242,7 +2242,7 @@ namespace PaintDotNet.Adjust
                     // threads, and List.Add is not thread-safe, so the adds are serialised.
                     lock (locker)
                     {
-                        AllFields[pl - 1].Add(new Point(col, row));
+                        AllFields[label - 1].Add(new Point(col, row));
                     }
                 }
                 catch (Exception)
@@ -2256,8 +2256,8 @@ namespace PaintDotNet.Adjust
         {
             var row = *position;
             var col = *(position + 1);
-            var pl = *value;
-            if (pl > 0 && !(hindex == pl))
+            var label = *value;
+            if (label > 0 && !(hindex == label))
             {
                 ground.Set<int>(row, col, 0);
             }
