@@ -2058,9 +2058,9 @@ namespace PaintDotNet.Adjust
             //输入轮廓配准
             Cv2.FindContours(ground, out Point[][] contours2, out HierarchyIndex[] hierarchyIndexes, RetrievalModes.List, ContourApproximationModes.ApproxSimple);
             Mat ground222 = Mat.Zeros(ground.Size(), MatType.CV_8UC3);
-            var area2 = 0.0;
-            var area3 = 0.0;
-            Point re65 = new Point();
+            var dist = 0.0;
+            var maxDist = 0.0;
+            Point innerCenter = new Point();
             for (var z = 0; z < width; z++)
             {
                 for (var z2 = 0; z2 < height; z2++)
@@ -2068,15 +2068,15 @@ namespace PaintDotNet.Adjust
                     Point z1 = new Point(x + z, y + z2);
                     // The largest distance to the outline found inside the box is taken as the
                     // inscribed radius and its centre. Only the first contour found is used.
-                    area2 = Cv2.PointPolygonTest(contours2[0], z1, true);
-                    if (area2 > area3)
+                    dist = Cv2.PointPolygonTest(contours2[0], z1, true);
+                    if (dist > maxDist)
                     {
-                        area3 = area2;
-                        re65 = z1;
+                        maxDist = dist;
+                        innerCenter = z1;
                     }
                 }
             }
-            Cv2.Circle(ground, Convert.ToInt16(re65.X), Convert.ToInt16(re65.Y), Convert.ToInt32(area3),
+            Cv2.Circle(ground, Convert.ToInt16(innerCenter.X), Convert.ToInt16(innerCenter.Y), Convert.ToInt32(maxDist),
                 Scalar.Black, 2, LineTypes.Link8);
             var result = 0.0;
             var convexHull = InputArray.Create(contours2[0]);
@@ -2135,7 +2135,7 @@ namespace PaintDotNet.Adjust
                 area1 = 1 / area1;
                 result += area1;
             }
-            var ratio = result / area3;
+            var ratio = result / maxDist;
             ratio = ratio / cornerPoints.Length;
             // This opens a window and blocks until a key is pressed.
             using (new Window("ss", ground, WindowFlags.AutoSize))
@@ -2149,19 +2149,19 @@ namespace PaintDotNet.Adjust
             //输入轮廓配准
             Cv2.FindContours(ground, out Point[][] contours2, out HierarchyIndex[] hierarchyIndexes, RetrievalModes.List, ContourApproximationModes.ApproxSimple);
             Mat ground222 = Mat.Zeros(ground.Size(), MatType.CV_8UC3);
-            var area2 = 0.0;
-            var area3 = 0.0;
-            Point re65 = new Point();
+            var dist = 0.0;
+            var maxDist = 0.0;
+            Point innerCenter = new Point();
             for (var z = 0; z < width; z++)
             {
                 for (var z2 = 0; z2 < height; z2++)
                 {
                     Point z1 = new Point(x + z, y + z2);
-                    area2 = Cv2.PointPolygonTest(contours2[0], z1, true);
-                    if (area2 > area3)
+                    dist = Cv2.PointPolygonTest(contours2[0], z1, true);
+                    if (dist > maxDist)
                     {
-                        area3 = area2;
-                        re65 = z1;
+                        maxDist = dist;
+                        innerCenter = z1;
                     }
                 }
             }
@@ -2169,7 +2169,7 @@ namespace PaintDotNet.Adjust
             List<Point> resultHull = new List<Point>();
             OutputArray hullOutput = OutputArray.Create(resultHull);
             Cv2.ConvexHull(convexHull, hullOutput, true);
-            Cv2.Circle(ground, Convert.ToInt16(re65.X), Convert.ToInt16(re65.Y), Convert.ToInt32(area3),
+            Cv2.Circle(ground, Convert.ToInt16(innerCenter.X), Convert.ToInt16(innerCenter.Y), Convert.ToInt32(maxDist),
                 Scalar.Black, 2, LineTypes.Link8);
             var result = 0.0;
             var rrr = new List<List<Point>>();
@@ -2210,7 +2210,7 @@ namespace PaintDotNet.Adjust
                 area1 = 1 / area1;
                 result += area1;
             }
-            var ratioOut = result / area3;
+            var ratioOut = result / maxDist;
             ratioOut = ratioOut / resultHull.Count();
             using (new Window("open", ground222, WindowFlags.AutoSize))
             {
