@@ -517,8 +517,7 @@ namespace PaintDotNet.Adjust
                 if (selPointFs != -1 && retMat != null)
                 {
                     keyValueSel.Add(selPointFs, 1);
-                    var clonemat = retMat.Clone();
-                    src = SelectPoint(clonemat);
+                    src = SelectPoint(retMat.Clone());
                 }
                 else
                 {
@@ -540,7 +539,7 @@ namespace PaintDotNet.Adjust
                     {
                         for (var i = 0; i < circleCount; i++)
                         {
-                            Cv2.Circle(src, center, Convert.ToInt32(CircleR * (i + 1)), colorList[i], 2, LineTypes.Link8);
+                            Cv2.Circle(src, center, CircleR * (i + 1), colorList[i], 2, LineTypes.Link8);
                         }
                     }
                     // The first row of data is the per-ring pixel counts, followed by poArea and
@@ -568,17 +567,17 @@ namespace PaintDotNet.Adjust
                 else
                 {
                     src = WhirtBinarization(src);
-                    var dd = src.CvtColor(ColorConversionCodes.BGRA2BGR);
-                    var b = new Mat();
+                    var bgr = src.CvtColor(ColorConversionCodes.BGRA2BGR);
+                    var filtered = new Mat();
                     //双边滤波
-                    Cv2.BilateralFilter(dd, b, 21, 132, 181, BorderTypes.Default);
-                    Mat gray = new Mat();
+                    Cv2.BilateralFilter(bgr, filtered, 21, 132, 181, BorderTypes.Default);
+                    Mat blurred = new Mat();
                     Mat pic = new Mat();
                     Mat pic2 = new Mat();
                     //高斯滤波
-                    Cv2.GaussianBlur(b, gray, new Size(3, 3), 40, 0, BorderTypes.Default);
+                    Cv2.GaussianBlur(filtered, blurred, new Size(3, 3), 40, 0, BorderTypes.Default);
                     //灰度化
-                    Cv2.CvtColor(gray, pic, ColorConversionCodes.BGR2GRAY);
+                    Cv2.CvtColor(blurred, pic, ColorConversionCodes.BGR2GRAY);
                     pic2 = pic.Clone();
                     //边缘检测
                     Cv2.Canny(pic, pic, 100, 100, 3);
@@ -629,12 +628,12 @@ namespace PaintDotNet.Adjust
             else if (imageType == 3)
             {
                 src = WhirtBinarization(src);
-                var tmpRect = new List<int>();
-                var poList = new List<int>();
+                var ballCounts = new List<int>();
+                var ballAreas = new List<int>();
                 var temp1 = new Mat();
                 var temp2 = new Mat();
                 Cv2.MedianBlur(src, temp2, BlurSiaze);
-                var aa = new Mat(src.Rows, src.Cols, MatType.CV_8UC1, new Scalar(0));
+                var ballMask = new Mat(src.Rows, src.Cols, MatType.CV_8UC1, new Scalar(0));
                 var temp3 = temp2.Clone();
                 Cv2.CvtColor(temp2, temp3, ColorConversionCodes.BGR2GRAY);
                 CircleSegment[] circles = Cv2.HoughCircles(temp3, HoughModes.Gradient, 1, 80, 70, param2, minRadius, maxRadius);
@@ -652,8 +651,8 @@ namespace PaintDotNet.Adjust
                 // (1024 - 70) / 2 = 477.
                 var centerY = (src.Rows - 70) / 2;
                 List<int> delBallCounts = new List<int>();
-                List<List<PointF>> trmpList = new List<List<PointF>>();
-                CrystalLunkuo.ForEach(s => trmpList.Add(s));
+                List<List<PointF>> unmatchedOutlines = new List<List<PointF>>();
+                CrystalLunkuo.ForEach(s => unmatchedOutlines.Add(s));
                 for (int i = 0; i < circles.Length; i++)
                 {
                     // A detected circle that contains any CrystalPointFs point is dropped. Its
@@ -664,8 +663,7 @@ namespace PaintDotNet.Adjust
                         foreach (var item in CrystalPointFs)
                         {
                             var onePoint = new Point2f(item.X, item.Y);
-                            var result = onePoint.DistanceTo(circles[i].Center);
-                            if (result < circles[i].Radius)
+                            if (onePoint.DistanceTo(circles[i].Center) < circles[i].Radius)
                             {
                                 flag = 1;
                                 break;
@@ -678,27 +676,27 @@ namespace PaintDotNet.Adjust
                         }
                     }
                     //特殊の時真中の円の心の位置変更
-                    if (trmpList.Count > 0)
+                    if (unmatchedOutlines.Count > 0)
                     {
-                        int index1 = -1;
-                        for (int j = 0; j < trmpList.Count; j++)
+                        int matchedIndex = -1;
+                        for (int j = 0; j < unmatchedOutlines.Count; j++)
                         {
-                            var sd = new List<Point>();
-                            trmpList[j].ForEach(pp => sd.Add(new Point(pp.X, pp.Y)));
+                            var outlinePoints = new List<Point>();
+                            unmatchedOutlines[j].ForEach(pp => outlinePoints.Add(new Point(pp.X, pp.Y)));
                             Point2f center = new Point2f();
                             float radius = 0;
-                            Cv2.MinEnclosingCircle(sd, out center, out radius);
+                            Cv2.MinEnclosingCircle(outlinePoints, out center, out radius);
                             if (center.DistanceTo(circles[i].Center) < circles[i].Radius)
                             {
                                 circles[i].Center = center;
                                 circles[i].Radius = radius;
-                                index1 = j;
+                                matchedIndex = j;
                                 break;
                             }
                         }
-                        if(index1>=0)
+                        if(matchedIndex>=0)
                         {
-                            trmpList.RemoveAt(index1);
+                            unmatchedOutlines.RemoveAt(matchedIndex);
                         }
                     }
                     var areas = Math.PI * circles[i].Radius * circles[i].Radius;
@@ -728,22 +726,22 @@ namespace PaintDotNet.Adjust
                     // spheres is left for the contour search below.
                     Cv2.Circle(temp1, (int)circles[i].Center.X, (int)circles[i].Center.Y, (int)circles[i].Radius, new Scalar(0, 0, 0), -1, LineTypes.AntiAlias);
                     Cv2.Circle(temp1, (int)circles[i].Center.X, (int)circles[i].Center.Y, 3, new Scalar(0, 0, 0), 2, LineTypes.AntiAlias);
-                    Cv2.Circle(aa, (int)circles[i].Center.X, (int)circles[i].Center.Y, (int)circles[i].Radius, new Scalar(255), -1, LineTypes.AntiAlias);
+                    Cv2.Circle(ballMask, (int)circles[i].Center.X, (int)circles[i].Center.Y, (int)circles[i].Radius, new Scalar(255), -1, LineTypes.AntiAlias);
                 }
                 // Outlines that matched no detected circle are added as extra spheres, with the
                 // same quadrant counting.
-                if (trmpList.Count > 0)
+                if (unmatchedOutlines.Count > 0)
                 {
-                    for (var i = 0; i < trmpList.Count; i++)
+                    for (var i = 0; i < unmatchedOutlines.Count; i++)
                     {
-                        var sd = new List<Point>();
-                        trmpList[i].ForEach(pp => sd.Add(new Point(pp.X, pp.Y)));
+                        var outlinePoints = new List<Point>();
+                        unmatchedOutlines[i].ForEach(pp => outlinePoints.Add(new Point(pp.X, pp.Y)));
                         Point2f center = new Point2f();
                         float radius = 0;
-                        Cv2.MinEnclosingCircle(sd, out center, out radius);
+                        Cv2.MinEnclosingCircle(outlinePoints, out center, out radius);
                         Cv2.Circle(temp1, (int)center.X, (int)center.Y, 3, colorList[0], 2, LineTypes.AntiAlias);
                         Cv2.Circle(temp1, (int)center.X, (int)center.Y, (int)radius, new Scalar(0, 0, 0), -1, LineTypes.AntiAlias);
-                        Cv2.Circle(aa, (int)center.X, (int)center.Y, (int)radius, new Scalar(255), -1, LineTypes.AntiAlias);
+                        Cv2.Circle(ballMask, (int)center.X, (int)center.Y, (int)radius, new Scalar(255), -1, LineTypes.AntiAlias);
                         var areas = Math.PI * radius * radius;
                         if ((int)center.X < centerX && center.Y < centerY)
                         {
@@ -775,27 +773,27 @@ namespace PaintDotNet.Adjust
                 {
                     temp1 = BallCutBottor(temp1);
                     Mat temp5, temp6;
-                    temp5 = new Mat(aa, new Rect(0, 0, centerX, centerY));
+                    temp5 = new Mat(ballMask, new Rect(0, 0, centerX, centerY));
                     var aa1 = temp5.CountNonZero();
-                    temp6 = new Mat(aa, new Rect(boundary, boundary, centerX - boundary, centerY - boundary));
+                    temp6 = new Mat(ballMask, new Rect(boundary, boundary, centerX - boundary, centerY - boundary));
                     var bb1 = temp6.CountNonZero();
                     var cb = aa1 - bb1;
                     areaX -= cb;
-                    temp5 = new Mat(aa, new Rect(0, centerY, centerX, centerY));
+                    temp5 = new Mat(ballMask, new Rect(0, centerY, centerX, centerY));
                     var aa2 = temp5.CountNonZero();
-                    temp6 = new Mat(aa, new Rect(boundary, centerY, centerX - boundary, centerY - boundary));
+                    temp6 = new Mat(ballMask, new Rect(boundary, centerY, centerX - boundary, centerY - boundary));
                     var bb2 = temp6.CountNonZero();
                     var cb2 = aa2 - bb2;
                     areaX1 -= cb2;
-                    temp5 = new Mat(aa, new Rect(centerX, 0, centerX, centerY));
+                    temp5 = new Mat(ballMask, new Rect(centerX, 0, centerX, centerY));
                     var aa3 = temp5.CountNonZero();
-                    temp6 = new Mat(aa, new Rect(centerX, boundary, centerX - boundary, centerY - boundary));
+                    temp6 = new Mat(ballMask, new Rect(centerX, boundary, centerX - boundary, centerY - boundary));
                     var bb3 = temp6.CountNonZero();
                     var cb3 = aa3 - bb3;
                     areaX2 -= cb3;
-                    temp5 = new Mat(aa, new Rect(centerX, centerY, centerX, centerY));
+                    temp5 = new Mat(ballMask, new Rect(centerX, centerY, centerX, centerY));
                     var aa4 = temp5.CountNonZero();
-                    temp6 = new Mat(aa, new Rect(centerX, centerY, centerX - boundary, centerY - boundary));
+                    temp6 = new Mat(ballMask, new Rect(centerX, centerY, centerX - boundary, centerY - boundary));
                     var bb4 = temp6.CountNonZero();
                     var cb4 = aa4 - bb4;
                     areaX3 -= cb4;
@@ -857,8 +855,7 @@ namespace PaintDotNet.Adjust
                             {
                                 continue;
                             }
-                            var area0 = Cv2.ContourArea(contours[n], false);
-                            area[areaindex] += area0;
+                            area[areaindex] += Cv2.ContourArea(contours[n], false);
                         }
                         number[areaindex] =Convert.ToInt32(area[areaindex]);
                         areaindex++;
@@ -986,11 +983,11 @@ namespace PaintDotNet.Adjust
                 {
                     for (int i = 0; i < CrystalLunkuo.Count; i++)
                     {
-                        var sd = new List<Point>();
-                        CrystalLunkuo[i].ForEach(pp => sd.Add(new Point(pp.X, pp.Y)));
+                        var outlinePoints = new List<Point>();
+                        CrystalLunkuo[i].ForEach(pp => outlinePoints.Add(new Point(pp.X, pp.Y)));
                         Point2f center = new Point2f();
                         float radius = 0;
-                        Cv2.MinEnclosingCircle(sd, out center, out radius);
+                        Cv2.MinEnclosingCircle(outlinePoints, out center, out radius);
                         Cv2.Circle(src, (int)center.X, (int)center.Y, 3, colorList[0], 2, LineTypes.AntiAlias);
                     }
                 }
@@ -998,20 +995,20 @@ namespace PaintDotNet.Adjust
                 Cv2.Line(src, new Point { X = 0, Y = centerY }, new Point { X = src.Cols, Y = centerY }, colorList[1], 1, LineTypes.Link8);
                 Cv2.Line(src,new Point { X = centerX, Y = 0 }, new Point { X = centerX, Y = src.Rows-70 }, colorList[1], 1, LineTypes.Link8);
 
-                tmpRect.Add(sceX);
-                tmpRect.Add(sceX1);
-                tmpRect.Add(sceX2);
-                tmpRect.Add(sceX3);
-                poList.Add((int)areaX);
-                poList.Add((int)areaX1);
-                poList.Add((int)areaX2);
-                poList.Add((int)areaX3);
+                ballCounts.Add(sceX);
+                ballCounts.Add(sceX1);
+                ballCounts.Add(sceX2);
+                ballCounts.Add(sceX3);
+                ballAreas.Add((int)areaX);
+                ballAreas.Add((int)areaX1);
+                ballAreas.Add((int)areaX2);
+                ballAreas.Add((int)areaX3);
 
                 // Three rows are returned for this mode: sphere counts per quadrant, non-sphere
                 // area per quadrant, and sphere area per quadrant.
-                data.Add(tmpRect);
+                data.Add(ballCounts);
                 data.Add(number);
-                data.Add(poList);
+                data.Add(ballAreas);
             }
             else if (imageType == 4)
             {
@@ -1323,12 +1320,12 @@ namespace PaintDotNet.Adjust
                         // pixel sets the final colour. With CircleR = 50 and circleCount = 3, a
                         // pixel 70 px from the centre is recoloured by radii 150 and 100 and ends
                         // with vec4BList[1].
-                        var disMax = Convert.ToInt32(Math.Sqrt((col - center.X) * (col - center.X)
+                        var distance = Convert.ToInt32(Math.Sqrt((col - center.X) * (col - center.X)
                                                             + (row - center.Y) * ((row - center.Y))));
                         for (var i = circleCount - 1; i >= 0; i--)
                         {
-                            int r = Convert.ToInt32(CircleR * (i + 1));
-                            if (disMax < r)
+                            int r = CircleR * (i + 1);
+                            if (distance < r)
                             {
                                 temp.Set<Vec4b>(row, col, vec4BList[i]);
                             }
@@ -1339,10 +1336,10 @@ namespace PaintDotNet.Adjust
                         // no ring.
                         for (int i = 0; i < circleCount; i++)
                         {
-                            int r = Convert.ToInt32(CircleR * (i + 0));
-                            int R = Convert.ToInt32(CircleR * (i + 1));
+                            int r = CircleR * (i + 0);
+                            int R = CircleR * (i + 1);
 
-                            if (r < disMax && disMax <= R)
+                            if (r < distance && distance <= R)
                             {
                                 // poAreaList must already hold at least circleCount entries before
                                 // Binarization runs, or this index throws. The callers fill it
@@ -1511,7 +1508,7 @@ namespace PaintDotNet.Adjust
         {
             //色とアルファ画像のみに分離して行う
             Mat[] srcmats = src.Split();
-            var temp = BaseImage.BaseTools.MergeMatFromMatArr(srcmats);
+            var color = BaseImage.BaseTools.MergeMatFromMatArr(srcmats);
             var newMat = srcmats[3].Clone();
             // Any particle touching the top edge is flood-filled to zero in both the colour copy
             // and the alpha copy, so it disappears from both.
@@ -1520,7 +1517,7 @@ namespace PaintDotNet.Adjust
                 byte B = newMat.At<byte>(0, x);
                 if (B > 0)
                 {
-                    Cv2.FloodFill(temp, new Point(x, 0), new Scalar(0), out rect);
+                    Cv2.FloodFill(color, new Point(x, 0), new Scalar(0), out rect);
                     Cv2.FloodFill(newMat, new Point(x, 0), new Scalar(0), out rect);
                 }
             }
@@ -1529,7 +1526,7 @@ namespace PaintDotNet.Adjust
                 byte B = newMat.At<byte>(newMat.Height - 1, y);
                 if (B > 0)
                 {
-                    Cv2.FloodFill(temp, new Point(y, newMat.Height - 1), new Scalar(0), out rect);
+                    Cv2.FloodFill(color, new Point(y, newMat.Height - 1), new Scalar(0), out rect);
                     Cv2.FloodFill(newMat, new Point(y, newMat.Height - 1), new Scalar(0), out rect);
 
                 }
@@ -1539,7 +1536,7 @@ namespace PaintDotNet.Adjust
                 var B = newMat.At<Vec4b>(x, 0).Item3;
                 if (B > 0)
                 {
-                    Cv2.FloodFill(temp, new Point(0, x), new Scalar(0), out rect);
+                    Cv2.FloodFill(color, new Point(0, x), new Scalar(0), out rect);
                     Cv2.FloodFill(newMat, new Point(0, x), new Scalar(0), out rect);
 
                 }
@@ -1549,12 +1546,12 @@ namespace PaintDotNet.Adjust
                 byte B = newMat.At<byte>(y, newMat.Width - 1);
                 if (B > 0)
                 {
-                    Cv2.FloodFill(temp, new Point(newMat.Width - 1, y), new Scalar(0), out rect);
+                    Cv2.FloodFill(color, new Point(newMat.Width - 1, y), new Scalar(0), out rect);
                     Cv2.FloodFill(newMat, new Point(newMat.Width - 1, y), new Scalar(0), out rect);
 
                 }
             }
-            var towMats = temp.Split();
+            var towMats = color.Split();
             srcmats[0] = towMats[0];
             srcmats[1] = towMats[1];
             srcmats[2] = towMats[2];
@@ -1572,13 +1569,13 @@ namespace PaintDotNet.Adjust
             //色とアルファ画像のみに分離して行う
             Mat[] srcmats = src.Split();
             var newMat = srcmats[3];
-            var temp = src.CvtColor(ColorConversionCodes.BGRA2BGR);
+            var color = src.CvtColor(ColorConversionCodes.BGRA2BGR);
             // Holes are filled in the complementary colour, and the alpha plane is filled with
             // 255. Pixels that end up pure white are then recoloured to the phase colour.
-            temp = BaseImage.BaseTools.FillHole(temp, new Scalar(255 - vec4B.Item0, 255 - vec4B.Item1, 255 - vec4B.Item2));
+            color = BaseImage.BaseTools.FillHole(color, new Scalar(255 - vec4B.Item0, 255 - vec4B.Item1, 255 - vec4B.Item2));
             newMat = BaseImage.BaseTools.FillHole(newMat, new Scalar(255));
-            temp.ForEachAsVec3b((value, position) => RGBForEachAsByteForHoleFillingNew(value, position));
-            var towMats = temp.Split();
+            color.ForEachAsVec3b((value, position) => RGBForEachAsByteForHoleFillingNew(value, position));
+            var towMats = color.Split();
             srcmats[0] = towMats[0];
             srcmats[1] = towMats[1];
             srcmats[2] = towMats[2];
@@ -1686,8 +1683,7 @@ namespace PaintDotNet.Adjust
                         continue;
                     }
                     poArea += size;
-                    var temp = new List<int>() { _x, _y, _width, _height, size, i };
-                    poList.Add(temp);
+                    poList.Add(new List<int>() { _x, _y, _width, _height, size, i });
                 }
             }
             labelMatForSel = labels;
@@ -1820,7 +1816,7 @@ namespace PaintDotNet.Adjust
                         var length23 = (contours2[i] as System.Collections.IList).Count;
                         // Circularity is sqrt(4πA / n²), where n is the number of contour points
                         // rather than the arc length. It is replaced below by the diameter ratio.
-                        var tmpdata = Math.Sqrt(Convert.ToDouble(4 * Math.PI * area23t) / ((double)length23 * length23));
+                        var tmpdata = Math.Sqrt(4 * Math.PI * area23t / ((double)length23 * length23));
                         var circul = (Convert.ToInt32((tmpdata) * 1000));
                         //凸包周長から求めた直径と円相当直径の比
                         var convexHull = InputArray.Create(contours2[i]);
@@ -1833,11 +1829,10 @@ namespace PaintDotNet.Adjust
                         // times 1000. For a circle of radius 10 both diameters are 20, which gives
                         // 1000; less compact shapes give less.
                         circul = Convert.ToInt32(equivDiameter / hullDiameter * 1000);
-                        List<int> tmpRound = new List<int>()
+                        poList.Add(new List<int>()
                         {
                             x,y,width,height,areat,i,longLength,shortLength,circul
-                        };
-                        poList.Add(tmpRound);
+                        });
                     }
                 }
                 else
@@ -1926,30 +1921,30 @@ namespace PaintDotNet.Adjust
                 // on Contour.
                 if (Contour != null && Contour.Count > 0)
                 {
-                    Point temp = new Point(x, y);
-                    var old = Cv2.PointPolygonTest(Contour, temp, false);
-                    if (old < 0)
+                    Point corner = new Point(x, y);
+                    var test = Cv2.PointPolygonTest(Contour, corner, false);
+                    if (test < 0)
                     {
                         keyValuePairs.Add(i, 1);
                         continue;
                     }
-                    temp = new Point(x + width, y);
-                    old = Cv2.PointPolygonTest(Contour, temp, false);
-                    if (old < 0)
+                    corner = new Point(x + width, y);
+                    test = Cv2.PointPolygonTest(Contour, corner, false);
+                    if (test < 0)
                     {
                         keyValuePairs.Add(i, 1);
                         continue;
                     }
-                    temp = new Point(x + width, y + height);
-                    old = Cv2.PointPolygonTest(Contour, temp, false);
-                    if (old < 0)
+                    corner = new Point(x + width, y + height);
+                    test = Cv2.PointPolygonTest(Contour, corner, false);
+                    if (test < 0)
                     {
                         keyValuePairs.Add(i, 1);
                         continue;
                     }
-                    temp = new Point(x, y + height);
-                    old = Cv2.PointPolygonTest(Contour, temp, false);
-                    if (old < 0)
+                    corner = new Point(x, y + height);
+                    test = Cv2.PointPolygonTest(Contour, corner, false);
+                    if (test < 0)
                     {
                         keyValuePairs.Add(i, 1);
                         continue;
@@ -2037,8 +2032,7 @@ namespace PaintDotNet.Adjust
                             else
                             {
                             var circul = (int)data1;
-                            List<int> tmpRound = new List<int>() { x, y, width, height, area23, i, longLength, shortLength, circul };
-                                poList.Add(tmpRound);
+                            poList.Add(new List<int>() { x, y, width, height, area23, i, longLength, shortLength, circul });
                             }
                     }
                     else
@@ -2064,9 +2058,9 @@ namespace PaintDotNet.Adjust
             //输入轮廓配准
             Cv2.FindContours(ground, out Point[][] contours2, out HierarchyIndex[] hierarchyIndexes, RetrievalModes.List, ContourApproximationModes.ApproxSimple);
             Mat ground222 = Mat.Zeros(ground.Size(), MatType.CV_8UC3);
-            var area2 = 0.0;
-            var area3 = 0.0;
-            Point re65 = new Point();
+            var dist = 0.0;
+            var maxDist = 0.0;
+            Point innerCenter = new Point();
             for (var z = 0; z < width; z++)
             {
                 for (var z2 = 0; z2 < height; z2++)
@@ -2074,15 +2068,15 @@ namespace PaintDotNet.Adjust
                     Point z1 = new Point(x + z, y + z2);
                     // The largest distance to the outline found inside the box is taken as the
                     // inscribed radius and its centre. Only the first contour found is used.
-                    area2 = Cv2.PointPolygonTest(contours2[0], z1, true);
-                    if (area2 > area3)
+                    dist = Cv2.PointPolygonTest(contours2[0], z1, true);
+                    if (dist > maxDist)
                     {
-                        area3 = area2;
-                        re65 = z1;
+                        maxDist = dist;
+                        innerCenter = z1;
                     }
                 }
             }
-            Cv2.Circle(ground, Convert.ToInt16(re65.X), Convert.ToInt16(re65.Y), Convert.ToInt32(area3),
+            Cv2.Circle(ground, Convert.ToInt16(innerCenter.X), Convert.ToInt16(innerCenter.Y), Convert.ToInt32(maxDist),
                 Scalar.Black, 2, LineTypes.Link8);
             var result = 0.0;
             var convexHull = InputArray.Create(contours2[0]);
@@ -2141,7 +2135,7 @@ namespace PaintDotNet.Adjust
                 area1 = 1 / area1;
                 result += area1;
             }
-            var ratio = result / area3;
+            var ratio = result / maxDist;
             ratio = ratio / cornerPoints.Length;
             // This opens a window and blocks until a key is pressed.
             using (new Window("ss", ground, WindowFlags.AutoSize))
@@ -2155,19 +2149,19 @@ namespace PaintDotNet.Adjust
             //输入轮廓配准
             Cv2.FindContours(ground, out Point[][] contours2, out HierarchyIndex[] hierarchyIndexes, RetrievalModes.List, ContourApproximationModes.ApproxSimple);
             Mat ground222 = Mat.Zeros(ground.Size(), MatType.CV_8UC3);
-            var area2 = 0.0;
-            var area3 = 0.0;
-            Point re65 = new Point();
+            var dist = 0.0;
+            var maxDist = 0.0;
+            Point innerCenter = new Point();
             for (var z = 0; z < width; z++)
             {
                 for (var z2 = 0; z2 < height; z2++)
                 {
                     Point z1 = new Point(x + z, y + z2);
-                    area2 = Cv2.PointPolygonTest(contours2[0], z1, true);
-                    if (area2 > area3)
+                    dist = Cv2.PointPolygonTest(contours2[0], z1, true);
+                    if (dist > maxDist)
                     {
-                        area3 = area2;
-                        re65 = z1;
+                        maxDist = dist;
+                        innerCenter = z1;
                     }
                 }
             }
@@ -2175,7 +2169,7 @@ namespace PaintDotNet.Adjust
             List<Point> resultHull = new List<Point>();
             OutputArray hullOutput = OutputArray.Create(resultHull);
             Cv2.ConvexHull(convexHull, hullOutput, true);
-            Cv2.Circle(ground, Convert.ToInt16(re65.X), Convert.ToInt16(re65.Y), Convert.ToInt32(area3),
+            Cv2.Circle(ground, Convert.ToInt16(innerCenter.X), Convert.ToInt16(innerCenter.Y), Convert.ToInt32(maxDist),
                 Scalar.Black, 2, LineTypes.Link8);
             var result = 0.0;
             var rrr = new List<List<Point>>();
@@ -2216,7 +2210,7 @@ namespace PaintDotNet.Adjust
                 area1 = 1 / area1;
                 result += area1;
             }
-            var ratioOut = result / area3;
+            var ratioOut = result / maxDist;
             ratioOut = ratioOut / resultHull.Count();
             using (new Window("open", ground222, WindowFlags.AutoSize))
             {
@@ -2239,8 +2233,8 @@ namespace PaintDotNet.Adjust
         {
             var row = *position;
             var col = *(position + 1);
-            var pl = *value;
-            if (pl > 0)
+            var label = *value;
+            if (label > 0)
             {
                 try
                 {
@@ -2248,7 +2242,7 @@ namespace PaintDotNet.Adjust
                     // threads, and List.Add is not thread-safe, so the adds are serialised.
                     lock (locker)
                     {
-                        AllFields[pl - 1].Add(new Point(col, row));
+                        AllFields[label - 1].Add(new Point(col, row));
                     }
                 }
                 catch (Exception)
@@ -2262,8 +2256,8 @@ namespace PaintDotNet.Adjust
         {
             var row = *position;
             var col = *(position + 1);
-            var pl = *value;
-            if (pl > 0 && !(hindex == pl))
+            var label = *value;
+            if (label > 0 && !(hindex == label))
             {
                 ground.Set<int>(row, col, 0);
             }
@@ -2515,11 +2509,11 @@ namespace PaintDotNet.Adjust
             //色とアルファ画像のみに分離して行う
             Mat[] srcmats = src.Split();
             var newMat = srcmats[3];
-            var temp = src.CvtColor(ColorConversionCodes.BGRA2BGR);
-            temp = BaseImage.BaseTools.FillHole(temp, new Scalar(255 - vec4B.Item0, 255 - vec4B.Item1, 255 - vec4B.Item2));
+            var color = src.CvtColor(ColorConversionCodes.BGRA2BGR);
+            color = BaseImage.BaseTools.FillHole(color, new Scalar(255 - vec4B.Item0, 255 - vec4B.Item1, 255 - vec4B.Item2));
             newMat = BaseImage.BaseTools.FillHole(newMat, new Scalar(255));
-            temp.ForEachAsVec3b((value, position) => RGBForEachAsByteForHoleFillingNewWithView(value, position));
-            var towMats = temp.Split();
+            color.ForEachAsVec3b((value, position) => RGBForEachAsByteForHoleFillingNewWithView(value, position));
+            var towMats = color.Split();
             srcmats[0] = towMats[0];
             srcmats[1] = towMats[1];
             srcmats[2] = towMats[2];
@@ -2635,13 +2629,13 @@ namespace PaintDotNet.Adjust
                     // rule used when they were counted.
                     if (circleCount > 1)
                     {
-                        var disMax = Convert.ToInt32(Math.Sqrt((col - center.X) * (col - center.X)
+                        var distance = Convert.ToInt32(Math.Sqrt((col - center.X) * (col - center.X)
                                                             + (row - center.Y) * ((row - center.Y))));
                         for (int i = 0; i < circleCount; i++)
                         {
-                            int r = Convert.ToInt32(CircleR * (i + 0));
-                            int R = Convert.ToInt32(CircleR * (i + 1));
-                            if (r < disMax && disMax <= R)
+                            int r = CircleR * (i + 0);
+                            int R = CircleR * (i + 1);
+                            if (r < distance && distance <= R)
                             {
                                 lock (locker) poAreaList[i]--;
                                 break;
@@ -2693,12 +2687,12 @@ namespace PaintDotNet.Adjust
             }
             for (int k = 0; k < circles.Length; k++)
             {
-                var i1 = (int)circles[k].Center.X - (int)circles[k].Radius;
-                var iy1 = (int)circles[k].Center.X + (int)circles[k].Radius;
-                var i2 = (int)circles[k].Center.Y - (int)circles[k].Radius;
-                var i3 = (int)circles[k].Center.Y + (int)circles[k].Radius;
+                var left = (int)circles[k].Center.X - (int)circles[k].Radius;
+                var right = (int)circles[k].Center.X + (int)circles[k].Radius;
+                var top = (int)circles[k].Center.Y - (int)circles[k].Radius;
+                var bottom = (int)circles[k].Center.Y + (int)circles[k].Radius;
                 // Circles within 10 px of an edge or of the bottom 140-row band are skipped.
-                if (i1 < 10 || iy1 + 10 > temp.Width || i2 < 10 || i3 + 10 > temp.Height - 140)
+                if (left < 10 || right + 10 > temp.Width || top < 10 || bottom + 10 > temp.Height - 140)
                 {
                     continue;
                 }
@@ -2766,9 +2760,9 @@ namespace PaintDotNet.Adjust
                 Cv2.FindContours(abb2, out Point[][] contours2, out HierarchyIndex[] hierarchyIndexes2, RetrievalModes.List, ContourApproximationModes.ApproxSimple);
                 //circle is max sort
                 var contours6 = contours2.OrderByDescending(t => t.Count()).ToList();
-                var area3 = 0.0;
+                var crackArea = 0.0;
                 var longSideTotal = 0f;
-                var xx = 0f;
+                var crackWidth = 0f;
                 for (int i = 0; i < contours2.Length; i++)
                 {
                     RotatedRect box = Cv2.MinAreaRect(contours2[i]);
@@ -2796,7 +2790,7 @@ namespace PaintDotNet.Adjust
                         continue;
                     }
                     longSideTotal += cc2;
-                    area3 += Cv2.ContourArea(contours2[i], false);
+                    crackArea += Cv2.ContourArea(contours2[i], false);
                     if (Cv2.ContourArea(contours2[i], false) > Math.PI * circles[k].Radius * circles[k].Radius * 0.3)
                     {
                         break;
@@ -2812,16 +2806,16 @@ namespace PaintDotNet.Adjust
                 }
                 // When the total crack area exceeds 30% of the disc, the sphere is skipped and no
                 // row is added.
-                if (area3 > Math.PI * circles[k].Radius * circles[k].Radius * 0.3)
+                if (crackArea > Math.PI * circles[k].Radius * circles[k].Radius * 0.3)
                 {
                     continue;
                 }
-                if (area3 > 0)
+                if (crackArea > 0)
                 {
                     // Crack width is estimated as crack area divided by the summed long sides,
                     // with a floor of 1.
-                    xx = (float)area3 / longSideTotal;
-                    xx = xx < 1 ? 1 : xx;
+                    crackWidth = (float)crackArea / longSideTotal;
+                    crackWidth = crackWidth < 1 ? 1 : crackWidth;
                     Cv2.Circle(temp, (int)circles[k].Center.X, (int)circles[k].Center.Y, (int)circles[k].Radius,
                         colorList[1], 2, LineTypes.AntiAlias);
                     Cv2.Circle(temp, (int)circles[k].Center.X, (int)circles[k].Center.Y, 3, colorList[1], 6, LineTypes.AntiAlias);
@@ -2834,7 +2828,7 @@ namespace PaintDotNet.Adjust
                 }
                 //特徴表示
                 var tmpArray = new List<int>() { (int)circles[k].Center.X, (int)circles[k].Center.Y,
-                                                 (int)circles[k].Radius, (int)longSideTotal, (int)xx, area3 > 0?1:0 };
+                                                 (int)circles[k].Radius, (int)longSideTotal, (int)crackWidth, crackArea > 0?1:0 };
                 particlePixles.Add(index++, contours[0].ToList());
                 poList.Add(tmpArray);
             }
@@ -2863,9 +2857,9 @@ namespace PaintDotNet.Adjust
                 int num = 0;
                 for (int mm = 0; mm < contours5[nn].Length; mm++)
                 {
-                    var m1 = contours5[nn][mm].X;
-                    var j1 = contours5[nn][mm].Y;
-                    if (m1 == 0 || j1 == 0 || m1 > src.Cols - 5 || j1 > src.Rows - bottomRatio * src.Rows - 5)
+                    var x = contours5[nn][mm].X;
+                    var y = contours5[nn][mm].Y;
+                    if (x == 0 || y == 0 || x > src.Cols - 5 || y > src.Rows - bottomRatio * src.Rows - 5)
                     {
                         num++;
                     }
@@ -2884,17 +2878,17 @@ namespace PaintDotNet.Adjust
                 var srcRect = Cv2.BoundingRect(contours5[nn]);
                 if (CreackBallPointFs.Count > 0)
                 {
-                    var hh = false;
+                    var excluded = false;
                     foreach (var item in CreackBallPointFs)
                     {
                         var m2 = Cv2.PointPolygonTest(contours5[nn], new Point2f(item.X, item.Y), false);
                         if (m2 > 0)
                         {
-                            hh = true;
+                            excluded = true;
                             break;
                         }
                     }
-                    if (hh)
+                    if (excluded)
                     {
                         continue;
                     }
@@ -2925,8 +2919,7 @@ namespace PaintDotNet.Adjust
                     if (flag)
                     {
                         Cv2.DrawContours(temp, contours5, nn, new Scalar(0, 0, 255, 255), 2, LineTypes.Link8, null, 4, new Point(0, 0));
-                        var tmp = new List<int>() { srcRect.X, srcRect.Y, srcRect.Height, -1, -1, 1, (int)data };
-                        poList.Add(tmp);
+                        poList.Add(new List<int>() { srcRect.X, srcRect.Y, srcRect.Height, -1, -1, 1, (int)data });
                         continue;
                     }
                 }
@@ -2945,8 +2938,7 @@ namespace PaintDotNet.Adjust
                     if (flag)
                     {
                         Cv2.DrawContours(temp, contours5, nn, new Scalar(255, 0, 0, 255), 2, LineTypes.Link8, null, 4, new Point(0, 0));
-                        var tmp = new List<int>() { srcRect.X, srcRect.Y, srcRect.Height, -1, -1, 0, (int)data };
-                        poList.Add(tmp);
+                        poList.Add(new List<int>() { srcRect.X, srcRect.Y, srcRect.Height, -1, -1, 0, (int)data });
                         continue;
                     }
                 }
@@ -3030,7 +3022,7 @@ namespace PaintDotNet.Adjust
                     var cc2 = box.Size.Width >= box.Size.Height ? box.Size.Width : box.Size.Height;
                     var d2 = box.Size.Width < box.Size.Height ? box.Size.Width : box.Size.Height;
                     d2 = d2 == 0 ? 1 : d2;
-                    List<Point> poingtForUse = new List<Point>();
+                    List<Point> crackPoints = new List<Point>();
                     var shiftedPoints = new List<Point>();
                     var count = 0;
                     foreach (var item in contours4[i])
@@ -3049,7 +3041,7 @@ namespace PaintDotNet.Adjust
                     // cracks.
                     if (count * 100 / contours4[i].Count() < 70)
                     {
-                        shiftedPoints.ForEach(p => poingtForUse.Add(p));
+                        shiftedPoints.ForEach(p => crackPoints.Add(p));
                     }
                     var innerArea = Cv2.ContourArea(contours4[i], false);
                     var innerLength = Cv2.ArcLength(contours4[i], true);
@@ -3057,7 +3049,7 @@ namespace PaintDotNet.Adjust
                     data1 = Math.Abs(data1 -1);
                     // Fragments with fewer than 25 usable points, or a perimeter under 30, are
                     // ignored.
-                    if (poingtForUse.Count < 25)
+                    if (crackPoints.Count < 25)
                     {
                         continue;
                     }
@@ -3069,7 +3061,7 @@ namespace PaintDotNet.Adjust
                     feret1 += cc2;
                     area_ += Cv2.ContourArea(contours4[i], false);
                     List<List<Point>> tmp2 = new List<List<Point>>();
-                    tmp2.Add(poingtForUse);
+                    tmp2.Add(crackPoints);
                     Cv2.DrawContours(temp, tmp2, 0, colorList[1], -1, LineTypes.Link8, null, 2, new Point(0, 0));
                 }
                 if (area_ > 0)
@@ -3086,8 +3078,7 @@ namespace PaintDotNet.Adjust
                 }
                 particlePixles.Add(index++, contourPoints);
                 // Row format: x, y, height, feret sum, crack width, cracked flag, shape factor.
-                var tmpList = new List<int>() { srcRect.X, srcRect.Y, srcRect.Height, (int)feret1, (int)ratio, area_ > 0 ? 1 : 0, (int)data };
-                poList.Add(tmpList);
+                poList.Add(new List<int>() { srcRect.X, srcRect.Y, srcRect.Height, (int)feret1, (int)ratio, area_ > 0 ? 1 : 0, (int)data });
             }
             return temp.Clone();
         }
