@@ -502,7 +502,7 @@ namespace PaintDotNet.Adjust
             return result;
         }
 
-        #region MyRegion
+        #region Steps that keep to a field of view (WithView)
         /// <summary>
         /// 将图像转为二值图像WithView
         /// </summary>
