@@ -1551,10 +1551,10 @@ namespace PaintDotNet.Adjust
 
                 }
             }
-            var towMats = color.Split();
-            srcmats[0] = towMats[0];
-            srcmats[1] = towMats[1];
-            srcmats[2] = towMats[2];
+            var colorChannels = color.Split();
+            srcmats[0] = colorChannels[0];
+            srcmats[1] = colorChannels[1];
+            srcmats[2] = colorChannels[2];
             srcmats[3] = newMat;
             Cv2.Merge(srcmats, src);
             return src;
@@ -1575,10 +1575,10 @@ namespace PaintDotNet.Adjust
             color = BaseImage.BaseTools.FillHole(color, new Scalar(255 - vec4B.Item0, 255 - vec4B.Item1, 255 - vec4B.Item2));
             newMat = BaseImage.BaseTools.FillHole(newMat, new Scalar(255));
             color.ForEachAsVec3b((value, position) => RGBForEachAsByteForHoleFillingNew(value, position));
-            var towMats = color.Split();
-            srcmats[0] = towMats[0];
-            srcmats[1] = towMats[1];
-            srcmats[2] = towMats[2];
+            var colorChannels = color.Split();
+            srcmats[0] = colorChannels[0];
+            srcmats[1] = colorChannels[1];
+            srcmats[2] = colorChannels[2];
             srcmats[3] = newMat;
             Cv2.Merge(srcmats, src);
             return src;
@@ -2513,10 +2513,10 @@ namespace PaintDotNet.Adjust
             color = BaseImage.BaseTools.FillHole(color, new Scalar(255 - vec4B.Item0, 255 - vec4B.Item1, 255 - vec4B.Item2));
             newMat = BaseImage.BaseTools.FillHole(newMat, new Scalar(255));
             color.ForEachAsVec3b((value, position) => RGBForEachAsByteForHoleFillingNewWithView(value, position));
-            var towMats = color.Split();
-            srcmats[0] = towMats[0];
-            srcmats[1] = towMats[1];
-            srcmats[2] = towMats[2];
+            var colorChannels = color.Split();
+            srcmats[0] = colorChannels[0];
+            srcmats[1] = colorChannels[1];
+            srcmats[2] = colorChannels[2];
             srcmats[3] = newMat;
             Cv2.Merge(srcmats, src);
             return src;
@@ -2594,10 +2594,10 @@ namespace PaintDotNet.Adjust
                 var mask2 = new Mat(mask, new Rect(1, 1, tmp1.Width, tmp1.Height));
                 alpha = (Mat)(alpha + mask2 * 255);
             }
-            var towMats = tmp1.Split();
-            srcmats[0] = towMats[0];
-            srcmats[1] = towMats[1];
-            srcmats[2] = towMats[2];
+            var colorChannels = tmp1.Split();
+            srcmats[0] = colorChannels[0];
+            srcmats[1] = colorChannels[1];
+            srcmats[2] = colorChannels[2];
             srcmats[3] = alpha;
             Cv2.Merge(srcmats, src);
             return src;
